@@ -1,0 +1,44 @@
+namespace Installer.Utilities.ExceptionViewManager.Loaders
+{
+    #region Imports
+
+    using Core.Models.Enums;
+    using Core.Resources.Languages;
+    using MVVM.Common;
+    using MVVM.ViewModels;
+    using System.Collections.Generic;
+    using System.Windows.Input;
+
+    #endregion Imports
+
+    /// <summary>
+    /// Shown when a repair fails; like failed installs and uninstalls, it closes with the
+    /// reboot-initiated exit code.
+    /// </summary>
+    [ExceptionViewLoader(HandledExceptionType.RepairingFailed)]
+    public class RepairFailed : IExceptionViewLoader
+    {
+        #region Properties
+
+        public string Header => Lang.ExceptionView_RepairFailedHeader;
+        public string Description => Lang.ExceptionView_RepairFailedDescription;
+
+        /// <summary>
+        /// Built anew on each read; the localized OK label is the key.
+        /// </summary>
+        public Dictionary<string, ICommand> Buttons => new()
+        {
+            [Lang.Common_OkLabel] = new RelayCommand
+            (
+                delegate
+                {
+                    AppShutdownManager.CloseApp(true, ExitCode);
+                }
+            )
+        };
+
+        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_INITIATED;
+
+        #endregion Properties
+    }
+}

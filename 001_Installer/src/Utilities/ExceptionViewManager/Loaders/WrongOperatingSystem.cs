@@ -1,0 +1,44 @@
+namespace Installer.Utilities.ExceptionViewManager.Loaders
+{
+    #region Imports
+
+    using Core.Models.Enums;
+    using Core.Resources.Languages;
+    using MVVM.Common;
+    using MVVM.ViewModels;
+    using System.Collections.Generic;
+    using System.Windows.Input;
+
+    #endregion Imports
+
+    /// <summary>
+    /// Shown on an unsupported operating system; shares the device-not-connected exit code with
+    /// WrongPlatform.
+    /// </summary>
+    [ExceptionViewLoader(HandledExceptionType.WrongOS)]
+    public class WrongOperatingSystem : IExceptionViewLoader
+    {
+        #region Properties
+
+        public string Header => Lang.ExceptionView_WrongOperatingSystemHeader;
+        public string Description => Lang.ExceptionView_WrongOperatingSystemDescription;
+
+        /// <summary>
+        /// Built anew on each read; the single OK button closes the app.
+        /// </summary>
+        public Dictionary<string, ICommand> Buttons => new()
+        {
+            [Lang.Common_OkLabel] = new RelayCommand
+            (
+                delegate
+                {
+                    AppShutdownManager.CloseApp(true, ExitCode);
+                }
+            )
+        };
+
+        public WinExitCodes ExitCode => WinExitCodes.ERROR_DEVICE_NOT_CONNECTED;
+
+        #endregion Properties
+    }
+}

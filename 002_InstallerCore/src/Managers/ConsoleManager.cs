@@ -1,0 +1,111 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Installer.Core.Resources.Languages;
+using Installer.Core.Utilities.Logging;
+using Installer.Core.WindowsApi.Kernel32Api;
+using Installer.Core.WindowsApi.User32Api;
+
+namespace Installer.Core.Managers
+{
+    public static partial class ConsoleManager
+    {
+        /// <summary>
+        /// Every write resets the console to these colours, not to whatever colours were set
+        /// before.
+        /// </summary>
+        private const ConsoleColor DefaultTextColor = ConsoleColor.White;
+        private const ConsoleColor DefaultBackgroundColor = ConsoleColor.Black;
+
+        private static Process _consoleProcess;
+        /// <summary>
+        /// Resolved once, from the process owning the foreground window at first access, which need
+        /// not be this process; later reads return that same cached process.
+        /// </summary>
+        public static Process ConsoleProcess
+        {
+            get
+            {
+                if (_consoleProcess == null)
+                {
+                    User32.SafeGetWindowThreadProcessId(User32.SafeGetForegroundWindow(), out var processId);
+                    _consoleProcess = Process.GetProcessById(processId);
+                }
+                
+                return _consoleProcess;
+            }
+        }
+
+        public static void WriteLine(string text, ConsoleColor textColor = DefaultTextColor, ConsoleColor backgroundColor = DefaultBackgroundColor)
+        {
+            WriteToConsole(text, true, textColor, backgroundColor);
+        }
+
+        public static void Write(string text, ConsoleColor textColor = DefaultTextColor, ConsoleColor backgroundColor = DefaultBackgroundColor)
+        {
+            WriteToConsole(text, false, textColor, backgroundColor);
+        }
+
+        public static void Hide()
+        {
+            // 0 is the ShowWindow hide command.
+            User32.SafeShowWindow(Kernel32Api.SafeGetConsoleWindow(), 0);
+        }
+
+        public static void DetachConsole()
+        {
+            Kernel32Api.SafeFreeConsole();
+        }
+
+        public static void WaitForEnterKey()
+        {
+            // Polls for input instead of blocking in ReadKey, and discards every key until Enter
+            // arrives.
+            WriteToConsole(Lang.CommandLineParser_WaitForEnterKey, true);
+
+            while (true)
+            {
+                if (Console.KeyAvailable)
+                {
+                    // Passing true keeps the key from being echoed to the console.
+                    if (Console.ReadKey(true).Key == ConsoleKey.Enter)
+                        break;
+                }
+            }
+        }
+
+        private static void WriteToConsole(string text, bool newLineAtEnd, ConsoleColor textColor = DefaultTextColor, ConsoleColor backgroundColor = DefaultBackgroundColor)
+        {
+            try
+            {
+                // Shows the console window before writing, so output is visible even if it was
+                // hidden.
+                Show();
+                Console.BackgroundColor = backgroundColor;
+                Console.ForegroundColor = textColor;
+
+                if (newLineAtEnd)
+                {
+                    Console.WriteLine(text);
+                }
+                else
+                {
+                    Console.Write(text);
+                }
+
+                // Restored only when the write succeeds.
+                Console.BackgroundColor = DefaultBackgroundColor;
+                Console.ForegroundColor = DefaultTextColor;
+            }
+            catch (IOException e)
+            {
+                Logger.Exception(e, "Something went wrong while writing to console.");
+            }
+        }
+
+        private static void Toggle()
+        {
+            if (HasConsole) Hide(); else Show();
+        }
+    }
+}

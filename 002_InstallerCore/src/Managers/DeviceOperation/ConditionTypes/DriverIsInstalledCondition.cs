@@ -1,0 +1,54 @@
+using Installer.Core.Utilities;
+
+namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
+{
+    /// <summary>
+    /// Checks whether a driver of the given kind is installed, by matching phrases through
+    /// SystemDriversBrowser.
+    /// </summary>
+    public class DriverIsInstalledCondition : Condition
+    {
+        private readonly DriverType _driverType;
+
+        public enum DriverType
+        {
+            Gfx,
+            Hdmi,
+            HdAudio
+        }
+
+        private DriverIsInstalledCondition(DriverType driverType, bool isNegativeTest = false) : base(isNegativeTest)
+        {
+            _driverType = driverType;
+        }
+
+        /// <summary>
+        /// Only a positive factory exists, so the "NOT installed" wording is never produced by the
+        /// shown code.
+        /// </summary>
+        public static DriverIsInstalledCondition DriverIsInstalled(DriverType driverType)
+        {
+            return new DriverIsInstalledCondition(driverType);
+        }
+
+        public override string ToString() =>
+            IsNegativeTest ? $"The \"{_driverType}\" driver is NOT installed" : $"The \"{_driverType}\" driver is installed";
+
+        protected override bool IsPositiveConditionSatisfied()
+        {
+            var isInstalled = _driverType switch
+            {
+                DriverType.Gfx => IsDriverInstaller("igfx"),
+                DriverType.Hdmi => IsDriverInstaller("HDMI"),
+                DriverType.HdAudio => IsDriverInstaller("High Definition Audio", "HDAUDIO"),
+                _ => false,
+            };
+            return isInstalled;
+        }
+
+        private static bool IsDriverInstaller(params string[] allowedDriverPhrases)
+        {
+            return SystemDriversBrowser.IsDriverInstaller(allowedDriverPhrases);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using Installer.Core.Managers.DeviceOperation;
+
+namespace Installer.Core.Models.InfReader.InfFiles.InfFileTypes
+{
+    /// <summary>
+    /// Media-class INF file that detects audio drivers from the file path.
+    /// </summary>
+    public class MediaInfFile : InfFileBase
+    {
+        private bool? _isAudioDriver;
+
+        public MediaInfFile(InfFileInfoSet infInfoSet) : base(infInfoSet)
+        {
+        }
+
+        /// <summary>
+        /// The first result is cached in _isAudioDriver, which then holds the combined
+        /// audio-and-manufacturer result, not only the audio check.
+        /// </summary>
+        public bool IsIntelAudioDriver
+        {
+            get
+            {
+                bool result = this._isAudioDriver ?? this.IsAudioDriver && this.IsIntelManufacturer;
+
+                if (!this._isAudioDriver.HasValue)
+                {
+                    this._isAudioDriver = result;
+                }
+
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Matches by case-insensitive substring of the full path, so a folder name containing one
+        /// of the names also matches.
+        /// </summary>
+        private bool IsAudioDriver
+        {
+            get
+            {
+                return Installer.Core.Managers.DeviceOperation.Constants.AudioDriverInfFileNames.Any(n => this.InfFilePath.Contains(n, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+    }
+}
