@@ -5,11 +5,14 @@ namespace Installer.Core.Models.DeviceReader.Devices
     /// </summary>
     public enum GraphicsDeviceType
     {
-        /// <summary>Unknown type.</summary>
-        Unknown,
-        /// <summary>Integrated graphic device (iGfx).</summary>
+        /// <summary>
+        /// Integrated graphic device (iGfx). Unknown is last, so default(GraphicsDeviceType) is
+        /// Integrated, not Unknown.
+        /// </summary>
         Integrated,
         /// <summary>Discrete graphic device.</summary>
-        Discrete
+        Discrete,
+        /// <summary>Unknown type.</summary>
+        Unknown,
     }
 }
