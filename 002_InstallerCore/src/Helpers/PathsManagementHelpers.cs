@@ -83,7 +83,7 @@ namespace Installer.Core.Helpers
         /// Paths under any folder in UnsafeSpecialFoldersWithSubFolders are dropped, along with
         /// paths exactly equal to a folder in UnsafeSpecialFolders; returns null on failure.
         /// </summary>
-        public static Task<List<string>> FilterPathsInSafeDirectoryOnlyAsync(ICollection<string> filePaths)
+        public static Task<List<string>> FilterPathsInSafeDirectoryOnlyAsync(this ICollection<string> filePaths)
         {
             return Task.Run(() =>
             {

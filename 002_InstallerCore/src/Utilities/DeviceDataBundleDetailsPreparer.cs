@@ -64,7 +64,7 @@ namespace Installer.Core.Utilities
         /// Unlike the bundle variant, this keeps the header and "{" on one line and closes each
         /// device with "  }" without a line break, giving "  }}" after the last device.
         /// </summary>
-        public static string PrepareDetailedInfoAboutDevices(IEnumerable<IDevice> devices, string header)
+        public static string PrepareDetailedInfoAboutDevices(this IEnumerable<IDevice> devices, string header)
         {
             try
             {

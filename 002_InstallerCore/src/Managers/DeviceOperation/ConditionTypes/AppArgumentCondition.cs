@@ -4,7 +4,8 @@ using System.Linq;
 namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
 {
     /// <summary>
-    /// Checks the process command line for an exact argument, with case-sensitive matching.
+    /// Checks the process command line for a switch given as --name, -name or /name, with
+    /// case-sensitive matching of the name.
     /// </summary>
     public class AppArgumentCondition : Condition
     {
@@ -32,7 +33,7 @@ namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
         {
             // The first element is the executable path, so it is skipped to avoid matching it.
             var argsWithoutAppPath = Environment.GetCommandLineArgs().Skip(1);
-            return argsWithoutAppPath.Contains(_expectedArgName);
+            return argsWithoutAppPath.Select(arg => arg.TrimStart('-', '/')).Contains(_expectedArgName);
         }
     }
 }

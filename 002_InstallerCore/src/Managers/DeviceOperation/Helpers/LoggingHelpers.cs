@@ -12,7 +12,7 @@ namespace Installer.Core.Managers.DeviceOperation.Helpers
         /// Writes one message listing the install set then the uninstall set; any failure is logged
         /// and swallowed, so logging never stops the caller.
         /// </summary>
-        public static void LogInfFilesAfterFinalSelection(ICollection<IInfFile> infFilesToInstall, ICollection<IInfFile> infFilesToUninstall)
+        public static void LogInfFilesAfterFinalSelection(this ICollection<IInfFile> infFilesToInstall, ICollection<IInfFile> infFilesToUninstall)
         {
             try
             {

@@ -18,7 +18,7 @@ namespace Installer.Core.Utilities.ComponentsResourcesManagement.DriverResources
             // Throws InvalidOperationException when the installer location is unknown, so counting
             // fails rather than returning zero.
             var directoryInfo = GetSourceDriversDirectory();
-            var driverArchives = await Task.Run(() => PathsManagementHelpers.GetFiles(directoryInfo.FullName,".zip", 1)).ConfigureAwait(false);
+            var driverArchives = await Task.Run(() => PathsManagementHelpers.GetFiles(directoryInfo.FullName,"*.zip", 1)).ConfigureAwait(false);
             return driverArchives.Count;
         }
         protected override async Task PrepareResourcesForBeingUsedAsync()

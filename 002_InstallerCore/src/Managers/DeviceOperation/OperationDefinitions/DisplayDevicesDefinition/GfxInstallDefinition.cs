@@ -410,14 +410,14 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
         {
             var installedVulkanRuntimeUninstallerFilePath = Path.Combine(OperationVariables.InstalledDriverDirectoryPath, @"uninstall\UninstallVulkanRT.exe");
 
-            // Only UninstallationExecutionOrder is set, so this operation keeps the default
-            // ExecutionOrder during installation. It runs the installed Vulkan runtime uninstaller
-            // silently with /S.
+            // Runs the installed Vulkan runtime uninstaller silently with /S, before the driver
+            // packages change, as the uninstallation does.
             var vulkanRtUninstallOperation = new RunProcessOperation(installedVulkanRuntimeUninstallerFilePath)
             {
                 CommandLineArguments = "/S",
                 WaitOnProcessClose = true,
                 IgnoreErrors = true,
+                ExecutionOrder = -10,
                 UninstallationExecutionOrder = -10,
                 RelatedGroup = _groupNotUwd
             };

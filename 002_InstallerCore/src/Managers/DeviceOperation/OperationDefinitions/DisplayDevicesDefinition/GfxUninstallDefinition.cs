@@ -182,12 +182,10 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 OperationVariables.ProgramFilesDirectory,
                 @"Intel\Intel(R) Graphics Media Accelerator Driver");
 
-            // This step sets ExecutionOrder, not UninstallationExecutionOrder; the own list is
-            // sorted only by the latter.
             AddUninstallOperation(
                 new DeleteFolderOperation(directoryPath, true)
                 {
-                    ExecutionOrder = 12100,
+                    UninstallationExecutionOrder = 12100,
                     RelatedGroup = _gfx
                 });
 
@@ -202,7 +200,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is32BitSystem()},
-                    ExecutionOrder = 121,
+                    UninstallationExecutionOrder = 121,
                     RelatedGroup = _gfx
                 });
 
@@ -215,7 +213,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
-                    ExecutionOrder = 121,
+                    UninstallationExecutionOrder = 121,
                     RelatedGroup = _gfx
                 });
 
@@ -228,7 +226,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
             AddUninstallOperation(
                 new DeleteRegistrySubKeyOperation(keyPath, true)
                 {
-                    ExecutionOrder = 122,
+                    UninstallationExecutionOrder = 122,
                     RelatedGroup = _gfx
                 });
         }
@@ -243,7 +241,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
             AddUninstallOperation(
                 new DeleteRegistrySubKeyOperation(keyPath, true)
                 {
-                    ExecutionOrder = 7000,
+                    UninstallationExecutionOrder = 7000,
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
                     IgnoreErrors = true
@@ -258,7 +256,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
             AddUninstallOperation(
                 new DeleteRegistrySubKeyOperation(keyPath, true)
                 {
-                    ExecutionOrder = 7000,
+                    UninstallationExecutionOrder = 7000,
                     IgnoreErrors = true
                 });
         }
@@ -302,7 +300,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                     WaitOnProcessClose = true,
                     HideProcess = true,
                     IgnoreErrors = true,
-                    ExecutionOrder = 471,
+                    UninstallationExecutionOrder = 471,
                     RelatedGroup = _groupIccs
                 });
         }
@@ -689,14 +687,12 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 @"SOFTWARE\Wow6432Node\Khronos\OpenCL\Vendors",
                 RegistryKey.RegistryView.Registry64Bit);
 
-            // These steps set only ExecutionOrder, so the own list treats them like the others
-            // that set no UninstallationExecutionOrder.
             AddUninstallOperation(
                 new DeleteRegistrySubKeyOperation(keyPath, true)
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
-                    ExecutionOrder = -13,
+                    UninstallationExecutionOrder = -13,
                     RelatedGroup = _groupUwd,
                     IgnoreErrors = true
                 });
@@ -710,7 +706,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
-                    ExecutionOrder = -13,
+                    UninstallationExecutionOrder = -13,
                     RelatedGroup = _groupUwd,
                     IgnoreErrors = true
                 });
@@ -724,7 +720,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
-                    ExecutionOrder = -13,
+                    UninstallationExecutionOrder = -13,
                     RelatedGroup = _groupUwd,
                     IgnoreErrors = true
                 });
@@ -738,7 +734,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 {
                     OperationOwnConditions =
                         {OperatingSystemArchitectureCondition.Is64BitSystem()},
-                    ExecutionOrder = -13,
+                    UninstallationExecutionOrder = -13,
                     RelatedGroup = _groupUwd,
                     IgnoreErrors = true
                 });
@@ -798,7 +794,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 // system.
                 var operation = new DeleteRegistrySubKeyOperation(key, true)
                 {
-                    ExecutionOrder = -13,
+                    UninstallationExecutionOrder = -13,
                     RelatedGroup = _groupUwd,
                     IgnoreErrors = true
                 };
