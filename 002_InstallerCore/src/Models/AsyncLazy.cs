@@ -34,6 +34,9 @@ namespace Installer.Core.Models {
         public TaskAwaiter<T> GetAwaiter()
             => _obj.Value.GetAwaiter();
 
+        public ConfiguredTaskAwaitable<T> ConfigureAwait(bool continueOnCapturedContext)
+            => _obj.Value.ConfigureAwait(continueOnCapturedContext);
+
 
         public AsyncLazy(Func<Task<T>>? valueFactory)
         {

@@ -5,7 +5,7 @@ using System.Text;
 using Installer.Core.Managers.DeviceOperation.ConditionTypes;
 using Installer.Core.Managers.DeviceOperation.OperationTypes;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
-using Installer.Core.Resources;
+using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 
 namespace Installer.Core.Managers.DeviceOperation.Executor
@@ -152,7 +152,7 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
             if (operationDescription == null)
                 return;
 
-            Logger.LogInstallationDetail(Languages.Lang.OperationExecutor_ReverseOperationDescription + operationDescription);
+            Logger.LogInstallationDetail(Lang.OperationExecutor_ReverseOperationDescription + operationDescription);
         }
 
         private static IList<string> GetReversedOperationNames(DriverOperation driverOperation)

@@ -26,9 +26,9 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
         /// </summary>
         private readonly Stack<DriverOperation> _executedOperationStack = new Stack<DriverOperation>();
 
-        public InstallerExecutionManager(InstallerExecutionInfo installerExecutionInfo, CancellationToken cancellationToken) : base(installerExecutionInfo)
+        public InstallerExecutionManager(InstallerExecutionInfo driverOperationInfo, CancellationToken ct) : base(driverOperationInfo)
         {
-            _cancellationToken = cancellationToken;
+            _cancellationToken = ct;
         }
 
         public async Task<IOperationResult> ExecuteOperationsAsync()

@@ -193,7 +193,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
 
             // Runs after both INF installs (-4 and -3); IgnoreErrors keeps a missing key from
             // failing the install.
-            AddInstallationOperation(new DeleteRegistrySubKeyOperation(audioFixRegistryKey, recursively: true)
+            AddInstallationOperation(new DeleteRegistrySubKeyOperation(audioFixRegistryKey, deleteKeyIfNotEmpty: true)
             {
                 ExecutionOrder = -2,
                 OperationOwnConditions =
@@ -220,7 +220,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 IgnoreErrors = true
             });
 
-            AddInstallationOperation(new DeleteRegistrySubKeyOperation(audioFixRegistryKey, recursively: true)
+            AddInstallationOperation(new DeleteRegistrySubKeyOperation(audioFixRegistryKey, deleteKeyIfNotEmpty: true)
             {
                 ExecutionOrder = -2,
                 OperationOwnConditions =

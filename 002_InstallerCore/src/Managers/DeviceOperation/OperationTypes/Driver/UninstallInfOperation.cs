@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Installer.Core.Managers.DeviceOperation.Helpers;
 using Installer.Core.Managers.DeviceOperation.OperationGroups;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
+using Installer.Core.Models.Enums;
 using Installer.Core.Models.InfReader.InfFiles;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
@@ -90,7 +91,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver
 
     private static void ReactOnOperationResultForMultipleInfsUninstall(IInfFile infFile, DriverResult result)
     {
-      if (result.OperationResult == DriverOperationResult.Success)
+      if (result.OperationResult == OperationResult.Success)
       {
         Logger.Message($"Successful uninstallation of \"{infFile.InfFilePath}\".");
         Logger.LogInstallationDetail(Lang.DriverUninstall_UninstallationResultSuccessMessage, infFile.InfFilePath);
