@@ -1,6 +1,5 @@
 using Installer.Core.Models.Enums;
 using Installer.Core.Utilities.Logging;
-using Installer.Core.Utilities.Logging.Extensions;
 using Installer.Utilities.CommandLineArgsParser;
 using Installer.Utilities.SpecialModeSelector.Modes;
 using Installer.Views;

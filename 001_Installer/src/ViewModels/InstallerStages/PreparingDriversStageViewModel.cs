@@ -1,5 +1,4 @@
 using Installer.Core.Models;
-using Installer.Core.Models.DeviceModels;
 using Installer.Core.Models.Enums;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities;

@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
 using Installer.Core.Models;
 using Installer.Core.Models.Enums;
-using Installer.Core.Models.ExceptionHandling.HandledExceptions;
 using Installer.Core.Models.InfReader.InfFiles.InfFileTypes;
 using Installer.Core.Models.Logging;
 using Installer.Core.Models.StatusInformer;

@@ -1,7 +1,6 @@
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
 using Installer.Core.Models;
 using Installer.Core.Models.Enums;
-using Installer.Core.Models.SpecialModes;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 using Installer.Utilities.CommandLineArgsParser;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Installer.Core.Managers.App;
 using Installer.Core.Managers.DeviceOperation.Executor;
 using Installer.Core.Managers.DeviceOperation.Helpers;
 using Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDevicesDefinition;

@@ -1,9 +1,6 @@
 using Installer.Core.Managers.DeviceOperation.Executor;
 using Installer.Core.Managers.DeviceOperation.Helpers;
-using Installer.Core.Managers.DeviceOperation.OperationDefinitions.BasicDeviceDefinitions;
 using Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDevicesDefinition;
-using Installer.Core.Managers.DeviceOperation.OperationTypes.OperationDescriptions;
-using Installer.Core.Managers.DeviceOperation.OperationTypes.Operations.DiDotNetGateway;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
 using Installer.Core.Models;
 using Installer.Core.Models.Enums;

@@ -2,7 +2,6 @@ using Installer.Core.Models;
 using Installer.Core.Models.Enums;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
-using Installer.Core.Utilities.StringUtilities;
 using Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPreparationChecker.Validators;
 using Installer.ViewModels;
 using Installer.ViewModels.InstallerStages;
