@@ -165,7 +165,7 @@ namespace Installer
                     // Reached only when the startup operations return null. When they return
                     // false, the method falls through and leaves the app running with no window,
                     // because shutdown is explicit.
-                    AppShutdownManager.CloseApp(false, WinExitCodes.GeneralError, false);
+                    AppShutdownManager.CloseApp(false, WinExitCodes.ERROR, false);
                 }
             }
             catch (Exception ex)
@@ -174,7 +174,7 @@ namespace Installer
                 ShowFatalErrorDetailedMessageBox(ex);
                 // Exits the process at once with the general error code, after the user has
                 // dismissed the message box.
-                Environment.Exit(ExitCodesManager.GetExitCode(WinExitCodes.GeneralError));
+                Environment.Exit(ExitCodesManager.GetExitCode(WinExitCodes.ERROR));
             }
         }
 

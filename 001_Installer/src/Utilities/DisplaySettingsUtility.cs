@@ -90,7 +90,7 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
                                                           setting.Height,
                                                           setting.BitsPerPixel,
                                                           setting.FrameRate);
-            Logger.Message(result.OperationResult == OperationResult.Succeed
+            Logger.Message(result.OperationResult == OperationResult.Success
                                ? "Display setting change was successful."
                                : "Display setting change was failed.");
             return result;
@@ -100,7 +100,7 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
             Logger.Exception(e);
         }
 
-        return Core.Managers.DeviceOperation.Helpers.ResultHelpers.GetGeneralResult(OperationResult.Error, RebootType.None, "Something went wrong while applying display settings");
+        return Core.Managers.DeviceOperation.Helpers.ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue, RebootType.NoReboot, "Something went wrong while applying display settings");
     }
 
     /// <summary>
@@ -165,10 +165,10 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
             var result = ApplySetting(NewSetting);
             // If the new mode fails, the old one is reapplied. The result returned is still the
             // new mode's failure, not the outcome of the recovery.
-            if (result.OperationResult != OperationResult.Succeed && OldSetting != null)
+            if (result.OperationResult != OperationResult.Success && OldSetting != null)
             {
                 Logger.Message("The new settings could not be applied. Recovering old...");
-                Logger.Message(ApplySetting(OldSetting).OperationResult == OperationResult.Succeed
+                Logger.Message(ApplySetting(OldSetting).OperationResult == OperationResult.Success
                                    ? "Recovering old settings has been successful."
                                    : "Recovering old settings has failed.");
             }
@@ -180,7 +180,7 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
             Logger.Exception(e);
         }
 
-        return Core.Managers.DeviceOperation.Helpers.ResultHelpers.GetGeneralResult(OperationResult.Error, RebootType.None, "Something went wrong while applying new display settings");
+        return Core.Managers.DeviceOperation.Helpers.ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue, RebootType.NoReboot, "Something went wrong while applying new display settings");
     }
 
     public bool IsNewSettingValid()

@@ -69,8 +69,8 @@ namespace Installer.Utilities
         }
 
         /// <summary>
-        /// Installs selected extras in order. Any exception returns Failure at once and skips the
-        /// rest. If any install returns false, the result is Warning; otherwise success. With
+        /// Installs selected extras in order. Any exception returns FatalFailure at once and skips the
+        /// rest. If any install returns false, the result is FailureButContinue; otherwise success. With
         /// nothing selected it returns success and sends no status notification.
         /// </summary>
         public async Task<IOperationResult> InstallExtraComponentsAsync()
@@ -80,7 +80,7 @@ namespace Installer.Utilities
             // The extras stage is announced only when there is something to install.
             if (extraComponentsAmount > 0)
             {
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.DriversExtrasInstalling);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingExtras);
             }
 
             int failedExtrasInstallationAmount = 0;
@@ -89,7 +89,7 @@ namespace Installer.Utilities
                 var extraComponent = selectedExtras.ElementAtOrDefault(i);
                 try
                 {
-                    // A null entry goes down the exception path, so it ends the loop with Failure.
+                    // A null entry goes down the exception path, so it ends the loop with FatalFailure.
                     if (extraComponent == null)
                     {
                         throw new InvalidOperationException();
@@ -103,12 +103,12 @@ namespace Installer.Utilities
                 catch (Exception e)
                 {
                     Logger.Exception(e, $"Something went wrong while installing addition. Name = \"{extraComponent?.Name ?? "NULL"}\".");
-                    return ResultHelpers.GetGeneralResult(OperationResult.Failure);
+                    return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
                 }
             }
 
             return failedExtrasInstallationAmount > 0 ?
-                ResultHelpers.GetGeneralResult(OperationResult.Warning) :
+                ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue) :
                 ResultHelpers.GeneralSuccessfulResult;
         }
 

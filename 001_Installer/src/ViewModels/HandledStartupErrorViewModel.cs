@@ -17,10 +17,10 @@ namespace Installer.ViewModels
         {
             _errorModel = errorModel;
 
-            // The close button and OK do the same thing: exit with ERROR_1, not flagged as caused
+            // The close button and OK do the same thing: exit with ERROR, not flagged as caused
             // by an error.
-            CloseAppCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR_1));
-            OkCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR_1));
+            CloseAppCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR));
+            OkCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR));
         }
 
         public IRelayCommand CloseAppCmd { get; }

@@ -166,7 +166,7 @@ namespace Installer.ViewModels
         {
             // Applies only in auto-install start mode with a reboot pending; a null mode counts as
             // no match. The schedule call returns whether a resume at the completed stage was set
-            // up, and only then does the app close with ERROR_2.
+            // up, and only then does the app close with REBOOTING_SYSTEM.
             if ((SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.AutoInstallMode?.Contains(
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_StartInstallation,
                 StringComparison.OrdinalIgnoreCase) ?? false)
@@ -177,20 +177,20 @@ namespace Installer.ViewModels
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_Completed).
                 ConfigureAwait(false))
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_2, isGraceful: true);
+                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.REBOOTING_SYSTEM, isGraceful: true);
             }
 
-            // With the RebootRequired switch the exit code is SUCCESS_0, whatever isRebootRequired
+            // With the RebootRequired switch the exit code is SUCCESS, whatever isRebootRequired
             // says.
             if (SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.RebootRequired)
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.SUCCESS_0, isGraceful: true);
+                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.SUCCESS, isGraceful: true);
             }
             else
             {
-                // For example, isRebootRequired true gives OPERATION_SUCCESS_NEED_REBOOT_14, and
-                // false gives SUCCESS_0.
-                var closeCode = isRebootRequired ? WinExitCodes.OPERATION_SUCCESS_NEED_REBOOT_14 : WinExitCodes.SUCCESS_0;
+                // For example, isRebootRequired true gives REBOOT_REQUIRED, and
+                // false gives SUCCESS.
+                var closeCode = isRebootRequired ? WinExitCodes.REBOOT_REQUIRED : WinExitCodes.SUCCESS;
                 AppShutdownManager.CloseApp(isCausedByError: true, closeCode, false); 
             }
         }
@@ -217,12 +217,12 @@ namespace Installer.ViewModels
                             var cancelConfirmationWarningResult = DisplayAndGetCancelConfirmationWaringView();
                             if (cancelConfirmationWarningResult.HasValue && cancelConfirmationWarningResult.Value)
                             {
-                                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_6, false);
+                                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.CLOSED_BY_USER, false);
                             }
                             break;
                         }
                     default:
-                        AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_6, false);
+                        AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.CLOSED_BY_USER, false);
                         break;
                 }
             }
@@ -232,8 +232,8 @@ namespace Installer.ViewModels
                 Logger.Exception(ex, "Something went wrong while closing app.");
             }
 
-            // Runs after the switch whichever path was taken, and requests exit with ERROR_1.
-            AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_1, false);
+            // Runs after the switch whichever path was taken, and requests exit with ERROR.
+            AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR, false);
         }
         /// <summary>
         /// Runs the stage's before-display tasks in order, then shows the stage, then runs its

@@ -24,7 +24,7 @@ namespace Installer.ViewModels
             // The close and cancel commands shut the whole application with a user-requested exit
             // code instead of raising CloseRequested, so the dialog's caller never receives a
             // result for them.
-            CloseAppCmd = new RelayCommand(() => Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.UserRequestedExit));
+            CloseAppCmd = new RelayCommand(() => Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.CLOSED_BY_USER));
 
             YesCmd = new RelayCommand(Yes);
             NoCmd = new RelayCommand(No);
@@ -32,7 +32,7 @@ namespace Installer.ViewModels
             // OK reuses the Yes handler, so the caller sees a confirmed result and cannot tell OK
             // from Yes.
             OkCmd = new RelayCommand(Yes);
-            CancelCmd = new RelayCommand(() => Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.UserRequestedExit));
+            CancelCmd = new RelayCommand(() => Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.CLOSED_BY_USER));
         }
 
         #region ICommands and CommandMethods

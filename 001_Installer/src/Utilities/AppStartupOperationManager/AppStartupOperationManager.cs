@@ -49,7 +49,7 @@ namespace Installer.Utilities.AppStartupOperationManager
                         // decision to the caller through the false result.
                         if (operation.ShutdownAfterFailed)
                         {
-                            AppShutdownManager.CloseApp(false, Core.Models.Enums.WinExitCodes.PerformFiveInstaller, false);
+                            AppShutdownManager.CloseApp(false, Core.Models.Enums.WinExitCodes.PLATFORM_UNSUPPORTED, false);
                         }
 
                         return false;
@@ -83,7 +83,7 @@ namespace Installer.Utilities.AppStartupOperationManager
 
             // In single-file mode no window is shown, so the user learns of the failure only
             // through the log.
-            if (Core.Utilities.AppStartupManagamentUtility.StartUpMode != Core.Utilities.StartUpModeType.SingleFileMode)
+            if (Core.Utilities.AppStartupManagamentUtility.StartUpMode != Core.Utilities.StartUpModeType.Undefined)
             {
                 HandledStartupErrorWindow window = new()
                 {

@@ -64,18 +64,18 @@ namespace Installer.Utilities.BehaviourExecutor
         }
 
         /// <summary>
-        /// A DriverResult with DependenciesError is returned as it stands so its own details
+        /// A DriverResult with FatalFailure is returned as it stands so its own details
         /// survive; otherwise the results are merged into one with the highest reboot type.
         /// </summary>
         public static IOperationResult GetGeneralProcessResult(ICollection<IOperationResult> results)
         {
-            var resultWithWuError = results.FirstOrDefault(r => r is DriverResult { OperationResult: OperationResult.DependenciesError });
+            var resultWithWuError = results.FirstOrDefault(r => r is DriverResult { OperationResult: OperationResult.FatalFailure });
             if (resultWithWuError != null)
             {
                 return resultWithWuError;
             }
 
-            var operationResult = results.Where(r => r.OperationResult == OperationResult.DependenciesError).Any() ? OperationResult.DependenciesError : OperationResult.Success;
+            var operationResult = results.Where(r => r.OperationResult == OperationResult.FatalFailure).Any() ? OperationResult.FatalFailure : OperationResult.Success;
             // Relies on RebootType values rising with urgency; an empty list gives
             // default(RebootType).
             var rebootType = results.Select(o => o.Reboot).OrderByDescending(r => (int)r).FirstOrDefault();
@@ -90,7 +90,7 @@ namespace Installer.Utilities.BehaviourExecutor
         {
             try
             {
-                InstallationStatusInformer.NotifyObservers(InstallationStatus.PreScript);
+                InstallationStatusInformer.NotifyObservers(InstallationStatus.InitializingInstallation);
 
                 // Rendering is switched to software while cleanup and main operations run and back
                 // only when they finish; an exception escaping between the two leaves it software
@@ -104,7 +104,7 @@ namespace Installer.Utilities.BehaviourExecutor
 
                 RenderOptions.ProcessRenderMode = RenderMode.Default;
 
-                InstallationStatusInformer.NotifyObservers(InstallationStatus.PostScript);
+                InstallationStatusInformer.NotifyObservers(InstallationStatus.FinalizingOperations);
                 await ExecuteBehaviorStepAsync(BehaviourExecutor.PostActionsAlwaysExecuted, "Something went wrong while executing general post actions.").ConfigureAwait(true);
                 // Cancellation is rethrown for the caller; other exceptions are only logged and
                 // the results gathered so far are still returned.
@@ -132,16 +132,16 @@ namespace Installer.Utilities.BehaviourExecutor
         #region Helper Methods
 
         /// <summary>
-        /// Steps stop once a result needs a reboot or is neither Success nor Hint.
+        /// Steps stop once a result needs a reboot or is neither Success nor FailureButContinue.
         /// </summary>
         private bool CanContinue()
         {
-            if (LastOperationResult.Reboot == RebootType.Required)
+            if (LastOperationResult.Reboot == RebootType.BeforeContinuationReboot)
             {
                 return false;
             }
 
-            if (LastOperationResult.OperationResult == OperationResult.Success || LastOperationResult.OperationResult == OperationResult.Hint)
+            if (LastOperationResult.OperationResult == OperationResult.Success || LastOperationResult.OperationResult == OperationResult.FailureButContinue)
             {
                 return true;
             }
@@ -155,10 +155,10 @@ namespace Installer.Utilities.BehaviourExecutor
             {
                 // Any result other than these three throws NotSupportedException, which
                 // ExecuteInstallationProcessAsync then logs.
-                case OperationResult.Success or OperationResult.Hint:
+                case OperationResult.Success or OperationResult.FailureButContinue:
                     await ExecuteBehaviorStepAsync(BehaviourExecutor.PostActionsOnSuccess, "Something went wrong while executing post actions on success.").ConfigureAwait(true);
                     break;
-                case OperationResult.DependenciesError:
+                case OperationResult.FatalFailure:
                     await ExecutePostActionsOnFailureAsync().ConfigureAwait(false);
                     break;
                 default:
@@ -188,7 +188,7 @@ namespace Installer.Utilities.BehaviourExecutor
             }
             catch (Exception e)
             {
-                BehaviourExecutor.OperationResults.Add(ResultHelpers.GetGeneralResult(OperationResult.DependenciesError));
+                BehaviourExecutor.OperationResults.Add(ResultHelpers.GetGeneralResult(OperationResult.FatalFailure));
                 Logger.Exception(e, "Something went wrong while executing post actions on failure.");
             }
         }
@@ -218,9 +218,9 @@ namespace Installer.Utilities.BehaviourExecutor
             }
             catch (Exception e)
             {
-                // A thrown step is recorded as DependenciesError, so CanContinue blocks every
+                // A thrown step is recorded as FatalFailure, so CanContinue blocks every
                 // later step and failure post-actions run.
-                BehaviourExecutor.OperationResults.Add(ResultHelpers.GetGeneralResult(OperationResult.DependenciesError));
+                BehaviourExecutor.OperationResults.Add(ResultHelpers.GetGeneralResult(OperationResult.FatalFailure));
                 Logger.Exception(e, messageWhenExceptionThrown);
             }
         }

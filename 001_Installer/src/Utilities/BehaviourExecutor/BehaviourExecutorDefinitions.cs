@@ -29,7 +29,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     DeviceOperationType.StartOver, (opDev, canToken) => new GraphicsStartOver(opDev, canToken) 
                 },
                 {
-                    DeviceOperationType.Uninstall, (opDev, canToken) => new GraphicsUninstall(opDev, canToken)
+                    DeviceOperationType.Uninstallation, (opDev, canToken) => new GraphicsUninstall(opDev, canToken)
                 },
                 {
                     DeviceOperationType.Update, (opDev, canToken) => new GraphicsUpdate(opDev, canToken)
@@ -46,7 +46,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     DeviceOperationType.StartOver, (opDev, canToken) => new AudioStartOver(opDev, canToken)
                 },
                 {
-                    DeviceOperationType.Uninstall, (opDev, canToken) => new AudioUninstall(opDev, canToken)
+                    DeviceOperationType.Uninstallation, (opDev, canToken) => new AudioUninstall(opDev, canToken)
                 },
                 {
                     DeviceOperationType.Update, (opDev, canToken) => new AudioUpdate(opDev, canToken)

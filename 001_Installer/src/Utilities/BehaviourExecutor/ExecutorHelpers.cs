@@ -47,7 +47,7 @@ namespace Installer.Utilities.BehaviourExecutor
                 Logger.Exception(exception);
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
 
         public static async Task<IOperationResult> PrepareIgccToLaunchAsync()
@@ -71,7 +71,7 @@ namespace Installer.Utilities.BehaviourExecutor
                 Logger.Exception(exception);
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Installer.Utilities.BehaviourExecutor
 
                 RebootType finalRebootTypeInCurrentOperation = !isPlatformPrepared
                     ? rebootTypeWhenRebootIsNeeded
-                    : RebootType.None;
+                    : RebootType.NoReboot;
 
                 return ResultHelpers.GetGeneralResult(OperationResult.Success, finalRebootTypeInCurrentOperation);
             }
@@ -100,7 +100,7 @@ namespace Installer.Utilities.BehaviourExecutor
                 Logger.Exception(exception, "Something went wrong while reboot checking.");
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
 
         public static Task<IOperationResult> CheckDeviceStatusAfterMainOperationsAsync(ICollection<DeviceDataBundle> devicesData)
@@ -124,7 +124,7 @@ namespace Installer.Utilities.BehaviourExecutor
                             string problemCodeString = problemCode?.ToString(CultureInfo.InvariantCulture) ?? "NULL";
 
                             Logger.Error($"After operation execution device has problem.  Device name = \"{deviceName}\".  Device manager error code: \"{problemCodeString}\".");
-                            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+                            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
                         }
                     }
 
@@ -135,7 +135,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     Logger.Exception(exception, "Something went wrong while checking if any device has problem.");
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
             }
 
             return Task.Run((Func<IOperationResult>)Exec);
@@ -181,7 +181,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     Logger.Exception(exception, "Something went wrong while setting final result in registry key.");
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Warning);
+                return ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue);
             }
 
             return Task.Run((Func<IOperationResult>)Exec);
@@ -205,7 +205,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     IOperationResult generalResult = BehaviourExecutionDirector.GetGeneralProcessResult(allOperationResults);
 
                     string[] intelRegistryKeys = { "SOFTWARE\\WOW6432Node\\Intel\\GFX\\", "SOFTWARE\\Intel\\GFX\\" };
-                    if (generalResult.Reboot == RebootType.Required)
+                    if (generalResult.Reboot == RebootType.FinalReboot)
                     {
                         foreach (string intelRegistryKey in intelRegistryKeys)
                         {
@@ -221,7 +221,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     Logger.Exception(exception, "Something went wrong while setting reboot type in registry key.");
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Warning);
+                return ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue);
             }
 
             return Task.Run((Func<IOperationResult>)Exec);
@@ -262,7 +262,7 @@ namespace Installer.Utilities.BehaviourExecutor
                     Logger.Exception(exception, "Something went wrong while setting reboot type in registry key.");
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Warning);
+                return ResultHelpers.GetGeneralResult(OperationResult.FailureButContinue);
             }
 
             return Task.Run((Func<IOperationResult>)Exec);

@@ -56,7 +56,7 @@ namespace Installer.Utilities.SpecialModeSelector
 
         /// <summary>
         /// Cached only when exactly one mode applies. With several modes, sets ExitCode to
-        /// CollisionOfTwoSwitches and returns null; with none, returns null. A null result is not
+        /// ERROR_BAD_COMMAND and returns null; with none, returns null. A null result is not
         /// cached, so every read re-evaluates the modes and re-logs a collision.
         /// </summary>
         public IMode ModeToBeExecuted
@@ -80,7 +80,7 @@ namespace Installer.Utilities.SpecialModeSelector
                         var modes = string.Join(',', modeNames);
                         Logger.Error($"There is more than one special mode to be activated. Only one mode can be activated. Modes = {modes ?? "NULL"}");
 
-                        ExitCode = WinExitCodes.CollisionOfTwoSwitches;
+                        ExitCode = WinExitCodes.ERROR_BAD_COMMAND;
                         return null;
                     }
 
@@ -107,7 +107,7 @@ namespace Installer.Utilities.SpecialModeSelector
             {
                 StartUIIfNeeded(startWindow);
 
-                if (ModeToBeExecuted != null && ExitCode == WinExitCodes.Success)
+                if (ModeToBeExecuted != null && ExitCode == WinExitCodes.SUCCESS)
                 {
                     IsAnyModeExecuting = true;
                     Logger.Message(ModeToBeExecuted.LogOnStartMessage);
@@ -115,8 +115,8 @@ namespace Installer.Utilities.SpecialModeSelector
                     // ConfigureAwait(true) keeps the rest of this method, including
                     // ShutdownAppIfNeeded, on the captured context.
                     ExitCode = await ModeToBeExecuted.ExecuteModeAsync().ConfigureAwait(true);
-                    // OperationAlreadyRunning is logged as success.
-                    Logger.Message(ExitCode == WinExitCodes.Success || ExitCode == WinExitCodes.OperationAlreadyRunning ?
+                    // OPERATION_ALREADY_RUNNING is logged as success.
+                    Logger.Message(ExitCode == WinExitCodes.SUCCESS || ExitCode == WinExitCodes.OPERATION_ALREADY_RUNNING ?
                         ModeToBeExecuted.LogOnSuccessMessage :
                         ModeToBeExecuted.LogOnFailureMessage);
                 }
@@ -127,7 +127,7 @@ namespace Installer.Utilities.SpecialModeSelector
             catch (Exception e)
             {
                 Logger.Exception(e, $"Something went wrong while starting special mode. Mode = {ModeToBeExecuted?.ToString() ?? "NULL"}");
-                ExitCode = WinExitCodes.Failed;
+                ExitCode = WinExitCodes.ERROR;
             }
         }
 
@@ -135,7 +135,7 @@ namespace Installer.Utilities.SpecialModeSelector
         {
             try
             {
-                // A missing window is logged and sets ExitCode to Failed, which stops the mode
+                // A missing window is logged and sets ExitCode to ERROR, which stops the mode
                 // from running.
                 if (ModeToBeExecuted?.NeedsUI == true)
                 {
@@ -150,7 +150,7 @@ namespace Installer.Utilities.SpecialModeSelector
             catch (Exception e)
             {
                 Logger.Exception(e, $"Something went wrong while starting user interface for special mode. Mode = {ModeToBeExecuted?.ToString() ?? "NULL"}");
-                ExitCode = WinExitCodes.Failed;
+                ExitCode = WinExitCodes.ERROR;
             }
         }
 

@@ -98,7 +98,7 @@ namespace Installer.ViewModels.InstallerStages
         {
             // Exits with a success code; the third argument is the reboot request that the plain
             // close paths omit.
-            Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.Success, true);
+            Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.SUCCESS, true);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Installer.ViewModels.InstallerStages
         {
             switch (deviceOperationType)
             {
-                case DeviceOperationType.Uninstall:
+                case DeviceOperationType.Uninstallation:
                     {
                         OperationCompleteHeader = Core.Resources.Languages.Lang.UninstallCompleteView_Header;
                         // Only the uninstall outcome shows the download-center link, so the user
@@ -131,8 +131,8 @@ namespace Installer.ViewModels.InstallerStages
                         OperationCompleteHeader = Core.Resources.Languages.Lang.RepairCompleteView_CompleteHeader;
                         return;
                     }
-                case DeviceOperationType.Install:
-                case DeviceOperationType.UpgradeToNewerVersion:
+                case DeviceOperationType.StartOver:
+                case DeviceOperationType.Update:
                     {
                         OperationCompleteHeader = Core.Resources.Languages.Lang.InstallCompleteView_Header;
                         return;

@@ -129,9 +129,9 @@ namespace Installer.ViewModels.InstallerStages
 
         private static void CloseApp()
         {
-            // Closing from the error screen reports UnspecifiedException as the exit code, not a
+            // Closing from the error screen reports ERROR as the exit code, not a
             // user-requested exit.
-            Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.UnspecifiedException);
+            Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.ERROR);
         }
 
         #endregion Command methods
@@ -140,9 +140,9 @@ namespace Installer.ViewModels.InstallerStages
         {
             return deviceOperationType switch
             {
-                DeviceOperationType.Uninstall => Lang.ExceptionView_UninstallationFailedHeader,
-                DeviceOperationType.Install => Lang.ExceptionView_InstallationFailedHeader,
-                DeviceOperationType.UpgradeToNewerVersion => Lang.ExceptionView_InstallationFailedHeader,
+                DeviceOperationType.Uninstallation => Lang.ExceptionView_UninstallationFailedHeader,
+                DeviceOperationType.StartOver => Lang.ExceptionView_InstallationFailedHeader,
+                DeviceOperationType.Update => Lang.ExceptionView_InstallationFailedHeader,
                 DeviceOperationType.Repair => Lang.ExceptionView_RepairFailedHeader,
                 _ => throw new InvalidEnumArgumentException("The type of device operation is unimplemented.")
             };
@@ -152,9 +152,9 @@ namespace Installer.ViewModels.InstallerStages
         {
             return deviceOperationType switch
             {
-                DeviceOperationType.Uninstall => Lang.UninstallationFailed_Message,
-                DeviceOperationType.Install => Lang.InstallationFailed_Message,
-                DeviceOperationType.UpgradeToNewerVersion => Lang.InstallationFailed_Message,
+                DeviceOperationType.Uninstallation => Lang.UninstallationFailed_Message,
+                DeviceOperationType.StartOver => Lang.InstallationFailed_Message,
+                DeviceOperationType.Update => Lang.InstallationFailed_Message,
                 DeviceOperationType.Repair => Lang.ExceptionView_RepairFailedDescription,
                 _ => throw new InvalidEnumArgumentException("The type of device operation is unimplemented.")
             };
@@ -206,14 +206,14 @@ namespace Installer.ViewModels.InstallerStages
 
         private static string GetDescriptionWithInstallerErrorCode(string mainMsg)
         {
-            // The exit code shown is always the one for UnspecifiedException, whatever the real
+            // The exit code shown is always the one for ERROR, whatever the real
             // failure was.
-            return mainMsg + $"\n{Lang.ExceptionView_InstallerExitCodePrefix} {ExitCodesManager.GetExitCode(Core.Models.Enums.WinExitCodes.UnspecifiedException)}.";
+            return mainMsg + $"\n{Lang.ExceptionView_InstallerExitCodePrefix} {ExitCodesManager.GetExitCode(Core.Models.Enums.WinExitCodes.ERROR)}.";
         }
 
         private static string GetDescriptionWithInstallerAndWindowsErrorCode(string mainMsg, string winErrorCodeInHex)
         {
-            return mainMsg + "\n" + Lang.ExceptionView_SystemErrorCodePrefix + " " + winErrorCodeInHex + $"\n{Lang.ExceptionView_InstallerExitCodePrefix} {ExitCodesManager.GetExitCode(Core.Models.Enums.WinExitCodes.UnspecifiedException)}.";
+            return mainMsg + "\n" + Lang.ExceptionView_SystemErrorCodePrefix + " " + winErrorCodeInHex + $"\n{Lang.ExceptionView_InstallerExitCodePrefix} {ExitCodesManager.GetExitCode(Core.Models.Enums.WinExitCodes.ERROR)}.";
         }
 
         private static async Task ExecuteAutoRebootAsync()
@@ -223,7 +223,7 @@ namespace Installer.ViewModels.InstallerStages
                 // Schedules a one-time install run after reboot, starting at the installation
                 // stage with the /unsigned argument.
                 var autoInstallSet = await GeneralHelpers
-                    .ConfigureRunOnceTaskForAutoInstallAsync(DeviceOperationType.Install,
+                    .ConfigureRunOnceTaskForAutoInstallAsync(DeviceOperationType.StartOver,
                     Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_StartInstallation,
                     new[] { "/unsigned" })
                     .ConfigureAwait(true);
@@ -233,7 +233,7 @@ namespace Installer.ViewModels.InstallerStages
                 {
                     // If CloseApp returns instead of ending the process, control falls through to
                     // the error stage below.
-                    Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.RebootRequired, true);
+                    Utilities.AppShutdownManager.CloseApp(true, Core.Models.Enums.WinExitCodes.REBOOT_REQUIRED_BEFORE_SETUP, true);
                 }
             }
             catch (Exception ex)
@@ -244,7 +244,7 @@ namespace Installer.ViewModels.InstallerStages
             //Falback in case of error while setting autoinstall.
             var errorStage = await Task.Run(() =>
             {
-                return new ErrorStageViewModel(HandledExceptionType.OtherExceptions);
+                return new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
             }).ConfigureAwait(true);
 
             await MainWindowViewModel.Instance.DisplayStageAsync(errorStage).ConfigureAwait(true);

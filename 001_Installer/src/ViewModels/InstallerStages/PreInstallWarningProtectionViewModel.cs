@@ -117,7 +117,7 @@ namespace Installer.ViewModels.InstallerStages
 
             CloseAppCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.AdvInstUserCancelError, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.CLOSED_BY_USER, appMustRestart: false)
             );
 
             YesCmd = new AsyncCommand(YesAsync);
@@ -126,7 +126,7 @@ namespace Installer.ViewModels.InstallerStages
             OkCmd = new AsyncCommand(YesAsync);
             CancelCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.AdvInstUserCancelError, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.CLOSED_BY_USER, appMustRestart: false)
             );
         }
 
@@ -169,7 +169,7 @@ namespace Installer.ViewModels.InstallerStages
                 // page.
                 Logger.Exception(ex, "Something went wrong while displaying warning protection on user confirmation. (\"Yes\" button click).");
                 await MainWindowViewModel.Instance
-                                         .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InitializingInstallationFileError))
+                                         .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InstallationFailed))
                                          .ConfigureAwait(true);
             }
         }
@@ -195,7 +195,7 @@ namespace Installer.ViewModels.InstallerStages
             {
                 Logger.Exception(ex, "Something went wrong while displaying warning protection on failure. (\"No\" button click).");
                 await MainWindowViewModel.Instance
-                                         .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InitializingInstallationFileError))
+                                         .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InstallationFailed))
                                          .ConfigureAwait(true);
             }
         }

@@ -99,7 +99,7 @@ namespace Installer.ViewModels.InstallerStages
         }
         private Task DisplayFatalErrorViewAsync()
         {
-            return DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InitializingInstallationFileError));
+            return DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InstallationFailed));
         }
         private Task DisplayUpdateStageViewAsync()
         {

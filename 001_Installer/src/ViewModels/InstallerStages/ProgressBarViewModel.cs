@@ -281,18 +281,18 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 
 	private async Task StartExecutingInstallationAsync()
 	{
-		InstallationStatusInformer.NotifyObservers(InstallationStatus.StartingInstallationProcess);
+		InstallationStatusInformer.NotifyObservers(InstallationStatus.InitializingInstallation);
 
 		try
 		{
 			ICollection<IOperationResult> gfxExecutorResults = await ExecuteGraphicsDevicesInstallationAsync()
 				.ConfigureAwait(false);
 
-			// Audio runs only when the combined graphics result is Ok; otherwise the graphics
+			// Audio runs only when the combined graphics result is Success; otherwise the graphics
 			// result alone decides which screen comes next.
 			IOperationResult generalOperationResult = BehaviourExecutionDirector.GetGeneralProcessResult(gfxExecutorResults);
 
-			if (generalOperationResult.OperationResult is OperationResult.Ok)
+			if (generalOperationResult.OperationResult is OperationResult.Success)
 			{
 				ICollection<IOperationResult> audioExecutorResults = await ExecuteAudioDevicesInstallationIfNeededAsync()
 					.ConfigureAwait(false);
@@ -326,15 +326,15 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 
 			switch (result.OperationResult)
 			{
-				// An Ok result that needs an OS reboot goes to the reboot screen rather than the
+				// A Success result that needs a reboot before continuing goes to the reboot screen rather than the
 				// completion screen.
-				case OperationResult.Ok when result.Reboot is RebootType.OsReboot:
-					viewModelToDisplay = await Task.Run(() => new ErrorStageViewModel(HandledExceptionType.ApplicationReboot))
+				case OperationResult.Success when result.Reboot is RebootType.BeforeContinuationReboot:
+					viewModelToDisplay = await Task.Run(() => new ErrorStageViewModel(HandledExceptionType.RebootRequired))
 						.ConfigureAwait(false);
 
 					break;
 
-				case OperationResult.Fatal:
+				case OperationResult.FatalFailure:
 					viewModelToDisplay = await Task.Run(() => GetViewModelOnFatalFailure(result)).ConfigureAwait(false);
 
 					break;
@@ -342,7 +342,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 				default:
 					// Every other outcome, including non-fatal failures, goes to the completion
 					// screen; both OS and machine reboot set its reboot flag.
-					bool shouldRebootOs = result.Reboot is RebootType.OsReboot or RebootType.MachineReboot;
+					bool shouldRebootOs = result.Reboot is RebootType.BeforeContinuationReboot or RebootType.FinalReboot;
 
 					viewModelToDisplay = new DriverMainOperationCompleteViewModel(_operationType, shouldRebootOs);
 
@@ -354,7 +354,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 		catch (Exception ex)
 		{
 			Logger.Exception(ex, "Something went wrong while getting view model of the final result.");
-			return new ErrorStageViewModel(HandledExceptionType.Other);
+			return new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
 		}
 	}
 
@@ -371,7 +371,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 		catch (Exception ex)
 		{
 			Logger.Exception(ex, "Something went wrong while getting fatal failure view model.");
-			return new ErrorStageViewModel(HandledExceptionType.Other);
+			return new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
 		}
 	}
 
@@ -430,7 +430,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 	{
 		// The button is hidden first so cancellation cannot be asked for twice from the screen.
 		IsInstallationCancelButtonVisible = false;
-		InstallationStatusInformer.NotifyObservers(InstallationStatus.ExecutionCanceled);
+		InstallationStatusInformer.NotifyObservers(InstallationStatus.RevertingDriverOperations);
 		// Cancels only the director currently stored; before the graphics phase creates one, this
 		// does nothing.
 		_executionDirector?.CancelExecution();

@@ -62,7 +62,7 @@ public class StartOverInstallationStageViewModel : BaseViewModel
 		ProgressBarViewModel viewModelToDisplay = await Task.Run(() =>
 			new ProgressBarViewModel(
 				DeviceDataBundlesCollectionUtility.IntelDisplayDevicesSupportedByInstallerWithDriversInUse,
-				DeviceOperationType.Redo))
+				DeviceOperationType.Repair))
 			.ConfigureAwait(false);
 
 		await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
@@ -73,7 +73,7 @@ public class StartOverInstallationStageViewModel : BaseViewModel
 		ProgressBarViewModel viewModelToDisplay = await Task.Run(() =>
 			new ProgressBarViewModel(
 				DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller,
-				DeviceOperationType.Install))
+				DeviceOperationType.StartOver))
 			.ConfigureAwait(false);
 
 		await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);

@@ -140,7 +140,7 @@ namespace Installer.ViewModels.InstallerStages
             // Built on a worker thread so the constructor does not block the UI thread.
             var progressBarStage = await Task.Run(() => new ProgressBarViewModel(
                 selectedDevicesToUninstall,
-                DeviceOperationType.Uninstall)).ConfigureAwait(false);
+                DeviceOperationType.Uninstallation)).ConfigureAwait(false);
 
             // Resumes on the captured context because displaying a stage touches the UI.
             await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
@@ -184,7 +184,7 @@ namespace Installer.ViewModels.InstallerStages
                 if (AvailableDevicesToUninstall.Count == 0)
                 {
                     await SingletonBase<MainWindowViewModel>.Instance
-                        .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.NoDriversFound))
+                        .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.NoDriverToUninstallFound))
                         .ConfigureAwait(true);
 
                     return;

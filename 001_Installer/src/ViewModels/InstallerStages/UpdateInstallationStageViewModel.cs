@@ -44,7 +44,7 @@ namespace Installer.ViewModels.InstallerStages
             // list shows.
             var progressBarStage = await Task.Run(() => new ProgressBarViewModel(
                 DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller,
-                DeviceOperationType.Install)).ConfigureAwait(false);
+                DeviceOperationType.Update)).ConfigureAwait(false);
 
             await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
 

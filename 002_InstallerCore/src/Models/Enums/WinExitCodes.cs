@@ -59,6 +59,11 @@ namespace Installer.Core.Models.Enums
         INSUFFICIENT_DISK_SPACE = 0x0000000B,
 
         /// <summary>
+        /// The requested operation is already running; callers treat it as success.
+        /// </summary>
+        OPERATION_ALREADY_RUNNING = 0x0000000C,
+
+        /// <summary>
         /// Reboot has to occur to run the process.
         /// </summary>
         REBOOT_REQUIRED_BEFORE_SETUP = 0x0000000D,

@@ -22,7 +22,7 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
 
         /// <inheritdoc/>
         public AppStartupSecurerType AppStartupSecurerType =>
-            AppStartupSecurerType.BitLocker;
+            AppStartupSecurerType.Bitlocker;
 
         /// <summary>
         /// Gets the bitlocker protection status on the host system.

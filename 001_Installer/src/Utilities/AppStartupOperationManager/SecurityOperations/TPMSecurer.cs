@@ -73,7 +73,7 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
 
         /// <inheritdoc/>
         public AppStartupSecurerType AppStartupSecurerType =>
-            AppStartupSecurerType.TPM;
+            AppStartupSecurerType.TrustedPlatformModule;
 
         /// <inheritdoc/>
         public bool Execute()

@@ -63,11 +63,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                     Logger.Message(SuccessLogMessage);
                     Logger.LogInstallationDetail(SuccessLogMessage);
                     break;
-                case OperationResult.Fail:
+                case OperationResult.FatalFailure:
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
                     break;
-                case OperationResult.Warning:
+                case OperationResult.FailureButContinue:
                     Logger.Warning(SuccessLogMessage);
                     Logger.LogInstallationDetail(SuccessLogMessage);
                     break;
@@ -83,7 +83,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
             {
                 try
                 {
-                    SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareExecution);
+                    SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.PreparingDriverResources);
 
                     Logger.LogInstallationDetail(StartLogMessage);
                     Logger.Message(StartLogMessage);
@@ -95,7 +95,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                     Logger.Exception(exception);
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
             }
 
             return Task.Run((Func<IOperationResult>)Exec, CancellationToken);
@@ -111,7 +111,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
             {
                 CancellationToken.ThrowIfCancellationRequested();
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareCheck);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.CollectingInfoAboutDrivers);
 
                 // The install and uninstall selections run in parallel. Each task writes a
                 // different field, so the two never overwrite each other.
@@ -151,7 +151,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                 Logger.Exception(exception);
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                     if (DriversToInstall.Count == 0)
                     {
                         Logger.Error("There is not driver to install. Aborting operation.");
-                        return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+                        return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
                     }
 
                     return ResultHelpers.GeneralSuccessfulResult;
@@ -191,7 +191,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                     Logger.Exception(exception);
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
             }
 
             return Task.Run((Func<IOperationResult>)Exec, CancellationToken);

@@ -13,7 +13,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for when an automatic reboot is necessary.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.AutoReboot)]
+[ExceptionViewLoader(HandledExceptionType.AutoRebootRequired)]
 public class AutoRebootRequired : IExceptionViewLoader
 {
     /// <summary>
@@ -49,7 +49,7 @@ public class AutoRebootRequired : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code associated with an operation that requires an automatic reboot.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.RebootRequired;
+    public WinExitCodes ExitCode => WinExitCodes.REBOOT_REQUIRED_BEFORE_SETUP;
 
     /// <summary>
     /// Executes an automatic reboot of the system, if possible and necessary.
@@ -58,18 +58,18 @@ public class AutoRebootRequired : IExceptionViewLoader
     private static async Task ExecuteAutoRebootAsync()
     {
         // Any failure to schedule the run-once task, or a false result, falls through to the
-        // AutoRebootFailed screen instead of rebooting.
+        // RebootRequired screen instead of rebooting.
         try
         {
             // On the next start the scheduled task runs a fresh install with the "/unsigned"
             // argument, in the start-installation stage.
-            if (await GeneralHelpers.ConfigureRunOnceTaskForAutoInstallAsync(operation: DeviceOperationType.ModifyFreshInstall,
+            if (await GeneralHelpers.ConfigureRunOnceTaskForAutoInstallAsync(operation: DeviceOperationType.StartOver,
                     autoInstallMode: Constants.AutoInstallMode_InstallationStage_StartInstallation,
                     appArgs: new string[] { "/unsigned" }).ConfigureAwait(true))
             {
                 // Reboots only after the task is configured, so the install resumes after the
                 // restart.
-                AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.RebootNow, shouldReboot: true);
+                AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.REBOOTING_SYSTEM, shouldReboot: true);
 
                 return;
             }
@@ -81,7 +81,7 @@ public class AutoRebootRequired : IExceptionViewLoader
 
         // The view model is built off the UI thread, and ConfigureAwait(true) returns to the UI
         // context before the stage is displayed.
-        var stageViewModel = await Task.Run(() => new ViewModels.InstallerStages.ErrorStageViewModel(HandledExceptionType.AutoRebootFailed)).ConfigureAwait(true);
+        var stageViewModel = await Task.Run(() => new ViewModels.InstallerStages.ErrorStageViewModel(HandledExceptionType.RebootRequired)).ConfigureAwait(true);
         await SingletonBase<ViewModels.MainWindowViewModel>.Instance.DisplayStageAsync(stageViewModel).ConfigureAwait(true);
     }
 
@@ -90,6 +90,6 @@ public class AutoRebootRequired : IExceptionViewLoader
     /// </summary>
     private static void Reboot()
     {
-        AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.RequestedByUser, shouldReboot: true);
+        AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.REBOOTING_SYSTEM, shouldReboot: true);
     }
 }

@@ -9,7 +9,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for when a driver type downgrade fails.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.DriverTypeDowngradeFailed)]
+[ExceptionViewLoader(HandledExceptionType.DriverTypeDowngradeError)]
 public class DowngradeDriverTypeFailed : IExceptionViewLoader
 {
     /// <summary>
@@ -40,5 +40,5 @@ public class DowngradeDriverTypeFailed : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code associated with the error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.Error;
+    public WinExitCodes ExitCode => WinExitCodes.ERROR;
 }

@@ -8,7 +8,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for a missing driver digital signature.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.MissingDriverDigitalSignature)]
+[ExceptionViewLoader(HandledExceptionType.DriverDigitalSignatureError)]
 public class DriverDigitalSignatureMissing : IExceptionViewLoader
 {
     /// <summary>
@@ -35,5 +35,5 @@ public class DriverDigitalSignatureMissing : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code associated with the error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.DriverDigitalSignatureMissing;
+    public WinExitCodes ExitCode => WinExitCodes.DRIVER_DIGITAL_SIGNATURE_MISSING;
 }

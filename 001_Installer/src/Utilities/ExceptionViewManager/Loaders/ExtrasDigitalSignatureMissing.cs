@@ -8,7 +8,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for extras whose digital signature is missing.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.MissingExtrasDigitalSignature)]
+[ExceptionViewLoader(HandledExceptionType.ExtrasDigitalSignatureError)]
 public class ExtrasDigitalSignatureMissing : IExceptionViewLoader
 {
     /// <summary>
@@ -35,5 +35,5 @@ public class ExtrasDigitalSignatureMissing : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code associated with this error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.ExtrasDigitalSignatureMissing;
+    public WinExitCodes ExitCode => WinExitCodes.EXTRAS_DIGITAL_SIGNATURE_MISSING;
 }

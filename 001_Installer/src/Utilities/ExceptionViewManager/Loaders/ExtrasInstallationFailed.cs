@@ -8,7 +8,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for failed extras installation.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.ExtrasInstallationFailed)]
+[ExceptionViewLoader(HandledExceptionType.ExtrasComponentInstallationFailed)]
 public class ExtrasInstallationFailed : IExceptionViewLoader
 {
     /// <summary>
@@ -35,5 +35,5 @@ public class ExtrasInstallationFailed : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code for the error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.Error;
+    public WinExitCodes ExitCode => WinExitCodes.ERROR;
 }

@@ -36,5 +36,5 @@ public class FreshInstallationFailed : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code for closing the application.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.Error;
+    public WinExitCodes ExitCode => WinExitCodes.ERROR;
 }

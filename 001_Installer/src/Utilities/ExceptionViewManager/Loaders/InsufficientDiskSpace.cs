@@ -76,5 +76,5 @@ public class InsufficientDiskSpace : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code associated with this error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.InsufficientDiskSpace;
+    public WinExitCodes ExitCode => WinExitCodes.INSUFFICIENT_DISK_SPACE;
 }

@@ -8,7 +8,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders;
 /// <summary>
 /// Exception view loader for legacy DCH driver update error.
 /// </summary>
-[ExceptionViewLoader(HandledExceptionType.Legacy4IDToDCH2IDDriverUpdateErrorDetected)]
+[ExceptionViewLoader(HandledExceptionType.DriverLegacy4IdToDchError)]
 public class Legacy4IdToDch2IdDriverUpdateError : IExceptionViewLoader
 {
     /// <summary>
@@ -35,5 +35,5 @@ public class Legacy4IdToDch2IdDriverUpdateError : IExceptionViewLoader
     /// <summary>
     /// Gets the exit code for the error.
     /// </summary>
-    public WinExitCodes ExitCode => WinExitCodes.Error;
+    public WinExitCodes ExitCode => WinExitCodes.ERROR;
 }

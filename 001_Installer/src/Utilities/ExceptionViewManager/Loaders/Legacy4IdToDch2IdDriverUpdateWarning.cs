@@ -15,7 +15,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     /// Shown when moving from a Legacy4ID driver to a DCH2ID driver; the only button closes the app
     /// with the reboot-initiated exit code below.
     /// </summary>
-    [ExceptionViewLoader(HandledExceptionType.Legacy4IDToDCH2IDUpdateWarning)]
+    [ExceptionViewLoader(HandledExceptionType.DriverLegacy4IdToDchWarning)]
     public class Legacy4IdToDch2IdDriverUpdateWarning : IExceptionViewLoader
     {
         #region Properties
@@ -38,7 +38,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_INITIATED;
+        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
 
         #endregion Properties
     }

@@ -38,7 +38,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
         public string Header => Lang.ExceptionView_ProperDriverToUninstallNotFoundHeader;
         public string Description => Lang.ExceptionView_ProperDriverToUninstallNotFoundDescription;
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_RESOURCE_NOT_AVAILABLE;
+        public WinExitCodes ExitCode => WinExitCodes.DRIVER_FILE_NOT_FOUND;
 
         #endregion Properties
     }

@@ -15,7 +15,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     /// Shown when a normal install fails; the OK button still closes with the reboot-initiated
     /// code, not a failure code.
     /// </summary>
-    [ExceptionViewLoader(HandledExceptionType.NormalInstallationFailed)]
+    [ExceptionViewLoader(HandledExceptionType.InstallationFailed)]
     public class NormalInstallationFailed : IExceptionViewLoader
     {
         #region Properties
@@ -37,7 +37,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_INITIATED;
+        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
 
         #endregion Properties
     }

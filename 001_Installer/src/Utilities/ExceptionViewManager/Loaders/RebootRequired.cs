@@ -37,7 +37,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_REQUIRED;
+        public WinExitCodes ExitCode => WinExitCodes.REBOOT_REQUIRED;
 
         #endregion Properties
     }

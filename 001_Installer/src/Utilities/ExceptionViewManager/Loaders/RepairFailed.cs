@@ -15,7 +15,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     /// Shown when a repair fails; like failed installs and uninstalls, it closes with the
     /// reboot-initiated exit code.
     /// </summary>
-    [ExceptionViewLoader(HandledExceptionType.RepairingFailed)]
+    [ExceptionViewLoader(HandledExceptionType.RepairFailed)]
     public class RepairFailed : IExceptionViewLoader
     {
         #region Properties
@@ -37,7 +37,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_INITIATED;
+        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
 
         #endregion Properties
     }

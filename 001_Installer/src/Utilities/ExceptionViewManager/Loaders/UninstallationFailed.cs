@@ -37,7 +37,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
         public string Header => Lang.ExceptionView_UninstallationFailedHeader;
         public string Description => Lang.ExceptionView_UninstallationFailedDescription;
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_SUCCESS_REBOOT_INITIATED;
+        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
 
         #endregion Properties
     }

@@ -15,7 +15,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     /// Shown on an unsupported operating system; shares the device-not-connected exit code with
     /// WrongPlatform.
     /// </summary>
-    [ExceptionViewLoader(HandledExceptionType.WrongOS)]
+    [ExceptionViewLoader(HandledExceptionType.WrongOperatingSystem)]
     public class WrongOperatingSystem : IExceptionViewLoader
     {
         #region Properties
@@ -37,7 +37,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_DEVICE_NOT_CONNECTED;
+        public WinExitCodes ExitCode => WinExitCodes.PLATFORM_UNSUPPORTED;
 
         #endregion Properties
     }

@@ -46,7 +46,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.ERROR_DEVICE_NOT_CONNECTED;
+        public WinExitCodes ExitCode => WinExitCodes.PLATFORM_UNSUPPORTED;
 
         #endregion Properties
     }

@@ -64,16 +64,16 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
         {
             Logger.Exception(ex, "Something went wrong while checking devices support.");
 
-            ExitCodeOnFailure = WinExitCodes.ErrorUnknownError;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.SomethingWentWrong);
+            ExitCodeOnFailure = WinExitCodes.ERROR;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
         }
 
         private void LogAndSetExitCodeAndViewModelOnCheckerFailure()
         {
             Logger.Error("Could not find driver file.");
 
-            ExitCodeOnFailure = WinExitCodes.ErrorInvalidData;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.CouldNotFindDriverFile);
+            ExitCodeOnFailure = WinExitCodes.DRIVER_FILE_NOT_FOUND;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.NoDriverToInstallFound);
         }
         #endregion
     }

@@ -53,7 +53,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
                 }
                 catch (Exception e)
                 {
-                    ExitCodeOnFailure = WinExitCodes.GeneralError;
+                    ExitCodeOnFailure = WinExitCodes.ERROR;
                     Logger.Exception(e, "Something went wrong while checking possibility of uninstallation in silent mode.");
                 }
             });
@@ -134,7 +134,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
         {
             if (uninstallableDevices.Count is 0)
             {
-                ExitCodeOnFailure = WinExitCodes.NoMatchingDriver;
+                ExitCodeOnFailure = WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 return;
             }
             ExitCodeOnFailure = null;
@@ -168,14 +168,14 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
 
         private void SetFatalErrorForExitCodeAndViewModel()
         {
-            ExitCodeOnFailure = WinExitCodes.GeneralError;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallerSomethingWentWrongStandard);
+            ExitCodeOnFailure = WinExitCodes.ERROR;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
         }
 
         private void SetDriverNotFoundForExitCodeAndViewModel()
         {
-            ExitCodeOnFailure = WinExitCodes.NoMatchingDriver;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.NoDriver);
+            ExitCodeOnFailure = WinExitCodes.DRIVER_FILE_NOT_FOUND;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.NoDriverToUninstallFound);
         }
 
         private void SetStandardUninstallForExitCodeAndViewModel(ICollection<DeviceToUninstall> devicesToUninstall)

@@ -39,13 +39,13 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
                 {
                     await _installationProtectionManager.LogMessagesAboutBrokenProtectionsAsync().ConfigureAwait(false);
                     // The exit code comes from the first broken protector. A null entry or null
-                    // code falls back to GeneralError.
-                    ExitCodeOnFailure = brokenProtectors.FirstOrDefault()?.ExitCodeWhenError ?? WinExitCodes.GeneralError;
+                    // code falls back to ERROR.
+                    ExitCodeOnFailure = brokenProtectors.FirstOrDefault()?.ExitCodeWhenError ?? WinExitCodes.ERROR;
                 }
             }
             catch (Exception e)
             {
-                ExitCodeOnFailure = WinExitCodes.GeneralError;
+                ExitCodeOnFailure = WinExitCodes.ERROR;
                 Logger.Exception(e);
             }
         }

@@ -59,7 +59,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         /// <summary>
         /// Completed and Failed stages show a summary screen and return Success. StartInstallation
         /// delegates to a new PassiveMode. Any other stage, an unknown operation or an exception
-        /// returns Failed.
+        /// returns ERROR.
         /// </summary>
         public async Task<WinExitCodes> ExecuteModeAsync()
         {
@@ -70,12 +70,12 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                     if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Completed)
                     {
                         await DisplayInstallationSummaryViewAsync(new DriverMainOperationCompleteViewModel(InstallationOperation.Value)).ConfigureAwait(true);
-                        return WinExitCodes.Success;
+                        return WinExitCodes.SUCCESS;
                     }
                     else if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Failed)
                     {
                         await DisplayInstallationSummaryViewAsync(new DriverMainOperationErrorsViewModel(InstallationOperation.Value)).ConfigureAwait(true);
-                        return WinExitCodes.Success;
+                        return WinExitCodes.SUCCESS;
                     }
                     else if (InstallationStage == Constants.AutoInstallMode_InstallationStage_StartInstallation)
                     {
@@ -92,7 +92,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 Logger.Exception(e, "Something went wrong while executing automatic installation mode.");
             }
 
-            return WinExitCodes.Failed;
+            return WinExitCodes.ERROR;
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             }
             else if (deviceOperationStr.Equals(Constants.AutoInstallMode_InstallationType_Uninstall, StringComparison.OrdinalIgnoreCase))
             {
-                return DeviceOperationType.Uninstall;
+                return DeviceOperationType.Uninstallation;
             }
 
             Logger.Error("The specified deviceOperationStr is not handled.");

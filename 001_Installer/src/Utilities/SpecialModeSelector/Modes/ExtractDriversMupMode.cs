@@ -80,7 +80,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 if (allInfFiles is {Count: 0})
                 {
                     Logger.Error($"No drivers found. Checked location = \"{installerDir ?? "NULL"}\".");
-                    return WinExitCodes.ErrorInvalidSigners;
+                    return WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 }
 
                 var sourceTargetList = new List<(DirectoryInfo, DirectoryInfo)>();
@@ -127,14 +127,14 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                         true);
                 }
 
-                return WinExitCodes.Success;
+                return WinExitCodes.SUCCESS;
             }
             catch (Exception exception)
             {
                 Logger.Exception(exception, "Something went wrong while extracting drivers.");
             }
 
-            return WinExitCodes.Error;
+            return WinExitCodes.ERROR;
         }
 
         /// <summary>

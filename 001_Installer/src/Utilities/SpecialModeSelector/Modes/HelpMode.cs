@@ -54,7 +54,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 SingletonBase<ArgsParserUtility>.Instance.DisplayHelp();
                 // Help never reports failure. Any exception from DisplayHelp surfaces through the
                 // returned task rather than as an exit code.
-                return WinExitCodes.Success;
+                return WinExitCodes.SUCCESS;
             });
         }
     }

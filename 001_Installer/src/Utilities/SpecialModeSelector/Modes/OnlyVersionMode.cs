@@ -67,7 +67,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
 
                     // Having no supported devices is reported with the same exit code that the
                     // extract mode uses when no drivers are found.
-                    return WinExitCodes.ErrorInvalidSigners;
+                    return WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 }
 
                 foreach (var infFileInfo in displayAndOtherDevicesSupportedByInstaller)
@@ -79,7 +79,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
 
                 ConsoleManager.WaitForEnterKey();
 
-                return WinExitCodes.Success;
+                return WinExitCodes.SUCCESS;
             }
             catch (Exception ex)
             {
@@ -88,7 +88,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 Logger.Exception(ex);
             }
 
-            return WinExitCodes.Error;
+            return WinExitCodes.ERROR;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
 {
     /// <summary>
     /// The class drives the installer's own windows in a fixed order. A failed step ends the run:
-    /// ExecuteModeAsync then returns ERROR_INTERNAL_ERROR and does not click Finish.
+    /// ExecuteModeAsync then returns ERROR and does not click Finish.
     /// </summary>
     [SuppressMessage("Maintainability", "CA1502:Avoid excessive complexity", Justification = "<Pending>")]
     public class PassiveMode : IMode, IDisposable
@@ -110,7 +110,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 WinExitCodes summaryExitCode = await GetSummaryExitCodeAsync(operationStatus).ConfigureAwait(false);
 
                 // Close installer
-                if (summaryExitCode != WinExitCodes.ERROR_INTERNAL_ERROR)
+                if (summaryExitCode != WinExitCodes.ERROR)
                 {
                     // On an internal error the installer stays open. Finish is clicked only after
                     // a successful or reboot-required result.
@@ -122,7 +122,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             catch (Exception e)
             {
                 // Any failure lands here, including the throw from the LastOperationResult setter,
-                // and the run reports ERROR_INTERNAL_ERROR.
+                // and the run reports ERROR.
                 Logging.Logger.Exception(e, "Something went wrong while executing PassvieMode. Check previous messages.");
             }
             finally
@@ -133,7 +133,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 TokenSource?.Dispose();
             }
 
-            return WinExitCodes.ERROR_INTERNAL_ERROR;
+            return WinExitCodes.ERROR;
         }
 
         #region Dispose pattern implementation
@@ -376,8 +376,8 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         /// Determines exit code corresponding to summary of package (based on result of last operation and presence of reboot button).
         /// </summary>
         /// <param name="operationStatus">Result of status operation</param>
-        /// <returns>Returns <see cref="WinExitCodes.ERROR_INTERNAL_ERROR"/> if operation status was false. Returns <see cref="WinExitCodes.ERROR_SUCCESS_REBOOT_REQUIRED"/> if
-        /// operation status is true and reboot is required (label saying reboot is required is visible). Returns <see cref="WinExitCodes.ERROR_SUCCESS"/> if operation status is true and
+        /// <returns>Returns <see cref="WinExitCodes.ERROR"/> if operation status was false. Returns <see cref="WinExitCodes.REBOOT_REQUIRED"/> if
+        /// operation status is true and reboot is required (label saying reboot is required is visible). Returns <see cref="WinExitCodes.SUCCESS"/> if operation status is true and
         /// there is no need for reboot.</returns>
         private async Task<WinExitCodes> GetSummaryExitCodeAsync(bool operationStatus)
         {
@@ -386,15 +386,15 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             bool isRebootRequired = await Task.Run(() => IsElementVisible("tbRebootRequired", ControlType.Text)).ConfigureAwait(false);
             if (operationStatus && isRebootRequired)
             {
-                return WinExitCodes.ERROR_SUCCESS_REBOOT_REQUIRED;
+                return WinExitCodes.REBOOT_REQUIRED;
             }
 
             if (operationStatus)
             {
-                return WinExitCodes.ERROR_SUCCESS;
+                return WinExitCodes.SUCCESS;
             }
 
-            return WinExitCodes.ERROR_INTERNAL_ERROR;
+            return WinExitCodes.ERROR;
         }
 
         /// <summary>
@@ -434,7 +434,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 Logging.Logger.Exception(e);
                 // The exit code passed here marks the run as an internal error. Any exception
                 // other than ElementNotAvailableException during the search also ends up here.
-                AppShutdownManager.CloseApp(true, WinExitCodes.ERROR_INTERNAL_ERROR);
+                AppShutdownManager.CloseApp(true, WinExitCodes.ERROR);
             }
         }
 

@@ -28,7 +28,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         public SilentMode()
         {
             // Observer is registered at construction, so status events from the whole run,
-            // including SilentModeStarted, reach the event log.
+            // including InitializingInstallation, reach the event log.
             SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
         }
 
@@ -70,13 +70,13 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 Logger.Message("Silent installation has started...");
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.SilentModeStarted);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InitializingInstallation);
 
                 var prepareResult = await PrepareExecutorAsync().ConfigureAwait(false);
 
-                // Any non-success code from preparation, such as NoDriversToUninstall or a
+                // Any non-success code from preparation, such as DRIVER_FILE_NOT_FOUND or a
                 // checker's failure code, is returned unchanged and nothing is executed.
-                if (prepareResult != WinExitCodes.Success)
+                if (prepareResult != WinExitCodes.SUCCESS)
                 {
                     return prepareResult;
                 }
@@ -105,8 +105,8 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 Logger.Exception(e);
                 // Shutdown is requested before the code is returned, so callers may not get to act
                 // on the returned value.
-                AppShutdownManager.CloseApp(true, WinExitCodes.UnhandledException, false);
-                winExitCode = WinExitCodes.UnhandledException;
+                AppShutdownManager.CloseApp(true, WinExitCodes.ERROR, false);
+                winExitCode = WinExitCodes.ERROR;
             }
 
             return winExitCode;
@@ -153,29 +153,28 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             };
 
         /// <summary>
-        /// Failed maps to UnhandledException. A reboot code is only returned for Successed with
-        /// Required or Forced reboot. Any other outcome, including other reboot types, gives
-        /// Success.
+        /// FatalFailure maps to ERROR. A reboot code is only returned for Success with a
+        /// BeforeContinuationReboot or FinalReboot. Any other outcome gives SUCCESS.
         /// </summary>
         private static WinExitCodes GetGeneralSilentModeExitCode(ICollection<IOperationResult> operationsResult)
         {
             var result = BehaviourExecutionDirector.GetGeneralProcessResult(operationsResult);
 
-            if (result.OperationResult == OperationResult.Failed)
+            if (result.OperationResult == OperationResult.FatalFailure)
             {
                 Logger.Message("Silent mode has failed.");
 
-                return WinExitCodes.UnhandledException;
+                return WinExitCodes.ERROR;
             }
 
             Logger.Message("Silent mode was successful.");
 
-            if (result.OperationResult == OperationResult.Successed && (result.Reboot == RebootType.Required || result.Reboot == RebootType.Forced))
+            if (result.OperationResult == OperationResult.Success && (result.Reboot == RebootType.BeforeContinuationReboot || result.Reboot == RebootType.FinalReboot))
             {
-                return WinExitCodes.RebootIsNeeded;
+                return WinExitCodes.REBOOT_REQUIRED;
             }
 
-            return WinExitCodes.Success;
+            return WinExitCodes.SUCCESS;
         }
 
         /// <summary>
@@ -205,18 +204,18 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             var exitCodeOnFailure = uninstallChecker.ExitCodeOnFailure;
 
             // A null failure code from the checker means it passed, the same as Success.
-            if (exitCodeOnFailure is null || exitCodeOnFailure == WinExitCodes.Success)
+            if (exitCodeOnFailure is null || exitCodeOnFailure == WinExitCodes.SUCCESS)
             {
                 // Only devices whose driver in use is a display INF are targeted; an empty list
-                // stops the run with NoDriversToUninstall before any director exists.
+                // stops the run with DRIVER_FILE_NOT_FOUND before any director exists.
                 var drivers = (await DeviceDataBundlesCollectionUtility.IntelDisplayDevicesSupportedByInstallerWithDriversInUse).Where(d => d.InfUsedByDevice is DisplayInfFile).ToList();
 
                 if (drivers.Count == 0)
                 {
-                    return WinExitCodes.NoDriversToUninstall;
+                    return WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 }
 
-                GfxBehaviourExecutionDirector = BehaviourExecutionDirector.CreateInstance(drivers, DeviceOperationType.Uninstall);
+                GfxBehaviourExecutionDirector = BehaviourExecutionDirector.CreateInstance(drivers, DeviceOperationType.Uninstallation);
 
                 var audioDrivers = (await DeviceDataBundlesCollectionUtility.AudioDevicesSupportedByInstallerWithDriverInUse).Where(
                     d =>
@@ -230,15 +229,15 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 // drivers are removed.
                 if (audioDrivers.Count() > 0)
                 {
-                    AudioBehaviourExecutionDirector = BehaviourExecutionDirector.CreateInstance(audioDrivers.ToList(), DeviceOperationType.Uninstall);
+                    AudioBehaviourExecutionDirector = BehaviourExecutionDirector.CreateInstance(audioDrivers.ToList(), DeviceOperationType.Uninstallation);
                 }
 
-                return WinExitCodes.Success;
+                return WinExitCodes.SUCCESS;
             }
 
             // This code is logged as a warning but still returned, so the caller reports it as the
             // exit code.
-            if (exitCodeOnFailure.Value == WinExitCodes.NoDriversToUninstall)
+            if (exitCodeOnFailure.Value == WinExitCodes.DRIVER_FILE_NOT_FOUND)
             {
                 Logger.Warning($"No drivers to uninstall.");
             }
@@ -251,14 +250,14 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             // Null means every checker passed.
             var errorProtectionExitCode = await CheckPossibilityOfInstallationAsync().ConfigureAwait(false);
 
-            if (errorProtectionExitCode is null || errorProtectionExitCode == WinExitCodes.Success)
+            if (errorProtectionExitCode is null || errorProtectionExitCode == WinExitCodes.SUCCESS)
             {
                 ICollection<DeviceDataBundle> installerDevices = await DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller;
 
-                // The switch picks CleanInstall; when it is absent or the switches are null, the
+                // The switch picks StartOver; when it is absent or the switches are null, the
                 // install is an Update.
                 var silentModeBehaviour = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches?.SilentFreshMode ?? false ?
-                        DeviceOperationType.CleanInstall :
+                        DeviceOperationType.StartOver :
                         DeviceOperationType.Update;
 
                 // Display targets are chosen by the installer INF that matches the device, not by
@@ -273,7 +272,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                     AudioBehaviourExecutionDirector = BehaviourExecutionDirector.CreateInstance(audioDevices, silentModeBehaviour);
                 }
 
-                return WinExitCodes.Success;
+                return WinExitCodes.SUCCESS;
             }
 
             return errorProtectionExitCode.Value;
@@ -290,7 +289,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 await checker.StartCheckingInSilentAsync().ConfigureAwait(false);
 
                 // A checker reporting Success or no code lets the next checker run.
-                if (checker.ExitCodeOnFailure.HasValue && checker.ExitCodeOnFailure != WinExitCodes.Success)
+                if (checker.ExitCodeOnFailure.HasValue && checker.ExitCodeOnFailure != WinExitCodes.SUCCESS)
                 {
                     return checker.ExitCodeOnFailure;
                 }

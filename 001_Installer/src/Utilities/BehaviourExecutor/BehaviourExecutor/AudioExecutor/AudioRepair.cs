@@ -118,13 +118,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.StartDevicesUninstallation);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingAudioDriver);
 
                 // Verification is off for uninstall, so the result reflects only what the
                 // operations themselves reported.
                 var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.Uninstall,
+                    DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
                     OperationsDefinition = MediaDevicesDefinition.AudioUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
@@ -132,7 +132,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // A failed uninstall is logged but still returned, and the rescan below runs
                 // either way.
-                if (instalationResult.OperationResult == OperationResult.Fail)
+                if (instalationResult.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -154,7 +154,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 Logger.Exception(ex);
             }
 
-            return ResultHelpers.GetDriverResult(OperationResult.Fail, RebootType.None, 0);
+            return ResultHelpers.GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0);
         }
 
         /// <summary>
@@ -172,11 +172,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     throw new InvalidOperationException("Cannot install audio driver(Repair). DriversToInstall is empty.");
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallationOfDevices);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingNewAudioDriver);
 
                 var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo()
                 {
-                    DriverOperationType = DriverOperationType.Install,
+                    DriverOperationType = DriverOperationType.Installation,
                     DriverOperationData = DriversToInstall,
                     OperationsDefinition = Core.Managers.DeviceOperation.OperationDefinitions.MediaDevicesDefinition.AudioInstallDefinition.CreateInstance(DriversToInstall),
                     VerifyOperationsAfterExecution = true,
@@ -199,7 +199,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 Logger.Exception(ex);
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
         #endregion
         #endregion

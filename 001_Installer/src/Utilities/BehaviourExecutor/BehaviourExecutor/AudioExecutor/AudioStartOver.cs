@@ -60,7 +60,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 yield return UninstallDriversAsync;
                 // The shutdown check runs only after uninstall has returned, so it sees the state
                 // after the old drivers were removed.
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.Shutdown);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.BeforeContinuationReboot);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 // Igcc steps are done before any restart.
                 yield return ExecutorHelpers.SetNewDisplaySettingsAsync;
                 yield return ExecutorHelpers.PrepareIgccToLaunchAsync;
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.Reboot);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.FinalReboot);
             }
         }
 
@@ -125,13 +125,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.StartDevicesUninstallation);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingAudioDriver);
 
                 // Uninstall is not verified afterwards; only the operations' own result is
                 // returned.
                 var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.Uninstall,
+                    DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
                     OperationsDefinition = MediaDevicesDefinition.AudioUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
@@ -139,7 +139,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // A failure is logged here but returned unchanged, so the caller decides whether
                 // later steps run.
-                if (instalationResult.OperationResult == OperationResult.Fail)
+                if (instalationResult.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -161,7 +161,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 Logger.Exception(ex);
             }
 
-            return ResultHelpers.GetDriverResult(OperationResult.Fail, RebootType.None, 0);
+            return ResultHelpers.GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0);
         }
 
         /// <summary>
@@ -179,11 +179,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     throw new InvalidOperationException("Cannot install audio driver(StartOver). DriversToInstall is empty.");
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallationOfDevices);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingNewAudioDriver);
 
                 var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo()
                 {
-                    DriverOperationType = DriverOperationType.Install,
+                    DriverOperationType = DriverOperationType.Installation,
                     DriverOperationData = DriversToInstall,
                     OperationsDefinition = Core.Managers.DeviceOperation.OperationDefinitions.MediaDevicesDefinition.AudioInstallDefinition.CreateInstance(DriversToInstall),
                     VerifyOperationsAfterExecution = true,
@@ -206,7 +206,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 Logger.Exception(ex);
             }
 
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
 
         #endregion

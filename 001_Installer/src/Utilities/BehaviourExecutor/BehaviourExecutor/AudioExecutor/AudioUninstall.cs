@@ -67,7 +67,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
             {
                 // Runs only after a successful uninstall, and checks the same devices for a hung
                 // state that needs a reboot.
-                yield return () => CheckOfDeviceRebootAsync(_devicesToUninstall, RebootType.DeviceIsHung);
+                yield return () => CheckOfDeviceRebootAsync(_devicesToUninstall, RebootType.FinalReboot);
             }
         }
 
@@ -115,7 +115,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 }
 
                 // Reached only when logging threw something other than a cancellation.
-                return GetGeneralResult(OperationResult.OperationFailed, RebootType.NoRebootRequired, "");
+                return GetGeneralResult(OperationResult.FatalFailure, RebootType.NoReboot, "");
             });
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     throw new InvalidOperationException("Cannot uninstall audio driver(Uninstall). DriversToUninstall is empty.");
 
                 // Notify observers
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingDrivers);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingAudioDriver);
 
                 // Create operation definition
                 var uninstallDefinition = AudioUninstallDefinition.CreateInstance(DriversToUninstall);
@@ -149,7 +149,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 var result = await new InstallerExecutionManager(executionInfo, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
                 // Log fail message if something gone wrong
-                if (result.Reboot == RebootType.DeviceIsHung || result.OperationResult == OperationResult.OperationFailed)
+                if (result.Reboot == RebootType.FinalReboot || result.OperationResult == OperationResult.FatalFailure)
                 {
                     // A hung device counts as a failure here even when the operation result itself
                     // reports success.
@@ -176,7 +176,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
             // This failure reports no reboot, because nothing has shown that the device state
             // changed.
-            return GetDriverResult(OperationResult.OperationFailed, RebootType.NoRebootRequired, 0, "");
+            return GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0, "");
 
         }
     }

@@ -52,10 +52,10 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
             get
             {
                 // Removal of the old drivers is optional here. If the uninstall returns early on
-                // an empty list, the reboot check with SystemIdle still follows before the
+                // an empty list, the reboot check with BeforeContinuationReboot still follows before the
                 // install.
                 yield return UninstallDriversAsync;
-                yield return () => CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.SystemIdle);
+                yield return () => CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.BeforeContinuationReboot);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
             {
                 // After a successful install, checks the updated devices for a hung state that
                 // needs a reboot.
-                yield return () => CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.DeviceIsHung);
+                yield return () => CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.FinalReboot);
             }
         }
 
@@ -102,7 +102,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     return GeneralSuccessfulResult;
 
                 // Notify observers
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingDrivers);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingAudioDriver);
 
                 // Create operation definition
                 var uninstallDefinition = AudioUninstallDefinition.CreateInstance(DriversToUninstall);
@@ -120,7 +120,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 var result = await new InstallerExecutionManager(executionInfo, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
                 // Log fail message if something gone wrong
-                if (result.OperationResult == OperationResult.OperationFailed)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     // Only a failed operation is logged as a failure here; a hung device is left
                     // to the reboot checks that follow.
@@ -143,7 +143,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 Logger.Exception(exc);
             }
 
-            return GetDriverResult(OperationResult.OperationFailed, RebootType.NoRebootRequired, 0, "");
+            return GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0, "");
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     throw new InvalidOperationException("Cannot install audio driver(Update). DriversToInstall is empty.");
 
                 // Notify observers
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingDrivers);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingNewAudioDriver);
 
                 // Create operation definition
                 var installDefinition = AudioInstallDefinition.CreateInstance(DriversToInstall);
@@ -197,7 +197,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
             }
 
             // Reached only when a non-cancellation exception was logged.
-            return GetGeneralResult(OperationResult.OperationFailed, RebootType.NoRebootRequired, "");
+            return GetGeneralResult(OperationResult.FatalFailure, RebootType.NoReboot, "");
         }
     }
 }

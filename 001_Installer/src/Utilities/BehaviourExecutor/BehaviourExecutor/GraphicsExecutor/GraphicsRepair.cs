@@ -162,13 +162,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 // Observers are told about the uninstall only when there really is something to
                 // remove.
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 // create instance of uninstaller for Intel devices
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.UninstallDrivers,
+                        DriverOperationType = DriverOperationType.Uninstallation,
                         DriverOperationData = DriversToUninstall,
                         OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                         VerifyOperationsAfterExecution = false
@@ -177,7 +177,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 // A failed uninstall is logged but still returned as it is, so the caller decides
                 // whether to go on; the rescan below runs either way.
-                if (result.OperationResult == OperationResult.Fail)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -203,7 +203,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs return Fail
-            return ResultHelpers.GetDriverResult(OperationResult.Fail);
+            return ResultHelpers.GetDriverResult(OperationResult.FatalFailure);
         }
 
 
@@ -222,11 +222,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(Repair). DriversToInstall is empty.");
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InstallingNewGraphicsDriver);
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.InstallDrivers,
+                        DriverOperationType = DriverOperationType.Installation,
                         DriverOperationData = DriversToInstall,
                         OperationsDefinition = GfxInstallDefinition.CreateInstance(DriversToInstall),
                         VerifyOperationsAfterExecution = true
@@ -251,7 +251,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs then return Fail
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
     }
 }

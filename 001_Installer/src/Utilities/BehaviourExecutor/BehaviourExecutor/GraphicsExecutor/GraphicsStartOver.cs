@@ -73,8 +73,8 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // the drivers are removed.
                 yield return UninstallDriversAsync;
                 // Between uninstall and install, asks whether the devices need a power-cycle
-                // reboot; the success path checks again later with RebootComputer.
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.PowerCycleSystem);
+                // reboot; the success path checks again later with FinalReboot.
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.BeforeContinuationReboot);
             }
         }
 
@@ -110,9 +110,9 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // the reboot check, and the registry writes come last.
                 yield return ExecutorHelpers.SetNewDisplaySettingsAsync;
                 yield return ExecutorHelpers.PrepareIgccToLaunchAsync;
-                // This second reboot check, after install, uses RebootComputer rather than
-                // PowerCycleSystem.
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.RebootComputer);
+                // This second reboot check, after install, uses FinalReboot rather than
+                // BeforeContinuationReboot.
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToStartOver, RebootType.FinalReboot);
                 // DriversToInstall is read when this runs, so the recorded version matches what
                 // was actually installed.
                 yield return () => ExecutorHelpers.SetInstalledDriverVersionInRegistryAsync(DriversToInstall);
@@ -177,13 +177,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 // create instance of uninstaller for Intel devices
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.UninstallDrivers,
+                        DriverOperationType = DriverOperationType.Uninstallation,
                         DriverOperationData = DriversToUninstall,
                         OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                         VerifyOperationsAfterExecution = false
@@ -191,13 +191,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     ct: CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
                 // A Fail result is logged and passed on; it is not thrown.
-                if (result.OperationResult == OperationResult.Fail)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
                 }
 
-                // The rescan comes after removal and before the PowerCycleSystem reboot check, so
+                // The rescan comes after removal and before the BeforeContinuationReboot check, so
                 // that check sees the current hardware.
                 CfgMgr32Api.ScanForHardwareChanges();
                 return result;
@@ -215,7 +215,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs return Fail
-            return ResultHelpers.GetDriverResult(OperationResult.Fail);
+            return ResultHelpers.GetDriverResult(OperationResult.FatalFailure);
         }
 
 
@@ -234,11 +234,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(StartOver). DriversToInstall is empty.");
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
+                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InstallingNewGraphicsDriver);
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.InstallDrivers,
+                        DriverOperationType = DriverOperationType.Installation,
                         DriverOperationData = DriversToInstall,
                         OperationsDefinition = GfxInstallDefinition.CreateInstance(DriversToInstall),
                         VerifyOperationsAfterExecution = true
@@ -264,7 +264,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs then return Fail
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
     }
 }

@@ -101,7 +101,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     Logger.Exception(e);
                 }
 
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail, RebootType.None);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure, RebootType.NoReboot);
             });
 
         #endregion Pre Actions
@@ -133,11 +133,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot uninstall graphics driver(Uninstall). DriversToUninstall is empty.");
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.Uninstalling);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 var executionInfo = new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.DiUninstall,
+                    DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
                     OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
@@ -146,9 +146,9 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // Verification is off for removal, unlike install in the update behaviour.
                 var result = await new InstallerExecutionManager(executionInfo, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
-                // A TaskBarShutDown reboot request is logged as a failure here, in the same way as
+                // A FinalReboot request is logged as a failure here, in the same way as
                 // an outright Fail.
-                if (result.Reboot == RebootType.TaskBarShutDown || result.OperationResult == OperationResult.Fail)
+                if (result.Reboot == RebootType.FinalReboot || result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -170,7 +170,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 Logger.Exception(e);
                 // Errors other than cancellation become a Fail result with no reboot, so the run
                 // goes on to its failure path instead of throwing.
-                return ResultHelpers.GetDriverResult(OperationResult.Fail, RebootType.None, 0);
+                return ResultHelpers.GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             {
                 // The reboot check runs only after success, against the devices passed to the
                 // constructor.
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUninstall, RebootType.TaskBarShutDown);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUninstall, RebootType.FinalReboot);
             }
         }
 

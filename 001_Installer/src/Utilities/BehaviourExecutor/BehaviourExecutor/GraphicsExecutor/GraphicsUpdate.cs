@@ -78,7 +78,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // Removal of old drivers comes first, then a check for a system reboot on these
                 // devices.
                 yield return UninstallDriversAsync;
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.System);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.BeforeContinuationReboot);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // install.
                 yield return ExecutorHelpers.SetNewDisplaySettingsAsync;
                 yield return ExecutorHelpers.PrepareIgccToLaunchAsync;
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.TaskBarShutDown);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.FinalReboot);
                 yield return () => ExecutorHelpers.SetInstalledDriverVersionInRegistryAsync(DriversToInstall);
                 // The final reboot type is stored after the device reboot check, so it can take
                 // that check's result into account.
@@ -157,11 +157,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.Uninstalling);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 var executionInfo = new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.DiUninstall,
+                    DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
                     OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
@@ -169,7 +169,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 var result = await new InstallerExecutionManager(executionInfo, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
-                if (result.OperationResult == OperationResult.Fail)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -188,7 +188,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             catch (Exception e)
             {
                 Logger.Exception(e);
-                return ResultHelpers.GetDriverResult(OperationResult.Fail, RebootType.None, 0);
+                return ResultHelpers.GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0);
             }
         }
 
@@ -207,11 +207,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(Update). DriversToInstall is empty.");
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.Installing);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingNewGraphicsDriver);
 
                 var executionInfo = new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.DiInstall,
+                    DriverOperationType = DriverOperationType.Installation,
                     DriverOperationData = DriversToInstall,
                     OperationsDefinition = GfxInstallDefinition.CreateInstance(DriversToInstall),
                     VerifyOperationsAfterExecution = true
@@ -238,7 +238,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             catch (Exception e)
             {
                 Logger.Exception(e);
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail, RebootType.None);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure, RebootType.NoReboot);
             }
         }
 

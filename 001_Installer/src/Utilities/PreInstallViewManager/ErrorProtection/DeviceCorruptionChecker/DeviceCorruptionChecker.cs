@@ -84,7 +84,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
                     if (isIntelDeviceCorrupted)
                     {
                         LogErrorsDetectedInDriver();
-                        ExitCodeOnFailure = WinExitCodes.FailedExecution;
+                        ExitCodeOnFailure = WinExitCodes.ERROR;
                         ViewModelOnFailure = new StartOverInstallationStageViewModel(true, false);
                         return;
                     }
@@ -94,7 +94,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
             {
                 // When an exception occurs, only the exit code is set. ViewModelOnFailure stays
                 // null, so UI mode gets no error view for this path.
-                ExitCodeOnFailure = WinExitCodes.FailedExecution;
+                ExitCodeOnFailure = WinExitCodes.ERROR;
                 Logger.Exception(e, "Something went wrong while checking device corruption.");
             }
         }

@@ -63,7 +63,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
             {
                 // An exception leaves any view model set by an earlier validator in place and
                 // replaces only the exit code.
-                ExitCodeOnFailure = WinExitCodes.GeneralError;
+                ExitCodeOnFailure = WinExitCodes.ERROR;
                 Logger.Exception(e, "Something went wrong while checking platform preparation.");
             }
         }

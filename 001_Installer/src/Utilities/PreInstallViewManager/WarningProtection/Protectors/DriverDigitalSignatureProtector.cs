@@ -76,9 +76,9 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
             return true;
         }
 
-        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.DigitalSignaturVerificationFail;
+        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.DriverDigitalSignatureError;
 
-        public WinExitCodes ExitCodeWhenError => WinExitCodes.FailOfDigitalSignatureVerification;
+        public WinExitCodes ExitCodeWhenError => WinExitCodes.DRIVER_DIGITAL_SIGNATURE_MISSING;
 
         public PreProtectionBrokenModel CreateProtectorModel()
         {

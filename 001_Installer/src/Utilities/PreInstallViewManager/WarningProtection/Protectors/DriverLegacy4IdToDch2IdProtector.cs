@@ -36,9 +36,9 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
         #region PRIVATE INTERFACE IMPLEMENTATION
 
         public HandledExceptionType ExceptionTypeWhenCannotContinue
-            => HandledExceptionType.DriverIn4IdFormatButNoSupportedDeviceWasFound;
+            => HandledExceptionType.DriverLegacy4IdToDchWarning;
 
-        public WinExitCodes ExitCodeWhenError => WinExitCodes.ErrorInvalidData;
+        public WinExitCodes ExitCodeWhenError => WinExitCodes.DRIVER_FILE_NOT_FOUND;
 
         public async Task<bool> IsProtectionBrokenAsync()
         {

@@ -71,9 +71,9 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
             return true;
         }
 
-        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.ExtraDigitalSignatureUnknown;
+        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.ExtrasDigitalSignatureError;
 
-        public WinExitCodes ExitCodeWhenError => WinExitCodes.ErrorExtraSignatureUnknown;
+        public WinExitCodes ExitCodeWhenError => WinExitCodes.EXTRAS_DIGITAL_SIGNATURE_MISSING;
 
         public PreProtectionBrokenModel CreateProtectorModel()
             => new PreProtectionBrokenModel

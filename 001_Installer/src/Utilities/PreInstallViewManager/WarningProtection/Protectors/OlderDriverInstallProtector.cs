@@ -87,9 +87,9 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
             }
         }
 
-        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.CouldNotFindDriverFile;
+        public HandledExceptionType ExceptionTypeWhenCannotContinue => HandledExceptionType.NoDriverToInstallFound;
 
-        public WinExitCodes ExitCodeWhenError => WinExitCodes.ErrorInvalidData;
+        public WinExitCodes ExitCodeWhenError => WinExitCodes.DRIVER_FILE_NOT_FOUND;
 
         public PreProtectionBrokenModel CreateProtectorModel()
             => new PreProtectionBrokenModel

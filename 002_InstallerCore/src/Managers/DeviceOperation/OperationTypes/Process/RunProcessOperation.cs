@@ -77,7 +77,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Process
             catch (Exception e)
             {
                 string resultMessage = "Problem with running the the " + FilePath + " process. Reason: " + e.Message + ".";
-                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                     RebootType.NoReboot, resultMessage);
             }
         }

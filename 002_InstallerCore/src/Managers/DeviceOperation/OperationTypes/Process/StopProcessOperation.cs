@@ -76,7 +76,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Process
 				string errorMessage = $"There was a problem with stopping process. Reason: {exception.Message}.";
 				// IgnoreErrors turns any failure into a warning so the remaining operations still
 				// run.
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 		}

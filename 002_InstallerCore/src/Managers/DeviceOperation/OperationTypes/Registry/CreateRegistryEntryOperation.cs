@@ -51,7 +51,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
                     string resultLogMessage = $"Problem with creating a {Key} key. Reason: {e.Message}.";
                     // StopOnErrors decides whether a failure aborts the install or lets it
                     // continue.
-                    return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                    return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                         RebootType.NoReboot, resultLogMessage);
                 }
             }
@@ -65,7 +65,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
             catch (Exception e)
             {
                 string resultLogMessage = $"Problem with setting the {RegistryEntryToSet.EntryName} entry in the {Key}. Reason: {e.Message}.";
-                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                     RebootType.NoReboot, resultLogMessage);
             }
         }

@@ -48,7 +48,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
             catch (Exception e)
             {
                 string resultLogMessage = $"Problem with creating a {Key} key. Reason: {e.Message}.";
-                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                     RebootType.NoReboot, resultLogMessage);
             }
         }

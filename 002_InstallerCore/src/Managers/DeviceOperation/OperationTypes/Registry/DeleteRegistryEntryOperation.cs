@@ -71,7 +71,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
             catch (Exception e)
             {
                 string resultLogMessage = $"Problem with deleting the {EntryName} entry in {Key}. Reason: {e.Message}.";
-                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                     RebootType.NoReboot, resultLogMessage);
             }
         }

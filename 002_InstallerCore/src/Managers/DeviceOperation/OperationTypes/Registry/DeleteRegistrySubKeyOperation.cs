@@ -64,7 +64,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
             catch (Exception e)
             {
                 string resultLogMessage = "Something went wrong while deleting registry sub key. Reason: " + e.Message;
-                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FailureAndAbort : OperationResult.FailureButContinue,
+                return ResultHelpers.GetGeneralResult(StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue,
                     RebootType.NoReboot, resultLogMessage);
             }
         }

@@ -55,7 +55,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Services
             {
                 // Only ServiceOperationException is handled here. With IgnoreErrors set, the
                 // failure is reported as Success, but the reason text is kept.
-                return ResultHelpers.GetGeneralResult(IgnoreErrors ? OperationResult.Success : OperationResult.Error, RebootType.NoReboot, "Problem with removing service. Reason: " + ex.Message + ".");
+                return ResultHelpers.GetGeneralResult(IgnoreErrors ? OperationResult.Success : OperationResult.FailureButContinue, RebootType.NoReboot, "Problem with removing service. Reason: " + ex.Message + ".");
             }
         }
 

@@ -39,7 +39,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
         /// <summary>
         /// Gets a type of device corruption which this validator checks.
         /// </summary>
-        public DeviceCorruptionType DeviceCorruptionType => DeviceCorruptionType.Files;
+        public DeviceCorruptionType DeviceCorruptionType => DeviceCorruptionType.FilesCorruption;
 
         /// <summary>
         /// Gets a path of the INF file for loggin purpose.

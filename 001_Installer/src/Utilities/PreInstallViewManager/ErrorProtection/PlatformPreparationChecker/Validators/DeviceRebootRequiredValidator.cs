@@ -21,9 +21,9 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
             _devicesToCheck = devicesData ?? throw new ArgumentNullException(nameof(devicesData));
         }
 
-        public WinExitCodes ExitCodeOnError => WinExitCodes.DeviceReinstallationNeeded;
+        public WinExitCodes ExitCodeOnError => WinExitCodes.REBOOT_REQUIRED_BEFORE_SETUP;
 
-        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.DeviceReinstallationNeeded);
+        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.AutoRebootRequired);
 
         public async Task<bool> IsPlatformPreparedAsync()
         {

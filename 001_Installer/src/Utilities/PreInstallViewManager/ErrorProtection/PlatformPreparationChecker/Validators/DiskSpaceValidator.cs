@@ -26,12 +26,12 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
             _devicesData = devicesData ?? throw new ArgumentNullException(nameof(devicesData));
         }
 
-        public WinExitCodes  ExitCodeOnError  => WinExitCodes.NotEnoughSpaceOnDiskForInstallation;
+        public WinExitCodes  ExitCodeOnError  => WinExitCodes.INSUFFICIENT_DISK_SPACE;
         /// <summary>
         /// The missing amount shown here is only filled in after IsPlatformPreparedAsync has run.
         /// Before that it is 0.
         /// </summary>
-        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.NotEnoughSpaceOnDiskForInstallation, _missingDiskSpaceInMb);
+        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.InsufficientDiskSpace, _missingDiskSpaceInMb);
 
         public async Task<bool> IsPlatformPreparedAsync()
         {

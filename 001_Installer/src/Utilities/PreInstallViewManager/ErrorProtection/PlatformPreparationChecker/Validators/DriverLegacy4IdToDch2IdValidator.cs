@@ -26,10 +26,10 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
         }
 
 
-        public WinExitCodes ExitCodeOnError => WinExitCodes.GeneralError;
+        public WinExitCodes ExitCodeOnError => WinExitCodes.ERROR;
 
 
-        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.Installation2ID_on4IDDriver);
+        public ErrorStageViewModel ViewModelOnFailure => new(HandledExceptionType.DriverLegacy4IdToDchError);
 
 
         public async Task<bool> IsPlatformPreparedAsync()

@@ -28,12 +28,12 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
         /// <summary>
         /// The exit code of the installer.
         /// </summary>
-        public WinExitCodes ExitCodeOnError => WinExitCodes.FailedExecution;
+        public WinExitCodes ExitCodeOnError => WinExitCodes.ERROR;
 
         /// <summary>
         /// The ViewModel indicating an error to the user.
         /// </summary>
-        public ErrorStageViewModel ViewModelOnFailure => new ErrorStageViewModel(HandledExceptionType.ErrorWhileInstallingDcHOnLegacyDriver);
+        public ErrorStageViewModel ViewModelOnFailure => new ErrorStageViewModel(HandledExceptionType.DriverTypeDowngradeError);
 
         /// <summary>
         /// Checks if the graphics driver is compatible with the current installed platform.
@@ -84,7 +84,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
         {
             return Task.Run(() =>
             {
-                bool isDchInstalled = usedDriver.GraphicsInfFileType == GraphicsInfFileType.DCHInfFile;
+                bool isDchInstalled = usedDriver.GraphicsInfFileType == GraphicsInfFileType.Dch;
                 bool installerDriverIsLegacy = matchingDriver.IsLegacyInfFile();
 
                 return isDchInstalled && installerDriverIsLegacy;

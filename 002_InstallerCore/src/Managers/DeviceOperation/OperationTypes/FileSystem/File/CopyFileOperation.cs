@@ -39,7 +39,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			// executed.
 			if (!SourceFile.Exists)
 			{
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				string errorMessage = $"The '{_sourcePath}' source file doesn't exist.";
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
@@ -55,7 +55,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			{
 				string errorMessage = $"Problem with copying of the '{_sourcePath}' file. " +
 				                      $"Reason: {exception.Message}. {exception.Message}";
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 		}

@@ -50,7 +50,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			_decompressionStarted = false;
 			if (!SourceArchive.Exists)
 			{
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot,
 					"The '" + SourceArchive.FullName + "' archive doesn't exist.");
 			}
@@ -66,7 +66,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			{
 				string errorMessage = $"Problem with decompressing the '{SourceArchive.FullName}' file. " +
 				                      $"Reason: {exception.Message}.";
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 		}

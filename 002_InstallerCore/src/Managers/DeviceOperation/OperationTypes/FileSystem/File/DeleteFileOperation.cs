@@ -62,7 +62,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			}
 			catch (Exception exception)
 			{
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				string errorMessage = $"Problem with deleting the {DeletedFile.FullName} file. " +
 				                      $"Reason: {exception.Message}.";
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);

@@ -33,7 +33,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 			if (!SourceDirectory.Exists)
 			{
 				string errorMessage = $"The '{SourceDirectory}' source directory doesn't exist.";
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 
@@ -49,7 +49,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 			{
 				string errorMessage = $"Problem with copying the {SourceDirectory.FullName} folder. " +
 				                      $"Reason: {exception.Message}.";
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 		}

@@ -74,7 +74,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 			{
 				string errorMessage = $"Problem with deleting the '{FolderToDelete.FullName}' folder. " +
 				                      $"Reason: {exception.Message}.";
-				var procedureResult = StopOnErrors ? OperationResult.Fail : OperationResult.Warning;
+				var procedureResult = StopOnErrors ? OperationResult.FatalFailure : OperationResult.FailureButContinue;
 				return ResultHelpers.GetGeneralResult(procedureResult, RebootType.NoReboot, errorMessage);
 			}
 		}

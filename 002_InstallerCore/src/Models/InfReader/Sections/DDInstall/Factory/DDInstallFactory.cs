@@ -24,7 +24,7 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall.Factory
                     .ToList();
 
         /// <summary>
-        /// Used for any resolved type with no entry in the map below, including Unknown and None.
+        /// Used for any resolved type with no entry in the map below, including Unknown.
         /// </summary>
         private static readonly Func<InfFileInfoSet, string,
                 IDdInstallSection> DefaultDdInstallSectionCreationFunc =
@@ -96,8 +96,6 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall.Factory
 
             ddInstallCollection.Add(mainDdInstall);
 
-            // Main is also a member of the enum, so a section literally named "<main>.Main" is
-            // added when the INF has one.
             foreach (var ddInstallType in _ddInstallSectionTypes)
             {
                 var currDdInstall =
@@ -139,7 +137,7 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall.Factory
         {
             // These two values have no section suffix, so no section is looked up for them.
             if (sectionType is DDInstallSectionType.Unknown or
-                DDInstallSectionType.None)
+                DDInstallSectionType.Main)
             {
                 return null;
             }
