@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Installer.Core.Managers.DeviceOperation.ConditionTypes;
+using Installer.Core.Managers.DeviceOperation.Executor;
+using Installer.Core.Managers.DeviceOperation.Helpers;
+using Installer.Core.Managers.DeviceOperation.OperationDefinitions;
+using Installer.Core.Managers.DeviceOperation.OperationTypes;
+using Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File;
+using Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Folder;
+using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
+using Installer.Core.Models.Enums;
+using Xunit;
+
+namespace Installer.Tests.Core
+{
+    public sealed class InstallerExecutionManagerTests : IDisposable
+    {
+        private readonly TempDirectory _dir = new TempDirectory();
+
+        /// <summary>Ordered by ExecutionOrder, as the install definitions order theirs.</summary>
+        private sealed class Definition : IOperationsDefinition
+        {
+            private readonly DriverOperation[] _operations;
+
+            public Definition(DriverOperation[] operations) => _operations = operations;
+
+            public DriverOperationType DriverOperationType => DriverOperationType.Installation;
+
+            public IEnumerable<DriverOperation> OrderedOperations => _operations.OrderBy(o => o.ExecutionOrder);
+        }
+
+        private sealed class FixedResultOperation : DriverOperation
+        {
+            private readonly IOperationResult _result;
+
+            public FixedResultOperation(OperationResult result, RebootType reboot) =>
+                _result = ResultHelpers.GetGeneralResult(result, reboot);
+
+            public override string OperationUiDescription => null;
+
+            public override string OperationLoggerDescription => _result.OperationResult.ToString();
+
+            public override Task<IOperationResult> RunAsync() => Task.FromResult(_result);
+        }
+
+        private static Task<IOperationResult> RunAsync(params DriverOperation[] operations) =>
+            new InstallerExecutionManager(
+                new InstallerExecutionInfo { OperationsDefinition = new Definition(operations) },
+                CancellationToken.None).ExecuteOperationsAsync();
+
+        public void Dispose() => _dir.Dispose();
+
+        [Fact]
+        public async Task RunsOperationsInExecutionOrderAndSkipsOneWhoseConditionFails()
+        {
+            var source = _dir.File("source.txt", "driver");
+            var stagingFolder = Path.Combine(_dir.Root, "staging");
+            var staged = Path.Combine(stagingFolder, "driver.txt");
+            var final = Path.Combine(_dir.Root, "final.txt");
+            var skipped = new DeleteFileOperation(final) { ExecutionOrder = 4 };
+            skipped.OperationOwnConditions.Add(FileExistenceCondition.FileExists(Path.Combine(_dir.Root, "missing.txt")));
+
+            var result = await RunAsync(
+                new DeleteFolderOperation(stagingFolder) { ExecutionOrder = 3 },
+                skipped,
+                new CopyFileOverwriteOperation(staged, final) { ExecutionOrder = 2 },
+                new CopyFileOverwriteOperation(source, staged) { ExecutionOrder = 1 });
+
+            Assert.Equal(OperationResult.Success, result.OperationResult);
+            Assert.Equal("driver", File.ReadAllText(final));
+            Assert.False(Directory.Exists(stagingFolder));
+        }
+
+        [Fact]
+        public async Task FatalFailureReversesTheOperationsDoneBeforeIt()
+        {
+            var source = _dir.File("source.txt", "new");
+            var deleted = _dir.File("deleted.txt", "original");
+            var copied = Path.Combine(_dir.Root, "copied.txt");
+
+            var result = await RunAsync(
+                new CopyFileOverwriteOperation(source, copied) { ExecutionOrder = 1 },
+                new DeleteFileOperation(deleted) { ExecutionOrder = 2 },
+                new CopyFileOverwriteOperation(Path.Combine(_dir.Root, "missing.txt"), Path.Combine(_dir.Root, "never.txt")) { ExecutionOrder = 3 });
+
+            Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
+            Assert.False(File.Exists(copied));
+            Assert.Equal("original", File.ReadAllText(deleted));
+        }
+
+        [Fact]
+        public async Task ReportsTheWorstResultAndTheStrongestReboot()
+        {
+            var result = await RunAsync(
+                new FixedResultOperation(OperationResult.Success, RebootType.FinalReboot) { ExecutionOrder = 1 },
+                new FixedResultOperation(OperationResult.FailureButContinue, RebootType.BeforeContinuationReboot) { ExecutionOrder = 2 },
+                new FixedResultOperation(OperationResult.FatalFailure, RebootType.NoReboot) { ExecutionOrder = 3 });
+
+            Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
+            Assert.Equal(RebootType.BeforeContinuationReboot, result.Reboot);
+        }
+    }
+}
