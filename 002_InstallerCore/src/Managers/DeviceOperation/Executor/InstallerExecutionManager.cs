@@ -40,21 +40,17 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
                     if (_cancellationToken.IsCancellationRequested)
                         _cancellationToken.ThrowIfCancellationRequested();
 
-                    // A fatal failure is detected one step late, just before the next operation
-                    // would start. A fatal failure in the last operation therefore triggers no
-                    // rollback.
-                    if (ExecutedOperationsResults.Count > 0)
-                    {
-                        if (ExecutedOperationsResults.Last().OperationResult == OperationResult.FatalFailure)
-                        {
-                            Logger.Error("Aborting operation. (last operation fatal failed)");
-                            await ExecuteReverseOperationsAsync().ConfigureAwait(false);
-                            return GetInstallerProcessResult();
-                        }
-                    }
-
                     var result = await ExecuteOperationAsync(operation, InstallerExecutionInfo.VerifyOperationsAfterExecution, _cancellationToken).ConfigureAwait(false);
                     ExecutedOperationsResults.Add(result);
+
+                    // A fatal failure, also in the last operation, stops the run and reverses
+                    // what ran.
+                    if (result.OperationResult == OperationResult.FatalFailure)
+                    {
+                        Logger.Error("Aborting operation. (last operation fatal failed)");
+                        await ExecuteReverseOperationsAsync().ConfigureAwait(false);
+                        return GetInstallerProcessResult();
+                    }
                 }
 
                 var installerResult = GetInstallerProcessResult();
