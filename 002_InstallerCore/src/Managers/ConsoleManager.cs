@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 using Installer.Core.WindowsApi.Kernel32Api;
@@ -44,6 +45,29 @@ namespace Installer.Core.Managers
         public static void Write(string text, ConsoleColor textColor = DefaultTextColor, ConsoleColor backgroundColor = DefaultBackgroundColor)
         {
             WriteToConsole(text, false, textColor, backgroundColor);
+        }
+
+        /// <summary>
+        /// True while the process has a console window.
+        /// </summary>
+        public static bool HasConsole => Kernel32Api.SafeGetConsoleWindow() != IntPtr.Zero;
+
+        /// <summary>
+        /// Shows the console window, giving the process a new console first when it has none.
+        /// </summary>
+        public static void Show()
+        {
+            if (!HasConsole)
+            {
+                Kernel32Api.SafeAllocConsole();
+                // Console.Out may have been bound while there was no console: bind it to the new
+                // one, in UTF-8 so that every language's text shows.
+                Console.OutputEncoding = Encoding.UTF8;
+                Console.SetOut(new StreamWriter(Console.OpenStandardOutput(), new UTF8Encoding(false)) { AutoFlush = true });
+            }
+
+            // 5 is the ShowWindow show command.
+            User32.SafeShowWindow(Kernel32Api.SafeGetConsoleWindow(), 5);
         }
 
         public static void Hide()

@@ -1,4 +1,5 @@
 using System;
+using Installer.Core.WindowsApi.SetupApi;
 
 namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
 {
@@ -34,6 +35,15 @@ namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
             // Passes false, so the Release branch in Dispose(bool) does not run from the
             // finalizer.
             Dispose(false);
+        }
+
+        /// <summary>
+        /// Destroys the device info list the handle refers to.
+        /// </summary>
+        private void Release()
+        {
+            if (Handle != IntPtr.Zero) SetupApi.DestroyDeviceInfoList(Handle);
+            Handle = IntPtr.Zero;
         }
     }
 }

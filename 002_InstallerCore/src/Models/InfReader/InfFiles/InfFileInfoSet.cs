@@ -6,7 +6,6 @@ namespace Installer.Core.Models.InfReader.InfFiles
     public partial class InfFileInfoSet : IDisposable
     {
         private IntPtr _infHandle = new IntPtr();
-        private bool _disposedValue = false;
 
         /// <summary>
         /// The file is opened here; the getter reopens it later whenever the handle has been
@@ -21,7 +20,7 @@ namespace Installer.Core.Models.InfReader.InfFiles
         public string InfFilePath { get; }
 
         /// <summary>
-        /// A zero handle or a set _disposedValue makes every read call OpenInfFile again before
+        /// A zero handle or a disposed set makes every read call OpenInfFile again before
         /// returning.
         /// </summary>
         public IntPtr InfHandle
@@ -29,11 +28,11 @@ namespace Installer.Core.Models.InfReader.InfFiles
             get
             {
                 // If InfHandle is disposed, open file again and get a new handle to INF file.
-                if (this._disposedValue ||
+                if (this.Disposed ||
                     this._infHandle == IntPtr.Zero)
                 {
                     this._infHandle = SetupApi.OpenInfFile(this.InfFilePath);
-                    this._disposedValue = false;
+                    this.Disposed = false;
                 }
 
                 return this._infHandle;
@@ -69,6 +68,15 @@ namespace Installer.Core.Models.InfReader.InfFiles
         ~InfFileInfoSet()
         {
             this.Dispose(false);
+        }
+
+        /// <summary>
+        /// Closes the INF handle.
+        /// </summary>
+        private void Release()
+        {
+            if (this._infHandle != IntPtr.Zero) SetupApi.CloseInfFile(this._infHandle);
+            this._infHandle = IntPtr.Zero;
         }
     }
 }
