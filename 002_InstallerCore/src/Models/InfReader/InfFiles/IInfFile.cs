@@ -1,4 +1,4 @@
-using Installer.Core.Models.InfReader.Sections;
+using Installer.Core.Models.InfReader.Directives;
 using Installer.Core.Models.InfReader.Sections.DestinationDirs;
 using Installer.Core.Models.InfReader.Sections.Manufacturer;
 using Installer.Core.Models.InfReader.Sections.Models;
@@ -74,5 +74,11 @@ namespace Installer.Core.Models.InfReader.InfFiles
         {
             get;
         }
+
+        /// <summary>
+        /// CopyFiles directives of every DDInstall section of the given install section name, as
+        /// a models entry names it.
+        /// </summary>
+        ICollection<CopyFilesDirective> CollectCopyFilesDirectivesForModelsEntry(string installSectionName);
     }
 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Installer.Core.Models.DeviceReader.Devices;
-using Installer.Core.Models.InfReader.Sections;
+using Installer.Core.Models.InfReader.Directives;
+using Installer.Core.Models.InfReader.Sections.DDInstall.Factory;
 using Installer.Core.Models.InfReader.Sections.DestinationDirs;
 using Installer.Core.Models.InfReader.Sections.Manufacturer;
 using Installer.Core.Models.InfReader.Sections.Models;
@@ -15,7 +15,7 @@ using Installer.Core.WindowsApi.SetupApi;
 
 namespace Installer.Core.Models.InfReader.InfFiles
 {
-    public abstract class InfFileBase
+    public abstract class InfFileBase : IInfFile
     {
         #region Private data
 
@@ -155,6 +155,31 @@ namespace Installer.Core.Models.InfReader.InfFiles
         /// caller.
         /// </summary>
         public virtual AsyncLazy<bool> IsInUseByAnyDevice { get; }
+
+        /// <summary>
+        /// Reads the CopyFiles directives of the main DDInstall section and of each of its
+        /// suffixed sections (.HW, .Services, ...). A null or missing section name is logged and
+        /// gives an empty list.
+        /// </summary>
+        public virtual ICollection<CopyFilesDirective> CollectCopyFilesDirectivesForModelsEntry(string installSectionName)
+        {
+            try
+            {
+                return new DDInstallFactory(InfFileInfoSet)
+                    .CreateAllDDInstallSections(installSectionName)
+                    .SelectMany(sec => sec.SectionBase?.Directives ?? Enumerable.Empty<DirectiveBase>())
+                    .Where(dir => CopyFilesDirective.Condition(dir))
+                    .Select(dir => new CopyFilesDirective(dir, InfFileInfoSet))
+                    .ToList();
+            }
+            catch (Exception e)
+            {
+                Logger.Exception(e,
+                    $"Something went wrong while collecting CopyFiles directives. Section name = \"{installSectionName ?? "NULL"}\", Path = \"{InfFilePath ?? "NULL"}\".");
+            }
+
+            return new List<CopyFilesDirective>();
+        }
 
         #endregion
 

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Installer.Core.Models.InfReader.Directives;
 using Installer.Core.Models.InfReader.Sections;
-using Installer.Core.Models.InfReader.Sections.Models;
 using Installer.Core.Utilities.Logging;
 using Installer.Core.WindowsApi.SetupApi;
 

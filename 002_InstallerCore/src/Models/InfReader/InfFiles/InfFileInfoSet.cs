@@ -66,6 +66,15 @@ namespace Installer.Core.Models.InfReader.InfFiles
             }
         }
 
+        /// <summary>
+        /// Closes the INF file and clears the handle.
+        /// </summary>
+        private void Release()
+        {
+            SetupApi.CloseInfFile(this._infHandle);
+            this._infHandle = IntPtr.Zero;
+        }
+
         ~InfFileInfoSet()
         {
             this.Dispose(false);

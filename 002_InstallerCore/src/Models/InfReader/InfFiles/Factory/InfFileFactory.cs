@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Installer.Core.Helpers;
 using Installer.Core.Models.DeviceReader.Devices.Factory;
 using Installer.Core.Models.Enums;
-using Installer.Core.Models.InfReader.Sections;
 using Installer.Core.Models.InfReader.Sections.Version;
 using Installer.Core.Utilities.Logging;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Installer.Core.Models.Enums;
-using Installer.Core.Models.InfReader.Directives;
-using Installer.Core.Models.InfReader.Sections;
 
 namespace Installer.Core.Models.InfReader.InfFiles.InfFileTypes
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Installer.Core.Managers.DeviceOperation;
 
 namespace Installer.Core.Models.InfReader.InfFiles.InfFileTypes
 {

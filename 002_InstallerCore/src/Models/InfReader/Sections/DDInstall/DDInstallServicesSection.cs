@@ -57,9 +57,9 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall
         }
 
         /// <summary>
-        /// Fills the DelService cache but returns the AddService collection.
+        /// Same lazy pattern as AddServices: only a non-empty list is kept as the cache.
         /// </summary>
-        public ICollection<AddServiceDirective> DelServices
+        public ICollection<DelServiceDirective> DelServices
         {
             get
             {
@@ -79,7 +79,7 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall
                         new List<DelServiceDirective>();
                 }
 
-                return _addServiceDirectives;
+                return _delServiceDirectives;
             }
         }
 
