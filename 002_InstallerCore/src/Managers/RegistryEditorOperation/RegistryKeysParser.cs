@@ -41,7 +41,7 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                             // "0x1F" is parsed with Constants.PrefixedNumberBase. Values without
                             // the prefix are parsed as invariant decimal, e.g. "31".
                             return entryValues.ElementAtOrDefault(0).StartsWith("0x", StringComparison.OrdinalIgnoreCase)
-                                ? Convert.ToInt32(entryValues.ElementAt(0), Constants.PrefixedNumberBase)
+                                ? Convert.ToInt32(entryValues.ElementAt(0), Models.InfReader.Sections.Constants.PrefixedNumberBase)
                                 : int.Parse(entryValues.ElementAtOrDefault(0), NumberFormatInfo.InvariantInfo);
                         }
                         break;

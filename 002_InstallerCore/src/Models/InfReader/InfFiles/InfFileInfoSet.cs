@@ -78,14 +78,5 @@ namespace Installer.Core.Models.InfReader.InfFiles
         {
             this.Dispose(false);
         }
-
-        /// <summary>
-        /// Closes the INF handle.
-        /// </summary>
-        private void Release()
-        {
-            if (this._infHandle != IntPtr.Zero) SetupApi.CloseInfFile(this._infHandle);
-            this._infHandle = IntPtr.Zero;
-        }
     }
 }

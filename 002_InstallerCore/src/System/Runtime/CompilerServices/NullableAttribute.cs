@@ -15,6 +15,8 @@ namespace System.Runtime.CompilerServices
     internal sealed partial class NullableAttribute : Attribute
 #pragma warning restore
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// A single byte applies one nullability state to the whole type, while the array form
         /// gives one byte per nested type position.

@@ -13,6 +13,8 @@ namespace System.Runtime.CompilerServices
     internal sealed partial class NullableContextAttribute : Attribute
 #pragma warning restore
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Flag sets the default nullability for members inside that carry no NullableAttribute of
         /// their own.
