@@ -146,6 +146,12 @@ namespace Installer
                     // However, we want to keep the app for a while to do the final cleaning of the PC after the updated (if the mode specifies so).
                     if (SingletonBase<SpecialModesSelectionUtility>.Instance.ModeToBeExecuted != null)
                         SingletonBase<SpecialModesSelectionUtility>.Instance.StartSpecialModeIfNeeded(startWindow);
+                    // Colliding mode switches: ModeToBeExecuted has set their exit code; no window.
+                    else if (SingletonBase<SpecialModesSelectionUtility>.Instance.ExitCode != WinExitCodes.SUCCESS)
+                    {
+                        AppShutdownManager.CloseApp(false, SingletonBase<SpecialModesSelectionUtility>.Instance.ExitCode, false);
+                        return;
+                    }
 
 
                     // If special mode is not selected

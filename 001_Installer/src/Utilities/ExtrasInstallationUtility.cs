@@ -35,9 +35,9 @@ namespace Installer.Utilities
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Items are appended to AvailableComponents; the list is not cleared first. Factory
-        /// results that are null are dropped. Any exception is logged and swallowed, leaving
-        /// whatever was added before it.
+        /// AvailableComponents is cleared and filled again, so each display of the update stage
+        /// lists the components once. Factory results that are null are dropped. Any exception is
+        /// logged and swallowed, leaving whatever was added before it.
         /// </summary>
         public async Task InitializeExtrasComponentsAsync()
         {
@@ -53,6 +53,7 @@ namespace Installer.Utilities
                 components.Add(graphicsDriverComponent);
                 components = GroupAndOrderComponentsByGroupName(components).ToList();
 
+                AvailableComponents.Clear();
                 foreach (Component component in components)
                 {
                     AvailableComponents.Add(component);

@@ -40,9 +40,9 @@ namespace Installer.ViewModels
             _mainWindowModel = new MainWindowModel();
 
             CloseAppCmd = new AsyncCommand<object>(CloseAppAsync);
-            // The window opens on the pre-install stage. Assigning it through the setter also sets
-            // the bar to that stage's step.
-            CurrentInstallationStage = new StartStageViewModel(isPreinstall: true);
+            // The window opens on the pre-install stage with the terms box checked (passive mode
+            // clicks Next without ticking it). The setter also sets the bar to that stage's step.
+            CurrentInstallationStage = new StartStageViewModel(isTermsConditionsFieldChecked: true);
         }
         #endregion
 
@@ -228,22 +228,22 @@ namespace Installer.ViewModels
             }
             catch (Exception ex)
             {
-                // The exception is logged and not rethrown, so the close request below still runs.
+                // The exception is logged and not rethrown, and the app is closed with ERROR.
                 Logger.Exception(ex, "Something went wrong while closing app.");
+                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR, false);
             }
-
-            // Runs after the switch whichever path was taken, and requests exit with ERROR.
-            AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR, false);
         }
         /// <summary>
         /// Runs the stage's before-display tasks in order, then shows the stage, then runs its
         /// after-display tasks. Any exception, including one for a null stage, is logged and
         /// swallowed. If it is thrown before the assignment, the current stage stays unchanged.
+        /// A before-display task that shows another stage (e.g. an error page) keeps that stage.
         /// </summary>
         public async Task DisplayStageAsync(BaseViewModel installationStage)
         {
             try
             {
+                BaseViewModel stageShownBeforeTasks = CurrentInstallationStage;
                 //Before Tasks
                 if (installationStage is IStageWithTasksBeforeDisplaying stageWithPreDisplayingTasks)
                 {
@@ -253,6 +253,11 @@ namespace Installer.ViewModels
                         // assignment below runs on the UI thread after all of them finish.
                         await methodString();
                     }
+                }
+
+                if (CurrentInstallationStage != stageShownBeforeTasks)
+                {
+                    return;
                 }
 
                 // A null stage skips the type test above and throws here, after no tasks have run.

@@ -105,9 +105,10 @@ namespace Installer.Utilities.CommandLineArgsParser
             {
                 ICollection<string> adjustedArgs = PrepareArgs() ?? new List<string>();
 
-                // With no arguments a single space is parsed, which does not parse successfully,
-                // so an empty command line still ends NotParsed.
-                ParserResult = adjustedArgs.Count > 0 ? Parser.Default.ParseArguments<Switches>(adjustedArgs) : Parser.Default.ParseArguments<Switches>(new[] { " " });
+                // With no arguments a single space is parsed; a stray value binds to nothing, so
+                // an empty command line ends Parsed. AutoHelp is off, so --help sets Help like -?.
+                Parser parser = new(settings => settings.AutoHelp = false);
+                ParserResult = adjustedArgs.Count > 0 ? parser.ParseArguments<Switches>(adjustedArgs) : parser.ParseArguments<Switches>(new[] { " " });
                 ParserResult.WithParsed(opt =>
                     {
                         RunCustomCheckerAndIfSSuccessfulSetSwitches(opt, adjustedArgs);

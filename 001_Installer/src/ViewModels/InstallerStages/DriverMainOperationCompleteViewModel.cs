@@ -29,10 +29,6 @@ namespace Installer.ViewModels.InstallerStages
             // reboot-required unless switches exist and say otherwise.
             _driverMainOperationCompleteModel = new OperationCompleteModel() { IsRebootRequired = rebootRequired || (SingletonBase<Utilities.CommandLineArgsParser.ArgsParserUtility>.Instance.ParsedSwitches?.RebootRequired ?? true) };
             InitializeCommands();
-
-            // This overwrites the value set in the initializer with the raw constructor argument,
-            // so the command-line switch has no lasting effect on IsRebootRequired.
-            IsRebootRequired = rebootRequired;
             SetCompleteModelText(deviceOperationType);
         }
 

@@ -98,6 +98,7 @@ namespace Installer.ViewModels.InstallerStages
         }
         private Task DisplayFatalErrorViewAsync()
         {
+            _canDisplayUpdateStage = false;
             return DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InstallationFailed));
         }
         private Task DisplayUpdateStageViewAsync()
@@ -153,8 +154,7 @@ namespace Installer.ViewModels.InstallerStages
             {
                 Logger.Exception(ex);
                 // A fatal error page sets _viewHasBeenDisplayed, which skips the warning check,
-                // but _canDisplayUpdateStage stays true, so the last step still shows the update
-                // stage.
+                // and clears _canDisplayUpdateStage, so the last step leaves the page shown.
                 await DisplayFatalErrorViewAsync().ConfigureAwait(true);
             }
         }

@@ -16,7 +16,9 @@ namespace Installer.Utilities.AdvertsReader.AdvertsImagesReader
         private static readonly ICollection<Func<string, IImageReader>> ImageReadersDefinitions = new List<Func<string, IImageReader>>
         {
             // NETSTORAGE IMAGE READER DEFINITION
-            (string lang) => new GamePlayNetStorageImageReader(lang)
+            (string lang) => new GamePlayNetStorageImageReader(lang),
+            // INSTALLER DIRECTORY IMAGE READER DEFINITION (adverts shipped with the installer)
+            (string lang) => new InstallerDirectoryImageReader(lang)
         };
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 {
                     if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Completed)
                     {
-                        await DisplayInstallationSummaryViewAsync(new DriverMainOperationCompleteViewModel(InstallationOperation.Value)).ConfigureAwait(true);
+                        await DisplayInstallationSummaryViewAsync(new DriverMainOperationCompleteViewModel(InstallationOperation.Value, false)).ConfigureAwait(true);
                         return WinExitCodes.SUCCESS;
                     }
                     else if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Failed)

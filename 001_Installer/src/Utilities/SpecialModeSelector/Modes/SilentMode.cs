@@ -254,6 +254,10 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 ICollection<DeviceDataBundle> installerDevices = await DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller;
 
+                // Fills the extras list that the update's last step installs (unless --noExtras),
+                // as the update stage fills it in the window.
+                await SingletonBase<ExtrasInstallationUtility>.Instance.InitializeExtrasComponentsAsync().ConfigureAwait(false);
+
                 // The switch picks StartOver; when it is absent or the switches are null, the
                 // install is an Update.
                 var silentModeBehaviour = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches?.SilentFreshMode ?? false ?

@@ -92,9 +92,9 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
             }
             catch (Exception e)
             {
-                // When an exception occurs, only the exit code is set. ViewModelOnFailure stays
-                // null, so UI mode gets no error view for this path.
+                // An exception is a failure in UI mode too, so it gets the general error page.
                 ExitCodeOnFailure = WinExitCodes.ERROR;
+                ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
                 Logger.Exception(e, "Something went wrong while checking device corruption.");
             }
         }

@@ -14,9 +14,8 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
     public class PlatformPreparationChecker : IPreInstallUiModeChecker, IPreInstallSilentModeChecker
     {
         /// <summary>
-        /// The validators run in this order. Every one runs even after an earlier failure, and each
-        /// failure overwrites the previous one. So the last failing validator in this list decides
-        /// the code and the view.
+        /// The validators run in this order and stop at the first failing one, which decides the
+        /// code and the view.
         /// </summary>
         private static readonly ICollection<Func<ICollection<DeviceDataBundle>, IPlatformValidator>> PlatformValidatorsFunc = new List<Func<ICollection<DeviceDataBundle>, IPlatformValidator>>
             {
@@ -55,14 +54,15 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
                     {
                         SetBaseViewModelOnFailure(validator);
                         SetExitCodeOnFailure(validator);
+                        break;
                     }
                 }
             }
             catch (Exception e)
             {
-                // An exception leaves any view model set by an earlier validator in place and
-                // replaces only the exit code.
+                // An exception is a failure in UI mode too, so it gets the general error page.
                 ExitCodeOnFailure = WinExitCodes.ERROR;
+                ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
                 Logger.Exception(e, "Something went wrong while checking platform preparation.");
             }
         }
