@@ -7,7 +7,7 @@ using Installer.Core.Models.Enums;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 using Installer.Core.WindowsApi.CfgMgr32Api;
-using Installer.Core.Utilities.DeviceDataBundlesCollectionUtility;
+using static Installer.Core.Utilities.DeviceDataBundlesCollectionUtility;
 using Installer.Utilities;
 using Installer.Utilities.AppStartupOperationManager;
 using Installer.Utilities.AdvertsReader.AdvertsImagesReader;

@@ -54,8 +54,8 @@ public static class AppShutdownManager
         try
         {
             Logger.Message("Cleaning of temporary folders...");
-            SingletonBase<TempFolderSecurityUtility>.Instance.StopFolderSecuring();
-            SingletonBase<TempFolderManagementUtility>.Instance.Dispose();
+            Core.Utilities.SingletonBase<TempFolderSecurityUtility>.Instance.StopFolderSecuring();
+            Core.Utilities.SingletonBase<TempFolderManagementUtility>.Instance.Dispose();
         }
         catch (Exception e)
         {

@@ -17,10 +17,10 @@ namespace Installer.ViewModels
         {
             _errorModel = errorModel;
 
-            // The close button and OK do the same thing: exit with ERROR_1, not flagged as caused
-            // by an error.
-            CloseAppCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR_1));
-            OkCmd = new RelayCommand(() => AppShutdownManager.CloseApp(isCausedByError: false, closeCode: WinExitCodes.ERROR_1));
+            // The close button and OK do the same thing: exit with ERROR_1, without cleaning up
+            // the temporary folders.
+            CloseAppCmd = new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: false, exitCode: WinExitCodes.ERROR_1));
+            OkCmd = new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: false, exitCode: WinExitCodes.ERROR_1));
         }
 
         public IRelayCommand CloseAppCmd { get; }

@@ -42,7 +42,7 @@ namespace Installer.ViewModels
             CloseAppCmd = new AsyncCommand<object>(CloseAppAsync);
             // The window opens on the pre-install stage. Assigning it through the setter also sets
             // the bar to that stage's step.
-            CurrentInstallationStage = new StartStageViewModel(isPreinstall: true);
+            CurrentInstallationStage = new StartStageViewModel();
         }
         #endregion
 
@@ -177,21 +177,21 @@ namespace Installer.ViewModels
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_Completed).
                 ConfigureAwait(false))
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_2, isGraceful: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_2, reboot: true);
             }
 
             // With the RebootRequired switch the exit code is SUCCESS_0, whatever isRebootRequired
             // says.
             if (SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.RebootRequired)
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.SUCCESS_0, isGraceful: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.SUCCESS_0, reboot: true);
             }
             else
             {
                 // For example, isRebootRequired true gives OPERATION_SUCCESS_NEED_REBOOT_14, and
                 // false gives SUCCESS_0.
                 var closeCode = isRebootRequired ? WinExitCodes.OPERATION_SUCCESS_NEED_REBOOT_14 : WinExitCodes.SUCCESS_0;
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode, false); 
+                AppShutdownManager.CloseApp(cleanUp: true, closeCode, false); 
             }
         }
 
@@ -217,12 +217,12 @@ namespace Installer.ViewModels
                             var cancelConfirmationWarningResult = DisplayAndGetCancelConfirmationWaringView();
                             if (cancelConfirmationWarningResult.HasValue && cancelConfirmationWarningResult.Value)
                             {
-                                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_6, false);
+                                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_6, false);
                             }
                             break;
                         }
                     default:
-                        AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_6, false);
+                        AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_6, false);
                         break;
                 }
             }
@@ -233,7 +233,7 @@ namespace Installer.ViewModels
             }
 
             // Runs after the switch whichever path was taken, and requests exit with ERROR_1.
-            AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR_1, false);
+            AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_1, false);
         }
         /// <summary>
         /// Runs the stage's before-display tasks in order, then shows the stage, then runs its

@@ -54,7 +54,7 @@ namespace Installer.ViewModels
         }
         private static void CloseApp()
         {
-            AppShutdownManager.CloseApp(isCausedByError: true, closeCode: Core.Models.Enums.WinExitCodes.ERROR_6);
+            AppShutdownManager.CloseApp(cleanUp: true, exitCode: Core.Models.Enums.WinExitCodes.ERROR_6);
         }
 
         private async Task PrepareMainWindowViewModelAsync()

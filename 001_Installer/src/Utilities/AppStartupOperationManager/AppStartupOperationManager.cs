@@ -5,7 +5,6 @@ using Installer.Core.Utilities;
 using Installer.Core.Utilities.Logging;
 using Installer.Utilities.AppStartupOperationManager.OtherOperations;
 using Installer.Utilities.AppStartupOperationManager.SecurityOperations;
-using Installer.Utilities.Other;
 using Installer.ViewModels;
 using Installer.Views;
 

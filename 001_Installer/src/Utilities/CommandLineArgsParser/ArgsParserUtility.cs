@@ -4,7 +4,6 @@ namespace Installer.Utilities.CommandLineArgsParser
 
     using CommandLine;
     using CommandLine.Text;
-    using Core.Chainloaders.Utilities;
     using Core.Managers;
     using Core.Resources.Languages;
     using System;
@@ -88,10 +87,10 @@ namespace Installer.Utilities.CommandLineArgsParser
 
         public void DisplayHelp()
         {
-            ConsoleManager.WriteLine(string.Empty, foreground: ConsoleColor.White, background: ConsoleColor.Black);
+            ConsoleManager.WriteLine(string.Empty, textColor: ConsoleColor.White, backgroundColor: ConsoleColor.Black);
             ConsoleManager.WriteLine(_errorMessageWhenParseFailed != null
                     ? GenerateHelpText(_errorMessageWhenParseFailed)
-                    : GenerateHelpText(), foreground: ConsoleColor.White, background: ConsoleColor.Black);
+                    : GenerateHelpText(), textColor: ConsoleColor.White, backgroundColor: ConsoleColor.Black);
             ConsoleManager.WaitForEnterKey();
         }
 

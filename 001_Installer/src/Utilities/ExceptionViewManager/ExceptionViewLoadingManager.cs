@@ -62,7 +62,7 @@ public static class ExceptionViewLoadingManager
                                      Core.Resources.Languages.Lang.Common_OkLabel,
                                      new MVVM.Common.RelayCommand(() =>
                                                   {
-                                                      AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.Error);
+                                                      AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.Error);
                                                   })
                                  },
                              },

@@ -117,7 +117,7 @@ namespace Installer.ViewModels.InstallerStages
 
             CloseAppCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.AdvInstUserCancelError, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(cleanUp: true, WinExitCodes.AdvInstUserCancelError, reboot: false)
             );
 
             YesCmd = new AsyncCommand(YesAsync);
@@ -126,7 +126,7 @@ namespace Installer.ViewModels.InstallerStages
             OkCmd = new AsyncCommand(YesAsync);
             CancelCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.AdvInstUserCancelError, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(cleanUp: true, WinExitCodes.AdvInstUserCancelError, reboot: false)
             );
         }
 

@@ -50,7 +50,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 	private string? _currentImageAdvertLink;
 	private AdvertisementsModel? _advertsDuringInstallModel;
 
-	private static InstallationStatusInformer InstallationStatusInformer => SingletonBase<InstallationStatusInformer>.Instance;
+	private static InstallationStatusInformer InstallationStatusInformer => Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance;
 	private BehaviourExecutionDirector? _executionDirector;
 
 	public ProgressBarViewModel(AsyncLazy<ICollection<DeviceDataBundle>> operationDevices, DeviceOperationType deviceOperationType)
@@ -233,11 +233,11 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 
 	private void SubscribeToObserverSubjects()
 	{
-		SingletonBase<InstallationDetailsLogger>.Instance.RegisterObserver(this);
-		SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(this);
+		Core.Utilities.SingletonBase<InstallationDetailsLogger>.Instance.RegisterObserver(this);
+		Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(this);
 		// A new event log observer is registered every time this view model is built, so each
 		// construction adds another one.
-		SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
+		Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
 	}
 
 	private Task InitializeAdvertisementModelAsync()
@@ -255,9 +255,9 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 		{
 			// The timer belongs to the main window view model and is shared, so this handler stays
 			// attached after the screen is left.
-			SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Interval = TimeSpan.FromSeconds(Constants.AdvertsChangeIntervalInSeconds)
+			Utilities.SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Interval = TimeSpan.FromSeconds(Constants.AdvertsChangeIntervalInSeconds)
 				.TotalMilliseconds;
-			SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Elapsed += DisplayAnotherAdvert;
+			Utilities.SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Elapsed += DisplayAnotherAdvert;
 		});
 	}
 
@@ -274,7 +274,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 				SetCurrentAdvertsInUiThread(_advertsDuringInstallModel);
 			}
 
-			SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Start();
+			Utilities.SingletonBase<MainWindowViewModel>.Instance.AdvertisementsChangeTimer.Start();
 		});
 	}
 
@@ -466,7 +466,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 	private Task DisplayDriverMainOperationErrorsViewAsync()
 	{
 		var errorsView = new DriverMainOperationErrorsViewModel(_operationType);
-		return SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(errorsView);
+		return Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(errorsView);
 	}
 
 	private async Task DisplaySummaryResultViewAsync(IOperationResult generalOperationResult)
@@ -474,6 +474,6 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 		BaseViewModel viewModelToDisplay = await GetViewModelOnFinalResultAsync(generalOperationResult)
 			.ConfigureAwait(false);
 
-		await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
+		await Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
 	}
 }

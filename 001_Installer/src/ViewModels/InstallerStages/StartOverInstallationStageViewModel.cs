@@ -21,7 +21,7 @@ public class StartOverInstallationStageViewModel : BaseViewModel
 	public StartOverInstallationStageViewModel(bool isAnyDeviceCorrupted, bool wasAttemptToRepair)
 	{
 		_startOverModel = new StartOverModel();
-		CloseAppCmd = new AsyncCommand<object?>(SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync);
+		CloseAppCmd = new AsyncCommand<object?>(Utilities.SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync);
 		RepairCmd = new AsyncCommand(RepairAsync);
 		StartOverCmd = new AsyncCommand(StartOverAsync);
 		SetModel(isAnyDeviceCorrupted, wasAttemptToRepair);
@@ -65,7 +65,7 @@ public class StartOverInstallationStageViewModel : BaseViewModel
 				DeviceOperationType.Redo))
 			.ConfigureAwait(false);
 
-		await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
+		await Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
 	}
 
 	private static async Task StartOverAsync()
@@ -76,7 +76,7 @@ public class StartOverInstallationStageViewModel : BaseViewModel
 				DeviceOperationType.Install))
 			.ConfigureAwait(false);
 
-		await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
+		await Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
 	}
 
 	private void SetModel(bool isAnyDeviceCorrupted, bool wasAttemptToRepair)

@@ -50,7 +50,7 @@ namespace Installer.ViewModels.InstallerStages
             SwitchSpecificDeviceToUninstallCheckboxCmd = new RelayCommand<DeviceToUninstall>(SwitchSpecificDeviceToUninstallCheckbox);
             // The command can run only while at least one listed device is selected.
             UninstallDriverCmd = new AsyncCommand(UninstallDriversAsync, CanUninstallDrivers);
-            CloseAppCmd = new AsyncCommand<object>(obj => SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync(obj));
+            CloseAppCmd = new AsyncCommand<object>(obj => Utilities.SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync(obj));
         }
 
         #region IDE prompted to simply-sit-here properties
@@ -143,7 +143,7 @@ namespace Installer.ViewModels.InstallerStages
                 DeviceOperationType.Uninstall)).ConfigureAwait(false);
 
             // Resumes on the captured context because displaying a stage touches the UI.
-            await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
+            await Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
         }
 
         private bool CanUninstallDrivers()
@@ -183,7 +183,7 @@ namespace Installer.ViewModels.InstallerStages
                 // No devices means nothing to uninstall, so the error stage replaces this one.
                 if (AvailableDevicesToUninstall.Count == 0)
                 {
-                    await SingletonBase<MainWindowViewModel>.Instance
+                    await Utilities.SingletonBase<MainWindowViewModel>.Instance
                         .DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.NoDriversFound))
                         .ConfigureAwait(true);
 

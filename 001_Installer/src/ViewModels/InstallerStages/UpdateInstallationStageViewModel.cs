@@ -46,7 +46,7 @@ namespace Installer.ViewModels.InstallerStages
                 DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller,
                 DeviceOperationType.Install)).ConfigureAwait(false);
 
-            await SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
+            await Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(progressBarStage).ConfigureAwait(true);
 
         }
 
@@ -59,7 +59,7 @@ namespace Installer.ViewModels.InstallerStages
             _updateInstallationStageModel = new UpdateModel();
 
             StartCmd = new AsyncCommand(StartAsync);
-            CloseAppCmd = new AsyncCommand<object>(obj => SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync(obj));
+            CloseAppCmd = new AsyncCommand<object>(obj => Utilities.SingletonBase<MainWindowViewModel>.Instance.CloseAppAsync(obj));
             OpenSetupComponentLinkInBrowserCmd = new RelayCommand<Component>(OpenSetupComponentInBrowserIfNeeded);
             SwitchCheckBoxStateCmd = new RelayCommand<Component>(SwitchCheckBoxState);
             SwitchCheckBoxStateFromTextBlockCmd = new RelayCommand<Component>(SwitchCheckBoxStateFromTextBlock);
@@ -131,7 +131,7 @@ namespace Installer.ViewModels.InstallerStages
             {
                 // Order matters: the extras must be loaded before the description and custom
                 // button read AvailableSetupComponents.
-                yield return SingletonBase<ExtrasInstallationUtility>.Instance.InitializeExtrasComponentsAsync;
+                yield return Utilities.SingletonBase<ExtrasInstallationUtility>.Instance.InitializeExtrasComponentsAsync;
                 yield return InitializeUpdateDescriptionAsync;
                 yield return InitializeCustomButtonAsync;
             }
@@ -296,7 +296,7 @@ namespace Installer.ViewModels.InstallerStages
                 component.Name.Equals(Lang.InventedName_GraphicsCommandCenterNextLabel));
 
             // With the NoExtras switch, companion tools are not listed even when available.
-            var isNoExtrasCommandLineSwitchPresent = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
+            var isNoExtrasCommandLineSwitchPresent = Utilities.SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
 
             if (isIgccNewNeeded && !isNoExtrasCommandLineSwitchPresent)
             {
@@ -311,7 +311,7 @@ namespace Installer.ViewModels.InstallerStages
             var isIdsaNeeded = AvailableSetupComponents.Any(component =>
                 component.Name.Equals(Lang.InventedName_DriverSupportAssistantLabel));
 
-            var isNoExtrasCommandLineSwitchPresent = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
+            var isNoExtrasCommandLineSwitchPresent = Utilities.SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
 
             if (isIdsaNeeded && !isNoExtrasCommandLineSwitchPresent)
             {
@@ -326,7 +326,7 @@ namespace Installer.ViewModels.InstallerStages
             var isIdcaNeeded = AvailableSetupComponents.Any(component =>
                 component.Name.Equals(Lang.InventedName_IntelComputingImprovementProgram));
 
-            var isNoExtrasCommandLineSwitchPresent = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
+            var isNoExtrasCommandLineSwitchPresent = Utilities.SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras;
 
             if (isIdcaNeeded && !isNoExtrasCommandLineSwitchPresent)
             {
@@ -390,7 +390,7 @@ namespace Installer.ViewModels.InstallerStages
             var isSomeSetupComponentNeedingCustomInstallationLoaded = await Task.Run(() =>
                                 AvailableSetupComponents.Any(component =>
                                 (component.Is<ExecutableComponent>() || component.Is<MsiPackageComponent>() )
-                                && !SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras)).ConfigureAwait(true);
+                                && !Utilities.SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.NoExtras)).ConfigureAwait(true);
 
             IsCustomInstallationButtonVisible = isSomeSetupComponentNeedingCustomInstallationLoaded;
         }

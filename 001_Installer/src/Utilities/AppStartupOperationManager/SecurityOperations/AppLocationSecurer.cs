@@ -71,7 +71,7 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
 
             // These folders forbid the app anywhere beneath them, matched by case-insensitive
             // prefix.
-            foreach (Environment.SpecialFolder specialFolder in Constants.UnsafeSpecialFoldersWithSubFolders)
+            foreach (Environment.SpecialFolder specialFolder in Core.Constants.UnsafeSpecialFoldersWithSubFolders)
             {
                 string unsafeDir = Environment.GetFolderPath(specialFolder);
 
@@ -84,7 +84,7 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
             }
 
             // These folders forbid only the exact folder itself; subfolders are allowed.
-            foreach (Environment.SpecialFolder specialFolder in Constants.UnsafeSpecialFolders)
+            foreach (Environment.SpecialFolder specialFolder in Core.Constants.UnsafeSpecialFolders)
             {
                 string unsafeDir = Environment.GetFolderPath(specialFolder);
 

@@ -83,7 +83,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
             {
                 try
                 {
-                    SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareExecution);
+                    Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareExecution);
 
                     Logger.LogInstallationDetail(StartLogMessage);
                     Logger.Message(StartLogMessage);
@@ -111,7 +111,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
             {
                 CancellationToken.ThrowIfCancellationRequested();
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareCheck);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.HardwareCheck);
 
                 // The install and uninstall selections run in parallel. Each task writes a
                 // different field, so the two never overwrite each other.

@@ -42,7 +42,7 @@ public class AutoRebootRequired : IExceptionViewLoader
                                                        },
                                                        {
                                                            Core.Resources.Languages.Lang.Common_OkLabel,
-                                                           new RelayCommand(() => AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: ExitCode))
+                                                           new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: true, exitCode: ExitCode))
                                                        },
                                                    };
 
@@ -63,13 +63,13 @@ public class AutoRebootRequired : IExceptionViewLoader
         {
             // On the next start the scheduled task runs a fresh install with the "/unsigned"
             // argument, in the start-installation stage.
-            if (await GeneralHelpers.ConfigureRunOnceTaskForAutoInstallAsync(operation: DeviceOperationType.ModifyFreshInstall,
-                    autoInstallMode: Constants.AutoInstallMode_InstallationStage_StartInstallation,
-                    appArgs: new string[] { "/unsigned" }).ConfigureAwait(true))
+            if (await GeneralHelpers.ConfigureRunOnceTaskForAutoInstallAsync(deviceOperationType: DeviceOperationType.ModifyFreshInstall,
+                    autoInstallStage: Constants.AutoInstallMode_InstallationStage_StartInstallation,
+                    additionalParams: new string[] { "/unsigned" }).ConfigureAwait(true))
             {
                 // Reboots only after the task is configured, so the install resumes after the
                 // restart.
-                AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.RebootNow, shouldReboot: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.RebootNow, reboot: true);
 
                 return;
             }
@@ -90,6 +90,6 @@ public class AutoRebootRequired : IExceptionViewLoader
     /// </summary>
     private static void Reboot()
     {
-        AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: WinExitCodes.RequestedByUser, shouldReboot: true);
+        AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.RequestedByUser, reboot: true);
     }
 }

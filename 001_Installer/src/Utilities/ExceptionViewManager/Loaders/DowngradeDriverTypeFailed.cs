@@ -33,7 +33,7 @@ public class DowngradeDriverTypeFailed : IExceptionViewLoader
                                                        },
                                                        {
                                                            Core.Resources.Languages.Lang.Common_CloseLabel,
-                                                           new RelayCommand(() => AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: ExitCode))
+                                                           new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: true, exitCode: ExitCode))
                                                        },
                                                    };
 

@@ -28,7 +28,7 @@ public class DriverDigitalSignatureMissing : IExceptionViewLoader
                                                    {
                                                        {
                                                            Core.Resources.Languages.Lang.Common_OkLabel,
-                                                           new RelayCommand(() => AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: ExitCode))
+                                                           new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: true, exitCode: ExitCode))
                                                        },
                                                    };
 

@@ -28,7 +28,7 @@ public class ExtrasInstallationFailed : IExceptionViewLoader
                                                    {
                                                        {
                                                            Core.Resources.Languages.Lang.Common_CloseLabel,
-                                                           new RelayCommand(() => AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: ExitCode))
+                                                           new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: true, exitCode: ExitCode))
                                                        },
                                                    };
 

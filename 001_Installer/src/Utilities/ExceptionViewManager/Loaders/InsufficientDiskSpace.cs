@@ -69,7 +69,7 @@ public class InsufficientDiskSpace : IExceptionViewLoader
                                                    {
                                                        {
                                                            Core.Resources.Languages.Lang.Common_OkLabel,
-                                                           new RelayCommand(() => AppShutdownManager.CloseApp(updateOsAndDriverStatus: true, exitCode: ExitCode))
+                                                           new RelayCommand(() => AppShutdownManager.CloseApp(cleanUp: true, exitCode: ExitCode))
                                                        },
                                                    };
 

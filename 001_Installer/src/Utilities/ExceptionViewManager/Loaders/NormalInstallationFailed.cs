@@ -5,7 +5,6 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     using Core.Models.Enums;
     using Core.Resources.Languages;
     using MVVM.Common;
-    using MVVM.ViewModels;
     using System.Collections.Generic;
     using System.Windows.Input;
 

@@ -6,7 +6,6 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     using Core.Resources.Languages;
     using Helpers;
     using MVVM.Common;
-    using MVVM.ViewModels;
     using System.Collections.Generic;
     using System.Windows.Input;
 

@@ -1,4 +1,3 @@
-using Installer.Core.Factories.ModelsEntry;
 using Installer.Core.Models;
 using Installer.Core.Models.DeviceReader.Devices;
 using Installer.Core.Models.Enums;

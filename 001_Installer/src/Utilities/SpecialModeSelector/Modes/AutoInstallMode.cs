@@ -6,9 +6,7 @@ using Installer.Core.Utilities.Logging;
 using Installer.Utilities.CommandLineArgsParser;
 using Installer.ViewModels;
 using Installer.ViewModels.InstallerStages;
-using Installer.ViewModels.OutcomeResults;
 using Installer.Views;
-using Installer.Views.Controls;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -68,7 +66,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 {
                     if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Completed)
                     {
-                        await DisplayInstallationSummaryViewAsync(new DriverMainOperationCompleteViewModel(InstallationOperation.Value)).ConfigureAwait(true);
+                        await DisplayInstallationSummaryViewAsync(new DriverMainOperationCompleteViewModel(InstallationOperation.Value, false)).ConfigureAwait(true);
                         return WinExitCodes.Success;
                     }
                     else if (InstallationStage == Constants.AutoInstallMode_InstallationStage_Failed)

@@ -29,7 +29,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         {
             // Observer is registered at construction, so status events from the whole run,
             // including SilentModeStarted, reach the event log.
-            SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
+            Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
         }
 
         #region Properties
@@ -70,7 +70,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 Logger.Message("Silent installation has started...");
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.SilentModeStarted);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.SilentModeStarted);
 
                 var prepareResult = await PrepareExecutorAsync().ConfigureAwait(false);
 

@@ -17,7 +17,7 @@ using Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors;
 using Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.AudioDriverSelector;
 using static Installer.Core.Managers.DeviceOperation.Helpers.LoggingHelpers;
 using static Installer.Core.Managers.DeviceOperation.Helpers.ResultHelpers;
-using static Installer.Utilities.BehaviourExecutor.BehaviourExecutor.ExecutorHelpers;
+using static Installer.Utilities.BehaviourExecutor.ExecutorHelpers;
 
 namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 {

@@ -161,7 +161,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 // Observers are told about the uninstall only when there really is something to
                 // remove.
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
 
                 // create instance of uninstaller for Intel devices
                 var result = await new InstallerExecutionManager(
@@ -221,7 +221,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(Repair). DriversToInstall is empty.");
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {

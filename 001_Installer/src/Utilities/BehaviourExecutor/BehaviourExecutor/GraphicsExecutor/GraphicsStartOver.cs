@@ -176,7 +176,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
 
                 // create instance of uninstaller for Intel devices
                 var result = await new InstallerExecutionManager(
@@ -233,7 +233,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(StartOver). DriversToInstall is empty.");
                 }
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {

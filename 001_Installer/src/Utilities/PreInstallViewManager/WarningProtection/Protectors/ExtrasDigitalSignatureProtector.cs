@@ -108,7 +108,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
 
         private static void LogCheckSkippingWhenNoExtrasSwitchIsEnabled()
         {
-            Logger.Message($"Parameter \"{nameof(ParsedSwitches.NoExtras)}\" is enabled. Skipping digital signature check of the extras.");
+            Logger.Message($"Parameter \"{nameof(ArgsParserUtility.Instance.ParsedSwitches.NoExtras)}\" is enabled. Skipping digital signature check of the extras.");
         }
 
         private static void VerifyExtrasPreparation(IEnumerable<InstallableComponent> extras)
@@ -128,7 +128,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
         #region SETUP PROTECTION VALIDATION
         private static async Task<ICollection<string>> GetInstallableExtrasPathsAsync()
         {
-            ICollection<ExtrasComponent> extras = await SingletonBase<ExtraComponentsResourcesManager>.Instance
+            ICollection<ExtrasComponent> extras = await Core.Utilities.SingletonBase<ExtraComponentsResourcesManager>.Instance
                 .GetEmbeddedComponentsAsync()
                 .ConfigureAwait(false);
 

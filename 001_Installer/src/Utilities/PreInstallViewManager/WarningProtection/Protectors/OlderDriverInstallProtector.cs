@@ -125,7 +125,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
 
         private static void LogCheckSkippingWhenOverwriteSwitchIsEnabled()
         {
-            Logger.Message($"Parameter \"{nameof(ParsedSwitches.Overwrite)}\" is enabled. Skipping drivers version check.");
+            Logger.Message($"Parameter \"{nameof(ArgsParserUtility.Instance.ParsedSwitches.Overwrite)}\" is enabled. Skipping drivers version check.");
         }
 
         private static void ThrowExceptionIfAnyDevicesDataIsNull(IEnumerable<DeviceDataBundle> devicesData)
