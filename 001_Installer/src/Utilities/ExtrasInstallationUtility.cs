@@ -10,6 +10,7 @@ using Installer.Core.Utilities;
 using Installer.Core.Utilities.ComponentsResourcesManagement;
 using Installer.Core.Utilities.Logging;
 using Installer.Models.StageHelpers;
+using Component = Installer.Models.StageHelpers.Component;
 using Installer.Utilities.CommandLineArgsParser;
 using System;
 using System.Collections;

@@ -14,6 +14,7 @@ using System.Windows.Input;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 using Installer.Helpers;
+using Installer.Models.Enums;
 using Installer.Models.InstallationStages;
 using Installer.MVVM.Common;
 

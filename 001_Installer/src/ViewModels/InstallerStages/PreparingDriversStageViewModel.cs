@@ -13,6 +13,8 @@ using Installer.ViewModels.InstallerStages.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using DeviceCorruptionChecker = Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorruptionChecker;
+using PlatformPreparationChecker = Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPreparationChecker;
 
 namespace Installer.ViewModels.InstallerStages
 {

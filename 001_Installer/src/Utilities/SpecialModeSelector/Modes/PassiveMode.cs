@@ -1,5 +1,6 @@
 using Installer.Core.Models.Enums;
 using Installer.Core.Utilities;
+using Logging = Installer.Core.Utilities.Logging;
 using Installer.Utilities.CommandLineArgsParser;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -126,7 +126,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 {
                     DriverOperationType = DriverOperationType.Uninstall,
                     DriverOperationData = DriversToUninstall,
-                    OperationsDefinition = MediaDevicesDefinition.AudioUninstallDefinition.CreateInstance(DriversToUninstall),
+                    OperationsDefinition = Core.Managers.DeviceOperation.OperationDefinitions.MediaDevicesDefinition.AudioUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
                 }, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 

@@ -91,7 +91,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
         /// failure.
         /// </summary>
         protected override Task<IOperationResult> ReportInfoAboutDriversAsync()
-            => Task.Run(() =>
+            => Task.Run<IOperationResult>(() =>
             {
                 try
                 {
@@ -100,7 +100,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     var uninstallInfs = DriversToUninstall.Select(i => i.InfFile).ToList();
 
                     // Log driver inf lists
-                    LogInfFilesAfterFinalSelection(installInfs, uninstallInfs);
+                    installInfs.LogInfFilesAfterFinalSelection(uninstallInfs);
 
                     return GeneralSuccessfulResult;
                 }

@@ -73,7 +73,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
         protected override string SuccessLogMessage => Lang.DriverUninstallGraphics_DriverUninstallSuccessMessage;
 
         protected override Task<IOperationResult> ReportInfoAboutDriversAsync() =>
-            Task.Run(() =>
+            Task.Run<IOperationResult>(() =>
             {
                 try
                 {
