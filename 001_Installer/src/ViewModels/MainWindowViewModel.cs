@@ -166,7 +166,7 @@ namespace Installer.ViewModels
         {
             // Applies only in auto-install start mode with a reboot pending; a null mode counts as
             // no match. The schedule call returns whether a resume at the completed stage was set
-            // up, and only then does the app close with ERROR_2.
+            // up, and only then does the app close with REBOOTING_SYSTEM.
             if ((SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.AutoInstallMode?.Contains(
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_StartInstallation,
                 StringComparison.OrdinalIgnoreCase) ?? false)
@@ -177,20 +177,20 @@ namespace Installer.ViewModels
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_Completed).
                 ConfigureAwait(false))
             {
-                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_2, reboot: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.REBOOTING_SYSTEM, reboot: true);
             }
 
-            // With the RebootRequired switch the exit code is SUCCESS_0, whatever isRebootRequired
+            // With the RebootRequired switch the exit code is SUCCESS, whatever isRebootRequired
             // says.
             if (SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.RebootRequired)
             {
-                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.SUCCESS_0, reboot: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.SUCCESS, reboot: true);
             }
             else
             {
-                // For example, isRebootRequired true gives OPERATION_SUCCESS_NEED_REBOOT_14, and
-                // false gives SUCCESS_0.
-                var closeCode = isRebootRequired ? WinExitCodes.OPERATION_SUCCESS_NEED_REBOOT_14 : WinExitCodes.SUCCESS_0;
+                // For example, isRebootRequired true gives REBOOT_REQUIRED, and
+                // false gives SUCCESS.
+                var closeCode = isRebootRequired ? WinExitCodes.REBOOT_REQUIRED : WinExitCodes.SUCCESS;
                 AppShutdownManager.CloseApp(cleanUp: true, closeCode, false); 
             }
         }
@@ -217,12 +217,12 @@ namespace Installer.ViewModels
                             var cancelConfirmationWarningResult = DisplayAndGetCancelConfirmationWaringView();
                             if (cancelConfirmationWarningResult.HasValue && cancelConfirmationWarningResult.Value)
                             {
-                                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_6, false);
+                                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.CLOSED_BY_USER, false);
                             }
                             break;
                         }
                     default:
-                        AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_6, false);
+                        AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.CLOSED_BY_USER, false);
                         break;
                 }
             }
@@ -232,8 +232,8 @@ namespace Installer.ViewModels
                 Logger.Exception(ex, "Something went wrong while closing app.");
             }
 
-            // Runs after the switch whichever path was taken, and requests exit with ERROR_1.
-            AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR_1, false);
+            // Runs after the switch whichever path was taken, and requests exit with ERROR.
+            AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR, false);
         }
         /// <summary>
         /// Runs the stage's before-display tasks in order, then shows the stage, then runs its

@@ -52,7 +52,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
                 }
                 catch (Exception e)
                 {
-                    ExitCodeOnFailure = WinExitCodes.GeneralError;
+                    ExitCodeOnFailure = WinExitCodes.ERROR;
                     Logger.Exception(e, "Something went wrong while checking possibility of uninstallation in silent mode.");
                 }
             });
@@ -133,7 +133,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
         {
             if (uninstallableDevices.Count is 0)
             {
-                ExitCodeOnFailure = WinExitCodes.NoMatchingDriver;
+                ExitCodeOnFailure = WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 return;
             }
             ExitCodeOnFailure = null;
@@ -167,14 +167,14 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
 
         private void SetFatalErrorForExitCodeAndViewModel()
         {
-            ExitCodeOnFailure = WinExitCodes.GeneralError;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallerSomethingWentWrongStandard);
+            ExitCodeOnFailure = WinExitCodes.ERROR;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.InstallationFailed);
         }
 
         private void SetDriverNotFoundForExitCodeAndViewModel()
         {
-            ExitCodeOnFailure = WinExitCodes.NoMatchingDriver;
-            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.NoDriver);
+            ExitCodeOnFailure = WinExitCodes.DRIVER_FILE_NOT_FOUND;
+            ViewModelOnFailure = new ErrorStageViewModel(HandledExceptionType.NoDriverToUninstallFound);
         }
 
         private void SetStandardUninstallForExitCodeAndViewModel(ICollection<DeviceToUninstall> devicesToUninstall)

@@ -161,13 +161,13 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 // Observers are told about the uninstall only when there really is something to
                 // remove.
-                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationUninstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 // create instance of uninstaller for Intel devices
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.UninstallDrivers,
+                        DriverOperationType = DriverOperationType.Uninstallation,
                         DriverOperationData = DriversToUninstall,
                         OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                         VerifyOperationsAfterExecution = false
@@ -176,7 +176,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 // A failed uninstall is logged but still returned as it is, so the caller decides
                 // whether to go on; the rescan below runs either way.
-                if (result.OperationResult == OperationResult.Fail)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -202,7 +202,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs return Fail
-            return ResultHelpers.GetDriverResult(OperationResult.Fail);
+            return ResultHelpers.GetDriverResult(OperationResult.FatalFailure);
         }
 
 
@@ -221,11 +221,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(Repair). DriversToInstall is empty.");
                 }
 
-                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.OperationInstalling);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InstallingNewGraphicsDriver);
                 var result = await new InstallerExecutionManager(
                     driverOperationInfo: new InstallerExecutionInfo
                     {
-                        DriverOperationType = DriverOperationType.InstallDrivers,
+                        DriverOperationType = DriverOperationType.Installation,
                         DriverOperationData = DriversToInstall,
                         OperationsDefinition = GfxInstallDefinition.CreateInstance(DriversToInstall),
                         VerifyOperationsAfterExecution = true
@@ -250,7 +250,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             }
 
             // if an exception occurs then return Fail
-            return ResultHelpers.GetGeneralResult(OperationResult.Fail);
+            return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure);
         }
     }
 }

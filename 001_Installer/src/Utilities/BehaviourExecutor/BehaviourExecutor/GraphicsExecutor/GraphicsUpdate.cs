@@ -77,7 +77,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // Removal of old drivers comes first, then a check for a system reboot on these
                 // devices.
                 yield return UninstallDriversAsync;
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.System);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.BeforeContinuationReboot);
             }
         }
 
@@ -120,7 +120,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                 // install.
                 yield return ExecutorHelpers.SetNewDisplaySettingsAsync;
                 yield return ExecutorHelpers.PrepareIgccToLaunchAsync;
-                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.TaskBarShutDown);
+                yield return () => ExecutorHelpers.CheckOfDeviceRebootAsync(_devicesToUpdate, RebootType.FinalReboot);
                 yield return () => ExecutorHelpers.SetInstalledDriverVersionInRegistryAsync(DriversToInstall);
                 // The final reboot type is stored after the device reboot check, so it can take
                 // that check's result into account.
@@ -156,11 +156,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     return ResultHelpers.GeneralSuccessfulResult;
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.Uninstalling);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.UninstallingGraphicsDriver);
 
                 var executionInfo = new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.DiUninstall,
+                    DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
                     OperationsDefinition = GfxUninstallDefinition.CreateInstance(DriversToUninstall),
                     VerifyOperationsAfterExecution = false
@@ -168,7 +168,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
 
                 var result = await new InstallerExecutionManager(executionInfo, CancellationToken).ExecuteOperationsAsync().ConfigureAwait(false);
 
-                if (result.OperationResult == OperationResult.Fail)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -187,7 +187,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             catch (Exception e)
             {
                 Logger.Exception(e);
-                return ResultHelpers.GetDriverResult(OperationResult.Fail, RebootType.None, 0);
+                return ResultHelpers.GetDriverResult(OperationResult.FatalFailure, RebootType.NoReboot, 0);
             }
         }
 
@@ -206,11 +206,11 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
                     throw new InvalidOperationException("Cannot install graphics driver(Update). DriversToInstall is empty.");
                 }
 
-                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.Installing);
+                InstallationStatusInformer.Instance.NotifyObservers(InstallationStatus.InstallingNewGraphicsDriver);
 
                 var executionInfo = new InstallerExecutionInfo
                 {
-                    DriverOperationType = DriverOperationType.DiInstall,
+                    DriverOperationType = DriverOperationType.Installation,
                     DriverOperationData = DriversToInstall,
                     OperationsDefinition = GfxInstallDefinition.CreateInstance(DriversToInstall),
                     VerifyOperationsAfterExecution = true
@@ -237,7 +237,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.GraphicsExecut
             catch (Exception e)
             {
                 Logger.Exception(e);
-                return ResultHelpers.GetGeneralResult(OperationResult.Fail, RebootType.None);
+                return ResultHelpers.GetGeneralResult(OperationResult.FatalFailure, RebootType.NoReboot);
             }
         }
 
