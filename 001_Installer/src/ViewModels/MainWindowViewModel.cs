@@ -177,21 +177,21 @@ namespace Installer.ViewModels
                 Utilities.SpecialModeSelector.Modes.Constants.AutoInstallMode_InstallationStage_Completed).
                 ConfigureAwait(false))
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.REBOOTING_SYSTEM, isGraceful: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.REBOOTING_SYSTEM, reboot: true);
             }
 
             // With the RebootRequired switch the exit code is SUCCESS, whatever isRebootRequired
             // says.
             if (SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches.RebootRequired)
             {
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.SUCCESS, isGraceful: true);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.SUCCESS, reboot: true);
             }
             else
             {
                 // For example, isRebootRequired true gives REBOOT_REQUIRED, and
                 // false gives SUCCESS.
                 var closeCode = isRebootRequired ? WinExitCodes.REBOOT_REQUIRED : WinExitCodes.SUCCESS;
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode, false); 
+                AppShutdownManager.CloseApp(cleanUp: true, closeCode, false); 
             }
         }
 
@@ -217,12 +217,12 @@ namespace Installer.ViewModels
                             var cancelConfirmationWarningResult = DisplayAndGetCancelConfirmationWaringView();
                             if (cancelConfirmationWarningResult.HasValue && cancelConfirmationWarningResult.Value)
                             {
-                                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.CLOSED_BY_USER, false);
+                                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.CLOSED_BY_USER, false);
                             }
                             break;
                         }
                     default:
-                        AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.CLOSED_BY_USER, false);
+                        AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.CLOSED_BY_USER, false);
                         break;
                 }
             }
@@ -230,7 +230,7 @@ namespace Installer.ViewModels
             {
                 // The exception is logged and not rethrown, and the app is closed with ERROR.
                 Logger.Exception(ex, "Something went wrong while closing app.");
-                AppShutdownManager.CloseApp(isCausedByError: true, closeCode: WinExitCodes.ERROR, false);
+                AppShutdownManager.CloseApp(cleanUp: true, exitCode: WinExitCodes.ERROR, false);
             }
         }
         /// <summary>

@@ -117,7 +117,7 @@ namespace Installer.ViewModels.InstallerStages
 
             CloseAppCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.CLOSED_BY_USER, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(cleanUp: true, WinExitCodes.CLOSED_BY_USER, reboot: false)
             );
 
             YesCmd = new AsyncCommand(YesAsync);
@@ -126,7 +126,7 @@ namespace Installer.ViewModels.InstallerStages
             OkCmd = new AsyncCommand(YesAsync);
             CancelCmd = new RelayCommand
             (
-                () => AppShutdownManager.CloseApp(mustForceClose: true, WinExitCodes.CLOSED_BY_USER, appMustRestart: false)
+                () => AppShutdownManager.CloseApp(cleanUp: true, WinExitCodes.CLOSED_BY_USER, reboot: false)
             );
         }
 
