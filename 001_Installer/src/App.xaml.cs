@@ -7,7 +7,7 @@ using Installer.Core.Models.Enums;
 using Installer.Core.Resources.Languages;
 using Installer.Core.Utilities.Logging;
 using Installer.Core.WindowsApi.CfgMgr32Api;
-using Installer.Core.Utilities.DeviceDataBundlesCollectionUtility;
+using static Installer.Core.Utilities.DeviceDataBundlesCollectionUtility;
 using Installer.Utilities;
 using Installer.Utilities.AppStartupOperationManager;
 using Installer.Utilities.AdvertsReader.AdvertsImagesReader;
@@ -146,6 +146,12 @@ namespace Installer
                     // However, we want to keep the app for a while to do the final cleaning of the PC after the updated (if the mode specifies so).
                     if (SingletonBase<SpecialModesSelectionUtility>.Instance.ModeToBeExecuted != null)
                         SingletonBase<SpecialModesSelectionUtility>.Instance.StartSpecialModeIfNeeded(startWindow);
+                    // Colliding mode switches: ModeToBeExecuted has set their exit code; no window.
+                    else if (SingletonBase<SpecialModesSelectionUtility>.Instance.ExitCode != WinExitCodes.SUCCESS)
+                    {
+                        AppShutdownManager.CloseApp(false, SingletonBase<SpecialModesSelectionUtility>.Instance.ExitCode, false);
+                        return;
+                    }
 
 
                     // If special mode is not selected

@@ -4,7 +4,6 @@ namespace Installer.Utilities.CommandLineArgsParser
 
     using CommandLine;
     using CommandLine.Text;
-    using Core.Chainloaders.Utilities;
     using Core.Managers;
     using Core.Resources.Languages;
     using System;
@@ -88,10 +87,10 @@ namespace Installer.Utilities.CommandLineArgsParser
 
         public void DisplayHelp()
         {
-            ConsoleManager.WriteLine(string.Empty, foreground: ConsoleColor.White, background: ConsoleColor.Black);
+            ConsoleManager.WriteLine(string.Empty, textColor: ConsoleColor.White, backgroundColor: ConsoleColor.Black);
             ConsoleManager.WriteLine(_errorMessageWhenParseFailed != null
                     ? GenerateHelpText(_errorMessageWhenParseFailed)
-                    : GenerateHelpText(), foreground: ConsoleColor.White, background: ConsoleColor.Black);
+                    : GenerateHelpText(), textColor: ConsoleColor.White, backgroundColor: ConsoleColor.Black);
             ConsoleManager.WaitForEnterKey();
         }
 
@@ -105,9 +104,10 @@ namespace Installer.Utilities.CommandLineArgsParser
             {
                 ICollection<string> adjustedArgs = PrepareArgs() ?? new List<string>();
 
-                // With no arguments a single space is parsed, which does not parse successfully,
-                // so an empty command line still ends NotParsed.
-                ParserResult = adjustedArgs.Count > 0 ? Parser.Default.ParseArguments<Switches>(adjustedArgs) : Parser.Default.ParseArguments<Switches>(new[] { " " });
+                // With no arguments a single space is parsed; a stray value binds to nothing, so
+                // an empty command line ends Parsed. AutoHelp is off, so --help sets Help like -?.
+                Parser parser = new(settings => settings.AutoHelp = false);
+                ParserResult = adjustedArgs.Count > 0 ? parser.ParseArguments<Switches>(adjustedArgs) : parser.ParseArguments<Switches>(new[] { " " });
                 ParserResult.WithParsed(opt =>
                     {
                         RunCustomCheckerAndIfSSuccessfulSetSwitches(opt, adjustedArgs);

@@ -13,6 +13,8 @@ using Installer.ViewModels.InstallerStages.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using DeviceCorruptionChecker = Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorruptionChecker;
+using PlatformPreparationChecker = Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPreparationChecker;
 
 namespace Installer.ViewModels.InstallerStages
 {
@@ -98,6 +100,7 @@ namespace Installer.ViewModels.InstallerStages
         }
         private Task DisplayFatalErrorViewAsync()
         {
+            _canDisplayUpdateStage = false;
             return DisplayStageAsync(new ErrorStageViewModel(HandledExceptionType.InstallationFailed));
         }
         private Task DisplayUpdateStageViewAsync()
@@ -153,8 +156,7 @@ namespace Installer.ViewModels.InstallerStages
             {
                 Logger.Exception(ex);
                 // A fatal error page sets _viewHasBeenDisplayed, which skips the warning check,
-                // but _canDisplayUpdateStage stays true, so the last step still shows the update
-                // stage.
+                // and clears _canDisplayUpdateStage, so the last step leaves the page shown.
                 await DisplayFatalErrorViewAsync().ConfigureAwait(true);
             }
         }

@@ -29,7 +29,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         {
             // Observer is registered at construction, so status events from the whole run,
             // including InitializingInstallation, reach the event log.
-            SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
+            Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.RegisterObserver(new EventLogObserver());
         }
 
         #region Properties
@@ -70,7 +70,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 Logger.Message("Silent installation has started...");
 
-                SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InitializingInstallation);
+                Core.Utilities.SingletonBase<InstallationStatusInformer>.Instance.NotifyObservers(InstallationStatus.InitializingInstallation);
 
                 var prepareResult = await PrepareExecutorAsync().ConfigureAwait(false);
 
@@ -253,6 +253,10 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             if (errorProtectionExitCode is null || errorProtectionExitCode == WinExitCodes.SUCCESS)
             {
                 ICollection<DeviceDataBundle> installerDevices = await DeviceDataBundlesCollectionUtility.DisplayAndAudioDevicesSupportedByInstaller;
+
+                // Fills the extras list that the update's last step installs (unless --noExtras),
+                // as the update stage fills it in the window.
+                await SingletonBase<ExtrasInstallationUtility>.Instance.InitializeExtrasComponentsAsync().ConfigureAwait(false);
 
                 // The switch picks StartOver; when it is absent or the switches are null, the
                 // install is an Update.

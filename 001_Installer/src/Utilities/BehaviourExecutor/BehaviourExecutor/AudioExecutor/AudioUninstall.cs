@@ -17,7 +17,7 @@ using Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors;
 using Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.AudioDriverSelector;
 using static Installer.Core.Managers.DeviceOperation.Helpers.LoggingHelpers;
 using static Installer.Core.Managers.DeviceOperation.Helpers.ResultHelpers;
-using static Installer.Utilities.BehaviourExecutor.BehaviourExecutor.ExecutorHelpers;
+using static Installer.Utilities.BehaviourExecutor.ExecutorHelpers;
 
 namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 {
@@ -91,7 +91,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
         /// failure.
         /// </summary>
         protected override Task<IOperationResult> ReportInfoAboutDriversAsync()
-            => Task.Run(() =>
+            => Task.Run<IOperationResult>(() =>
             {
                 try
                 {
@@ -100,7 +100,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                     var uninstallInfs = DriversToUninstall.Select(i => i.InfFile).ToList();
 
                     // Log driver inf lists
-                    LogInfFilesAfterFinalSelection(installInfs, uninstallInfs);
+                    installInfs.LogInfFilesAfterFinalSelection(uninstallInfs);
 
                     return GeneralSuccessfulResult;
                 }
