@@ -19,7 +19,8 @@ namespace Installer.Tests.Core
         [Fact]
         public void MessagesLandInThePreparedFileWithTheirLevelAndDetailsReachObservers()
         {
-            var logFile = Path.Combine(Path.GetTempPath(), $"installer-test-{Guid.NewGuid():N}.log");
+            var logFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"installer-test-{Guid.NewGuid():N}"));
+            var logFile = Path.Combine(logFolder.FullName, "test.log");
             var observer = new Observer();
             SingletonBase<InstallationDetailsLogger>.Instance.RegisterObserver(observer);
             try
@@ -37,7 +38,8 @@ namespace Installer.Tests.Core
             finally
             {
                 SingletonBase<InstallationDetailsLogger>.Instance.UnregisterObserver(observer);
-                File.Delete(logFile);
+                // Later messages then fail to reach the deleted folder, and are dropped.
+                logFolder.Delete(true);
             }
         }
     }
