@@ -3,6 +3,7 @@ using Installer.Core.Utilities.Logging;
 using Installer.Helpers;
 using Installer.Models;
 using Installer.Models.Enums;
+using Installer.Models.InstallationStages;
 using Installer.MVVM.Common;
 using Installer.Services.CustomDialogService;
 using Installer.Utilities;
@@ -155,7 +156,7 @@ namespace Installer.ViewModels
         /// Shows a modal warning dialog owned by the main window and returns its result. The view
         /// mapping is registered again on every call.
         /// </summary>
-        public static bool? DisplayDialog(WarningDialogBoxModel dialogModel)
+        public static bool? DisplayDialog(PreProtectionBrokenModel dialogModel)
         {
             ICustomDialogService dialogService = new CustomDialogService(Application.Current.MainWindow);
             dialogService.Register<WarningDialogBoxViewModel, Views.WarningWindow>();
@@ -332,7 +333,7 @@ namespace Installer.ViewModels
         /// </summary>
         private static bool? DisplayAndGetCancelConfirmationWaringView()
         {
-            var confirmationDialogModel = new WarningDialogBoxModel()
+            var confirmationDialogModel = new PreProtectionBrokenModel()
             {
                 Header = Core.Resources.Languages.Lang.UniversalDialogBox_InstallerProcessCancelationHeader,
                 Description =

@@ -1,5 +1,5 @@
 using Installer.Core.Resources.Languages;
-using Installer.Models;
+using Installer.Models.InstallationStages;
 using Installer.MVVM.Common;
 using Installer.Services.CustomDialogService;
 using System;
@@ -14,10 +14,10 @@ namespace Installer.ViewModels
     public class WarningDialogBoxViewModel : ICustomDialogClose
     {
         #region Properties
-        private readonly WarningDialogBoxModel _customDialogModel;
+        private readonly PreProtectionBrokenModel _customDialogModel;
         #endregion Properties
 
-        public WarningDialogBoxViewModel(WarningDialogBoxModel dialogModel)
+        public WarningDialogBoxViewModel(PreProtectionBrokenModel dialogModel)
         {
             _customDialogModel = dialogModel;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.Linq;
-using System.Management;
+using Installer.Core.Extensions;
 using Installer.Core.Utilities.Logging;
 
 namespace Installer.Core.Utilities
@@ -22,12 +21,8 @@ namespace Installer.Core.Utilities
         {
             try
             {
-                using var searcher = new ManagementObjectSearcher(
-                    $"SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {Environment.ProcessId}");
-                var parentProcessId = searcher.Get().Cast<ManagementBaseObject>()
-                    .Select(p => Convert.ToInt32(p["ParentProcessId"]))
-                    .First();
-                using var parentProcess = Process.GetProcessById(parentProcessId);
+                using var currentProcess = Process.GetCurrentProcess();
+                using var parentProcess = currentProcess.Parent();
 
                 return parentProcess.ProcessName.ToLowerInvariant() switch
                 {

@@ -179,7 +179,7 @@ namespace Installer.Tests.Core
         [InlineData("", null)]
         public void AddRegFlagsAreHexDecimalOrARegistryTypeToken(string flags, int? expected)
         {
-            Assert.Equal(expected, AddRegistryEntry.ParseFlags(flags));
+            Assert.Equal(expected, new AddRegistryEntry(Line(null, null, $"HKR,,Value,{flags},x")).Flags);
         }
 
         [Theory]

@@ -55,7 +55,7 @@ namespace Installer.Core.Models.InfReader.Sections.DestinationDirs
         /// <summary>
         /// The folder a dirid stands for, or null for an unknown one.
         /// </summary>
-        public static string? GetDirIdFolder(string? dirId, string? infFolderPath)
+        private static string? GetDirIdFolder(string? dirId, string? infFolderPath)
         {
             if (!int.TryParse(dirId, out int id))
             {

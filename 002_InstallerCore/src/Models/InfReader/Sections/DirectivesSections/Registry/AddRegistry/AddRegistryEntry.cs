@@ -60,7 +60,7 @@ namespace Installer.Core.Models.InfReader.Sections.DirectivesSections.Registry.A
             return Values.Count == 0 ? path : $"{path} = {string.Join(",", Values)}";
         }
 
-        public static int? ParseFlags(string? flags)
+        private static int? ParseFlags(string? flags)
         {
             if (string.IsNullOrEmpty(flags))
             {
