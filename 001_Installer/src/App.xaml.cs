@@ -137,6 +137,9 @@ namespace Installer
                 // Check if the startup operations execution successfully finished
                 if (operationsSuccessfullyFinished.HasValue && operationsSuccessfullyFinished.Value)
                 {
+                    // Secures the temporary folder for the whole run, now that the logger is prepared.
+                    _ = Core.Utilities.SingletonBase<Core.Utilities.Security.TempFolderSecurityUtility>.Instance;
+
                     // Create start window of the installer
                     var startWindow = new StartWindow();
                     
@@ -169,8 +172,7 @@ namespace Installer
                 else if (operationsSuccessfullyFinished == null)
                 {
                     // Reached only when the startup operations return null. When they return
-                    // false, the method falls through and leaves the app running with no window,
-                    // because shutdown is explicit.
+                    // false, the failed operation has closed the app or shown a window that does.
                     AppShutdownManager.CloseApp(false, WinExitCodes.ERROR, false);
                 }
             }

@@ -146,7 +146,8 @@ namespace Installer.Utilities
 
         /// <summary>
         /// Returns an empty list when the NoExtras switch is set or components is null. Otherwise
-        /// only selected components of ExtrasComponent kind are kept.
+        /// only selected components of ExtrasComponent kind are kept, without the graphics
+        /// driver's own blank entry, which has nothing to install.
         /// </summary>
         private static ICollection<Component> CollectExtrasToInstallAndLogCount(ICollection<Component> components)
         {
@@ -161,7 +162,7 @@ namespace Installer.Utilities
             Logger.LogInstallationDetail(Lang.ExtrasComponents_SearchingForExtrasMessage);
             List<Component> extrasComponents =
                 components?
-                .Where(component => component.Is<ExtrasComponent>() && component.IsSelected)
+                .Where(component => component.Is<ExtrasComponent>() && !component.Is<BlankComponent>() && component.IsSelected)
                 .ToList() ??
                 new List<Component>();
 

@@ -184,7 +184,7 @@ namespace Installer.Tests.Core
 
         [Theory]
         [InlineData("%REG_DWORD%", "0x1F", RegistryValueKind.DWord, 31)]
-        [InlineData("0x00010001", "31", RegistryValueKind.DWord, 31)]
+        [InlineData("0x00010003", "31", RegistryValueKind.DWord, 31)] // REG_DWORD with FLG_ADDREG_NOCLOBBER
         [InlineData("%REG_SZ%", "a,b", RegistryValueKind.String, "a b")]
         [InlineData("", "a", RegistryValueKind.String, "a")]
         [InlineData("%REG_EXPAND_SZ%", "%SystemRoot%,x", RegistryValueKind.ExpandString, "%SystemRoot% x")]

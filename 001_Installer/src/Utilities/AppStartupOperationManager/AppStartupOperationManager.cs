@@ -39,16 +39,18 @@ namespace Installer.Utilities.AppStartupOperationManager
                     // run.
                     if (!operation.Execute())
                     {
-                        if (operation is IAppStartupSecurer securer)
-                        {
-                            InformUserAboutBrokenSecurer(securer);
-                        }
+                        bool windowShown = operation is IAppStartupSecurer securer && InformUserAboutBrokenSecurer(securer);
 
-                        // Only operations that ask for it close the app here; the others leave the
-                        // decision to the caller through the false result.
+                        // Operations that ask for it close the app here; a shown error window
+                        // closes it through its buttons. Otherwise nothing would close it, since
+                        // shutdown is explicit, so it is closed with the code those buttons use.
                         if (operation.ShutdownAfterFailed)
                         {
                             AppShutdownManager.CloseApp(false, Core.Models.Enums.WinExitCodes.PLATFORM_UNSUPPORTED, false);
+                        }
+                        else if (!windowShown)
+                        {
+                            AppShutdownManager.CloseApp(false, Core.Models.Enums.WinExitCodes.ERROR, false);
                         }
 
                         return false;
@@ -73,15 +75,16 @@ namespace Installer.Utilities.AppStartupOperationManager
             return true;
         }
 
-        private static void InformUserAboutBrokenSecurer(IAppStartupSecurer securer)
+        /// <returns><see langword="true"/> if the error window was shown.</returns>
+        private static bool InformUserAboutBrokenSecurer(IAppStartupSecurer securer)
         {
             if (securer.CanUseLogger && Logger.IsLoggerPrepared)
             {
                 Logger.Message(securer.MessageWhenSecurerBroken);
             }
 
-            // In single-file mode no window is shown, so the user learns of the failure only
-            // through the log.
+            // With an undefined start-up mode no window is shown, so the user learns of the
+            // failure only through the log.
             if (Core.Utilities.AppStartupManagamentUtility.StartUpMode != Core.Utilities.StartUpModeType.Undefined)
             {
                 HandledStartupErrorWindow window = new()
@@ -90,7 +93,10 @@ namespace Installer.Utilities.AppStartupOperationManager
                 };
 
                 window.Show();
+                return true;
             }
+
+            return false;
         }
         /// <summary>
         /// Priorities must stay distinct; OrderBy keeps list order for ties, so equal values would

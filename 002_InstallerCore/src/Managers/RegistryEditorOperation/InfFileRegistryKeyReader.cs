@@ -1,5 +1,6 @@
 using Installer.Core.Models;
 using Installer.Core.Models.Enums;
+using Installer.Core.Models.InfReader.InfFiles;
 using Installer.Core.Models.InfReader.Sections.DDInstall;
 using Installer.Core.Models.InfReader.Sections.DDInstall.Factory;
 using Installer.Core.Models.InfReader.Sections.DirectivesSections.Registry.AddRegistry;
@@ -44,11 +45,14 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                 // Main entries are added before hardware ones, and callers see them in that order.
                 AddMainDdInstallSectionRegistryEntries(mainDdInstallSection);
 
-                // Add AddReg entries from hardware DDInstall section
+                // Add AddReg entries from hardware DDInstall section, where the INF has one
                 DDInstallHwSection hwDdInstallSection = GetHardwareDdInstallSection(mainDdInstallSectionName);
-                AddHardwareDdInstallSectionRegistryEntries(hwDdInstallSection);
+                if (hwDdInstallSection != null)
+                {
+                    AddHardwareDdInstallSectionRegistryEntries(hwDdInstallSection);
+                }
 
-                // If either section cannot be built, the whole read fails and an empty list is
+                // If a section cannot be built, the whole read fails and an empty list is
                 // returned, even when the main section succeeded.
                 return _readRegistryKeyBundles;
             }
@@ -99,6 +103,12 @@ namespace Installer.Core.Managers.RegistryEditorOperation
             var ddInstallSectionFactory = new DDInstallFactory(_driverDataBundle.InfFile.InfFileInfoSet);
             // The enum name gives the suffix, e.g. "Foo_Install" becomes "Foo_Install.HW".
             string hwDdInstallSectionName = string.Join(".", mainDdInstallSectionName, DDInstallSectionType.HW);
+            // A DDInstall section need not have a .HW section; without one there is nothing to read.
+            if (InfFileHelpers.IsSectionExist(_driverDataBundle.InfFile.InfFileInfoSet.InfHandle, hwDdInstallSectionName) is not true)
+            {
+                return null;
+            }
+
             var ddInstallSection = ddInstallSectionFactory.CreateDDInstallSection(hwDdInstallSectionName) as DDInstallHwSection;
 
             if (ddInstallSection != null)

@@ -79,7 +79,9 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                     // is logged, and gives Unknown.
                     int parsedFlag = flag.Length == 0 ? 0 : int.Parse(flag, NumberFormatInfo.InvariantInfo);
 
-                    switch (parsedFlag)
+                    // Only the type part counts (FLG_ADDREG_TYPE_MASK); modifier bits such as
+                    // FLG_ADDREG_NOCLOBBER or FLG_ADDREG_64BITKEY are dropped.
+                    switch (parsedFlag & unchecked((int)0xFFFF0001))
                     {
                         case 0x00000001: { return RegistryValueKind.Binary; }     // REG_BINARY type.
                         case 0x00010001: { return RegistryValueKind.DWord; }      // REG_DWORD type.

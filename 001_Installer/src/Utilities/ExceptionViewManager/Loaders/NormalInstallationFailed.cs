@@ -11,8 +11,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     #endregion Imports
 
     /// <summary>
-    /// Shown when a normal install fails; the OK button still closes with the reboot-initiated
-    /// code, not a failure code.
+    /// Shown when a normal install fails; the OK button closes with the general error code.
     /// </summary>
     [ExceptionViewLoader(HandledExceptionType.InstallationFailed)]
     public class NormalInstallationFailed : IExceptionViewLoader
@@ -36,7 +35,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
+        public WinExitCodes ExitCode => WinExitCodes.ERROR;
 
         #endregion Properties
     }

@@ -11,8 +11,8 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     #endregion Imports
 
     /// <summary>
-    /// Shown when a repair fails; like failed installs and uninstalls, it closes with the
-    /// reboot-initiated exit code.
+    /// Shown when a repair fails; like failed installs and uninstalls, it closes with the general
+    /// error code.
     /// </summary>
     [ExceptionViewLoader(HandledExceptionType.RepairFailed)]
     public class RepairFailed : IExceptionViewLoader
@@ -36,7 +36,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
             )
         };
 
-        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
+        public WinExitCodes ExitCode => WinExitCodes.ERROR;
 
         #endregion Properties
     }

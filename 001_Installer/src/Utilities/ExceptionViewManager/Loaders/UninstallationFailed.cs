@@ -11,8 +11,8 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     #endregion Imports
 
     /// <summary>
-    /// Shown when uninstall fails; the button uses the Close label and closes with the
-    /// reboot-initiated code.
+    /// Shown when uninstall fails; the button uses the Close label and closes with the general
+    /// error code.
     /// </summary>
     [ExceptionViewLoader(HandledExceptionType.UninstallationFailed)]
     public class UninstallationFailed : IExceptionViewLoader
@@ -36,7 +36,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
         public string Header => Lang.ExceptionView_UninstallationFailedHeader;
         public string Description => Lang.ExceptionView_UninstallationFailedDescription;
 
-        public WinExitCodes ExitCode => WinExitCodes.REBOOTING_SYSTEM;
+        public WinExitCodes ExitCode => WinExitCodes.ERROR;
 
         #endregion Properties
     }

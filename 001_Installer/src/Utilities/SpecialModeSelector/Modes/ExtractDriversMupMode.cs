@@ -74,6 +74,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 // location ends in the catch block and returns Error.
                 var installerDir = GetInstallerDirectory()?.FullName ?? string.Empty;
                 var allInfFiles = await DriversCollectionUtility.InstallerInfFiles;
+                var unzippedDirs = await DriverResourcesManagementUtility.Instance.DirectoriesWithUnzippedDriverFiles;
 
                 // A null collection skips this check and falls through to the loop, which then
                 // iterates an empty list and returns Success having copied nothing.
@@ -91,11 +92,13 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                     // binary and subfolder travels with it, not only the inf itself.
                     var sourceDir = (new FileInfo(infFile.InfFilePath))?.Directory;
                     // The inf folder is mirrored relative to the installer root, e.g.
-                    // "C:\Inst\Drivers\Gpu" becomes "Drivers\Gpu". A folder outside the root keeps
-                    // its full path, which Path.Combine below then treats as rooted and returns
-                    // unchanged.
+                    // "C:\Inst\Drivers\Gpu" becomes "Drivers\Gpu". A folder outside the root (a
+                    // package unzipped into the temporary folder) is mirrored relative to the
+                    // unzipped folder that holds it.
+                    var rootDir = sourceDir?.FullName.StartsWith(installerDir, StringComparison.OrdinalIgnoreCase) != false ? installerDir :
+                        unzippedDirs.FirstOrDefault(dir => sourceDir.FullName.StartsWith(dir, StringComparison.OrdinalIgnoreCase)) ?? installerDir;
                     var relativeSourcePath = sourceDir?.FullName
-                        .Replace(installerDir, string.Empty, StringComparison.OrdinalIgnoreCase)
+                        .Replace(rootDir, string.Empty, StringComparison.OrdinalIgnoreCase)
                         .TrimStart('\\') ?? string.Empty;
 
                     // With an extract path of "D:\Out" and relative path "Drivers\Gpu", the target

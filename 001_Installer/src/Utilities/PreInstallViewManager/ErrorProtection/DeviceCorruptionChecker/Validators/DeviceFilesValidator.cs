@@ -191,19 +191,20 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
         {
             try
             {
-                // Missing files are only logged here and never make the result false. Only an
-                // exception, such as a section without a destination, returns false.
+                // Every file is checked and logged; a missing one, or an exception such as a
+                // section without a destination, returns false.
+                bool allFilesExist = true;
                 foreach (var copyFilesSection in copyFilesSections)
                 {
                     foreach (var copyFilesListEntry in copyFilesSection.CopyFilesListEntries)
                     {
                         string filePath = CombineDestinationWithSectionFileName(GetDestinationDirectoryAndThrowExceptionIfNull(copyFilesSection.CopyFilesSectionName), copyFilesListEntry.DestinationFileName);
                         
-                        LogResultDependedOnFileExistence(filePath);
+                        allFilesExist &= LogResultDependedOnFileExistence(filePath);
                     }
                 }
 
-                return true;
+                return allFilesExist;
             }
             catch (Exception e)
             {
@@ -213,9 +214,10 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
             return false;
         }
 
-        private void LogResultDependedOnFileExistence(string filePath)
+        private static bool LogResultDependedOnFileExistence(string filePath)
         {
-            if (File.Exists(filePath))
+            bool fileExists = File.Exists(filePath);
+            if (fileExists)
             {
                 LogFileExistence(filePath);
             }
@@ -223,6 +225,8 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
             {
                 LogFileNonExistence(filePath);
             }
+
+            return fileExists;
         }
 
         private string GetDestinationDirectoryAndThrowExceptionIfNull(string copyFilesSectionName)
@@ -243,9 +247,10 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
         {
             var entry = _listOfDestinationDirs?.DestinationDirsEntries?.FirstOrDefault(ent => ent.FileListName?.Equals(copyFileSectionName, StringComparison.OrdinalIgnoreCase) == true);
 
+            // A file list with no entry of its own is copied to the DefaultDestDir.
             if (entry is null)
             {
-                return null;
+                return _listOfDestinationDirs?.DefaultDestDir?.Directory?.FullName;
             }
 
             return entry.Directory?.FullName;
