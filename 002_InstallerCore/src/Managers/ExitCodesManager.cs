@@ -70,10 +70,6 @@ namespace Installer.Core.Managers
                 case WinExitCodes.CLOSED_BY_USER:
                     return MupExitCodes.SUCCESS;
 
-                // Like a cancellation, an operation already running counts as success.
-                case WinExitCodes.OPERATION_ALREADY_RUNNING:
-                    return MupExitCodes.SUCCESS;
-
                 case WinExitCodes.ERROR_BAD_COMMAND:
                     return MupExitCodes.UNKNOWN_OPTION;
 

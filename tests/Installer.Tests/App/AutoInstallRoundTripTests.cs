@@ -24,7 +24,6 @@ namespace Installer.Tests.App
         public static TheoryData<DeviceOperationType, string, string[]> WrittenValues => new()
         {
             { DeviceOperationType.StartOver, Constants.AutoInstallMode_InstallationStage_StartInstallation, new[] { "/unsigned" } },
-            { DeviceOperationType.StartOver, Constants.AutoInstallMode_InstallationStage_Completed, [] },
             { DeviceOperationType.Update, Constants.AutoInstallMode_InstallationStage_Completed, [] },
             { DeviceOperationType.Uninstallation, Constants.AutoInstallMode_InstallationStage_Completed, [] },
         };

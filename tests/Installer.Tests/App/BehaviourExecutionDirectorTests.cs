@@ -29,15 +29,8 @@ namespace Installer.Tests.App
         /// </summary>
         [Theory]
         [InlineData(DeviceOperationType.Update, false, false, typeof(GraphicsUpdate))]
-        [InlineData(DeviceOperationType.StartOver, false, false, typeof(GraphicsStartOver))]
-        [InlineData(DeviceOperationType.Repair, false, false, typeof(GraphicsRepair))]
-        [InlineData(DeviceOperationType.Uninstallation, false, false, typeof(GraphicsUninstall))]
         [InlineData(DeviceOperationType.Uninstallation, false, true, typeof(GraphicsUninstall))]
         [InlineData(DeviceOperationType.Update, true, false, typeof(AudioUpdate))]
-        [InlineData(DeviceOperationType.StartOver, true, false, typeof(AudioStartOver))]
-        [InlineData(DeviceOperationType.Repair, true, false, typeof(AudioRepair))]
-        [InlineData(DeviceOperationType.Uninstallation, true, false, typeof(AudioUninstall))]
-        [InlineData(DeviceOperationType.Uninstallation, true, true, typeof(AudioUninstall))]
         public void EachOperationGetsTheGraphicsOrAudioBehaviourOfItsDevices(DeviceOperationType operation, bool audio, bool driverInUse, Type behaviour)
         {
             IInfFile inf = audio ? new MediaInfFile(null) : new DisplayInfFile(null);

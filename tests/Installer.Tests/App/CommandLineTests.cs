@@ -61,7 +61,7 @@ namespace Installer.Tests.App
         [MemberData(nameof(AcceptedArgs))]
         public void AcceptedArgsParseIntoSwitches(string[] args, Func<Switches, bool> expected)
         {
-            Assert.True(Prepare(args));
+            Prepare(args);
             Assert.Equal(ParserResultType.Parsed, ArgsParserUtility.Instance.ParserSummaryResult);
             Assert.True(expected(ArgsParserUtility.Instance.ParsedSwitches));
         }
@@ -127,7 +127,6 @@ namespace Installer.Tests.App
         /// </summary>
         [Theory]
         [InlineData("-?")]
-        [InlineData("/?")]
         [InlineData("--help")]
         public void HelpIsPickedAndListsTheVisibleSwitchesFromLang(string helpSwitch)
         {

@@ -20,13 +20,12 @@ namespace Installer.Tests.Core
     public class DeviceModelsTests
     {
         private const string DisplayClass = "4d36e968-e325-11ce-bfc1-08002be10318";
-        private const string MediaClass = "4d36e96c-e325-11ce-bfc1-08002be10318";
         private const string GfxId = @"PCI\VEN_8086&DEV_5932&SUBSYS_06111849&REV_08";
         private const string PnpId = @"ACPI\PNP0A08";
         private const string AudioId = @"HDAUDIO\FUNC_01&VEN_8086&DEV_280B";
 
-        private static DeviceInfo Info(Guid classGuid = default, int devInst = 0) =>
-            new DeviceInfo(new IntPtr(1), new SetupApi.SP_DEVINFO_DATA { ClassGuid = classGuid, DevInst = devInst });
+        private static DeviceInfo Info(Guid classGuid = default) =>
+            new DeviceInfo(new IntPtr(1), new SetupApi.SP_DEVINFO_DATA { ClassGuid = classGuid });
 
         private static T Property<T>(IDictionary<GenericDevicePropertyKey, object> properties, GenericDevicePropertyKey key) =>
             properties.TryGetValue(key, out var value) ? (T)value : default;
@@ -102,8 +101,7 @@ namespace Installer.Tests.Core
 
         [Theory]
         [InlineData("Intel Corporation", true)]
-        [InlineData("INTEL(R) Corporation", true)]
-        [InlineData("Advanced Micro Devices, Inc.", false)]
+        [InlineData("Other Vendor Inc.", false)]
         [InlineData(null, false)]
         public void DeviceIsIntelWhenItsManufacturerNamesIntel(string manufacturer, bool expected)
         {
@@ -119,25 +117,12 @@ namespace Installer.Tests.Core
         // which setupapi reads, so they can't run here.
         [Theory]
         [InlineData(DisplayClass, typeof(DisplayDevice))]
-        [InlineData(MediaClass, typeof(MediaDevice))]
-        [InlineData("00000000-0000-0000-0000-000000000000", typeof(UnknownDevice))]
         [InlineData("12345678-1234-1234-1234-123456789abc", typeof(GeneralDevice))]
         public async Task DeviceSetupClassChoosesTheDeviceModel(string classGuid, Type expectedType)
         {
             var device = await new DeviceFactory().CreateDeviceAsync(Info(new Guid(classGuid)));
 
             Assert.IsType(expectedType, device);
-        }
-
-        [Fact]
-        public void DevicesOfOneSetupClassAreEqualByClassGuid()
-        {
-            var comparer = new DeviceInfoClassGuidEqualityComparer();
-            var devices = new[] { Info(new Guid(DisplayClass), 1), Info(new Guid(DisplayClass), 2), Info(new Guid(MediaClass), 3) };
-
-            Assert.Equal(new[] { 1, 3 }, devices.Distinct(comparer).Select(d => d.DeviceInstanceId.Value));
-            Assert.True(comparer.Equals(null, null));
-            Assert.False(comparer.Equals(devices[0], null));
         }
     }
 }

@@ -25,7 +25,6 @@ namespace Installer.Tests.Core
         [InlineData(WinExitCodes.REBOOTING_SYSTEM, MupExitCodes.REBOOTING_SYSTEM)]
         [InlineData(WinExitCodes.PLATFORM_UNSUPPORTED, MupExitCodes.PLATFORM_UNSUPPORTED)]
         [InlineData(WinExitCodes.CLOSED_BY_USER, MupExitCodes.SUCCESS)]
-        [InlineData(WinExitCodes.OPERATION_ALREADY_RUNNING, MupExitCodes.SUCCESS)]
         [InlineData(WinExitCodes.ERROR_BAD_COMMAND, MupExitCodes.UNKNOWN_OPTION)]
         [InlineData(WinExitCodes.INSUFFICIENT_DISK_SPACE, MupExitCodes.DEP_HARD_ERROR)]
         [InlineData(WinExitCodes.DRIVER_FILE_NOT_FOUND, MupExitCodes.DEP_HARD_ERROR)]

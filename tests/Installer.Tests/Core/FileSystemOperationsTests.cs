@@ -15,28 +15,33 @@ namespace Installer.Tests.Core
         public void Dispose() => _dir.Dispose();
 
         [Fact]
-        public async Task CopyIfNewerDecompressAndDeleteFolderFollowTheirOwnRules()
+        public async Task CopyIfNewerReplacesAnOlderDestination()
         {
-            // Copy if newer: only an older destination is replaced.
             var source = _dir.File("source.txt", "new");
-            var newer = _dir.File("newer.txt", "newer");
             var older = _dir.File("older.txt", "older");
-            File.SetLastWriteTime(newer, DateTime.Now.AddHours(1));
             File.SetLastWriteTime(older, DateTime.Now.AddHours(-1));
-            await new CopyFileIfNewerOperation(source, newer).RunAsync();
-            await new CopyFileIfNewerOperation(source, older).RunAsync();
-            Assert.Equal("newer", File.ReadAllText(newer));
-            Assert.Equal("new", File.ReadAllText(older));
 
-            // Decompress: a zip is extracted into the destination; a file that isn't an archive fails.
+            await new CopyFileIfNewerOperation(source, older).RunAsync();
+
+            Assert.Equal("new", File.ReadAllText(older));
+        }
+
+        [Fact]
+        public async Task DecompressExtractsAZipAndFailsOnAFileThatIsNotAnArchive()
+        {
             var zip = _dir.Zip("drivers.zip", "Graphics/igd.inf");
             var output = Path.Combine(_dir.Root, "output");
+
             Assert.Equal(OperationResult.Success, (await new DecompressFileOperation(zip, output).RunAsync()).OperationResult);
             Assert.True(File.Exists(Path.Combine(output, "Graphics", "igd.inf")));
-            Assert.Equal(OperationResult.FatalFailure, (await new DecompressFileOperation(source, output).RunAsync()).OperationResult);
+            Assert.Equal(OperationResult.FatalFailure, (await new DecompressFileOperation(_dir.File("plain.txt"), output).RunAsync()).OperationResult);
+        }
 
-            // Delete folder: a folder still holding files stays unless deleting a non-empty one is allowed.
-            var graphics = Path.Combine(output, "Graphics");
+        [Fact]
+        public async Task DeleteFolderKeepsAFolderHoldingFilesUnlessThatIsAllowed()
+        {
+            var graphics = Path.GetDirectoryName(_dir.File("Graphics/igd.inf"));
+
             await new DeleteFolderOperation(graphics, deleteFolderIsNotEmpty: false).RunAsync();
             Assert.True(Directory.Exists(graphics));
             await new DeleteFolderOperation(graphics).RunAsync();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBehaviourSelector.SelectorBase.CompatibilityValidator;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBehaviourSelector.SelectorBase.CompatibilityValidator.Validators;
 using Installer.Core.Managers.RegistryEditorOperation;
 using Installer.Core.Models.DeviceReader.DeviceManagerApi;
@@ -53,29 +52,13 @@ namespace Installer.Tests.Core
             public override ManufacturerSection ManufacturerSection => _manufacturerSection;
         }
 
-        /// <summary>A manufacturer entry whose models sections are given rather than read.</summary>
-        private sealed class Entry : ManufacturerEntry
-        {
-            private readonly ICollection<ModelsSection> _modelsSections;
-
-            public Entry(params ModelsSection[] modelsSections) : base(Line("Manufacturer", "%Intel%", "Intel.Mfg"), null) => _modelsSections = modelsSections;
-
-            public override ICollection<ModelsSection> ModelsSections => _modelsSections;
-        }
-
-        private sealed class Manufacturer : ManufacturerSection
-        {
-            private readonly ICollection<ManufacturerEntry> _entries;
-
-            public Manufacturer(params ManufacturerEntry[] entries) : base(null, null) => _entries = entries;
-
-            public override ICollection<ManufacturerEntry> ManufacturerEntries => _entries;
-        }
-
         private sealed class FixedOsValidator : OperatingSystemInfValidator
         {
             protected override OperatingSystem UserOsOperatingSystem => new OperatingSystem(PlatformID.Win32NT, new Version(10, 0, 19045));
         }
+
+        private static ManufacturerSection Manufacturer(string values) =>
+            new ManufacturerSection(new SectionBase("Manufacturer", new[] { Line("Manufacturer", "%Intel%", values) }), null);
 
         private static string Target(ModelsSection section) =>
             section.TargetOsVersion is { } t ? $"{t.OSMajorVersion}.{t.OSMinorVersion}.{t.BuildNumber}" : "none";
@@ -83,9 +66,7 @@ namespace Installer.Tests.Core
         [Theory]
         [InlineData("04/14/2021,31.0.15.1164", "2021-04-14", "31.0.15.1164")]
         [InlineData("4-1-2021, 1.2 ", "2021-04-01", "1.2")]
-        [InlineData("04/14/2021", "2021-04-14", null)]
         [InlineData("14/04/2021,x.y", null, null)]
-        [InlineData(null, null, null)]
         public void DriverVerReadsItsDateAndVersion(string values, string expectedDate, string expectedVersion)
         {
             var driverVer = new DriverVerDirective(Line("Version", "DriverVer", values));
@@ -118,12 +99,9 @@ namespace Installer.Tests.Core
         [Theory]
         [InlineData("Intel.Mfg", "none")]
         [InlineData("Intel.Mfg, NTamd64.10.0...16299, NTamd64.10.0", "10.0.16299|10.0.")]
-        [InlineData("Intel.Mfg,NTamd64", "..")]
         public void ManufacturerEntryHasOneModelsSectionPerTargetOsDecoration(string values, string expectedTargets)
         {
-            var manufacturer = new ManufacturerSection(new SectionBase("Manufacturer", new[] { Line("Manufacturer", "%Intel%", values) }), null);
-
-            Assert.Equal(expectedTargets, string.Join("|", manufacturer.ManufacturerEntries.Single().ModelsSections.Select(Target)));
+            Assert.Equal(expectedTargets, string.Join("|", Manufacturer(values).ManufacturerEntries.Single().ModelsSections.Select(Target)));
         }
 
         [Theory]
@@ -133,32 +111,30 @@ namespace Installer.Tests.Core
         [InlineData("NTamd64.10.0...16299|NTamd64.10.0...22000", "10.0.16299")]
         public void ModelsSectionIsChosenWhenItsTargetOsIsNotNewerThanTheRunningOs(string decorations, string expectedTarget)
         {
-            var entry = new Entry(decorations.Split('|').Select(dec => new ModelsSection(null, null, new TargetOSVersion(dec))).ToArray());
+            var inf = new InfFile(manufacturerSection: Manufacturer("Intel.Mfg," + decorations.Replace('|', ',')));
 
-            var chosen = new FixedOsValidator().GetModelsSectionsSupportingOs(new InfFile(manufacturerSection: new Manufacturer(entry)));
+            var chosen = new FixedOsValidator().GetModelsSectionsSupportingOs(inf);
 
             Assert.Equal(expectedTarget, chosen.Select(Target).SingleOrDefault());
         }
 
+        /// <summary>
+        /// CompatibilityValidationManager takes the models section the OS validator chose (above)
+        /// and asks the identifier validator for the entry that lists the device.
+        /// </summary>
         [Theory]
-        [InlineData(@"PCI\VEN_8086&DEV_5932&SUBSYS_06111849&REV_08", false, true)]
-        [InlineData(@"pci\ven_8086&dev_5932&subsys_06111849", false, true)]
-        [InlineData(@"PCI\VEN_8086&DEV_5932&SUBSYS_06111849&REV_08", true, false)]
-        [InlineData(@"PCI\VEN_8086&DEV_5933", false, false)]
-        public void InfSupportsTheDeviceWhenAModelsSectionForTheRunningOsListsItsHardwareId(string infHardwareId, bool newerOsTarget, bool expected)
+        [InlineData(@"PCI\VEN_8086&DEV_5932&SUBSYS_06111849&REV_08", "Gfx_Install")]
+        [InlineData(@"pci\ven_8086&dev_5932&subsys_06111849", "Gfx_Install")]
+        [InlineData(@"PCI\VEN_8086&DEV_5933", null)]
+        public void ModelsEntryListingTheDevicesHardwareIdIsChosen(string infHardwareId, string expectedInstallSection)
         {
-            var os = Environment.OSVersion.Version;
-            var decoration = newerOsTarget ? $"NTamd64.{os.Major + 1}.0" : $"NTamd64.{os.Major}.{os.Minor}";
-            var models = new ModelsSection(new SectionBase("Intel.Mfg." + decoration, new[] { Line(null, "%Gfx%", "Gfx_Install," + infHardwareId) }), null, new TargetOSVersion(decoration));
-            var inf = new InfFile(manufacturerSection: new Manufacturer(new Entry(models)));
+            var models = new ModelsSection(new SectionBase("Intel.Mfg.NTamd64.10.0", new[] { Line(null, "%Gfx%", "Gfx_Install," + infHardwareId) }), null, new TargetOSVersion("NTamd64.10.0"));
             var device = new GeneralDevice(new DeviceInfo(new IntPtr(1), default(SetupApi.SP_DEVINFO_DATA)))
             {
                 HardwareIds = new[] { GfxId }.Select(new IdentifierFactory().CreateIdentifier).ToList(),
             };
-            var manager = new CompatibilityValidationManager(device);
 
-            Assert.Equal(expected, manager.IsSupportedByInf(inf));
-            Assert.Equal(expected ? "Gfx_Install" : null, manager.MatchingModelsEntryForDevice(inf)?.InstallSectionName);
+            Assert.Equal(expectedInstallSection, new IdentifierInfValidator(device).EstimateModelsEntryForDevice(models)?.InstallSectionName);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Installer.Core.Managers.DeviceOperation.ConditionTypes;
@@ -21,7 +20,7 @@ namespace Installer.Tests.Core
     {
         private readonly TempDirectory _dir = new TempDirectory();
 
-        /// <summary>Ordered by ExecutionOrder, as the install definitions order theirs.</summary>
+        /// <summary>Hands the operations over in the order given.</summary>
         private sealed class Definition : IOperationsDefinition
         {
             private readonly DriverOperation[] _operations;
@@ -30,7 +29,7 @@ namespace Installer.Tests.Core
 
             public DriverOperationType DriverOperationType => DriverOperationType.Installation;
 
-            public IEnumerable<DriverOperation> OrderedOperations => _operations.OrderBy(o => o.ExecutionOrder);
+            public IEnumerable<DriverOperation> OrderedOperations => _operations;
         }
 
         private sealed class FixedResultOperation : DriverOperation
@@ -55,20 +54,20 @@ namespace Installer.Tests.Core
         public void Dispose() => _dir.Dispose();
 
         [Fact]
-        public async Task RunsOperationsInExecutionOrderAndSkipsOneWhoseConditionFails()
+        public async Task RunsOperationsInTurnAndSkipsOneWhoseConditionFails()
         {
             var source = _dir.File("source.txt", "driver");
             var stagingFolder = Path.Combine(_dir.Root, "staging");
             var staged = Path.Combine(stagingFolder, "driver.txt");
             var final = Path.Combine(_dir.Root, "final.txt");
-            var skipped = new DeleteFileOperation(final) { ExecutionOrder = 4 };
+            var skipped = new DeleteFileOperation(final);
             skipped.OperationOwnConditions.Add(FileExistenceCondition.FileExists(Path.Combine(_dir.Root, "missing.txt")));
 
             var result = await RunAsync(
-                new DeleteFolderOperation(stagingFolder) { ExecutionOrder = 3 },
-                skipped,
-                new CopyFileOverwriteOperation(staged, final) { ExecutionOrder = 2 },
-                new CopyFileOverwriteOperation(source, staged) { ExecutionOrder = 1 });
+                new CopyFileOverwriteOperation(source, staged),
+                new CopyFileOverwriteOperation(staged, final),
+                new DeleteFolderOperation(stagingFolder),
+                skipped);
 
             Assert.Equal(OperationResult.Success, result.OperationResult);
             Assert.Equal("driver", File.ReadAllText(final));
@@ -83,9 +82,9 @@ namespace Installer.Tests.Core
             var copied = Path.Combine(_dir.Root, "copied.txt");
 
             var result = await RunAsync(
-                new CopyFileOverwriteOperation(source, copied) { ExecutionOrder = 1 },
-                new DeleteFileOperation(deleted) { ExecutionOrder = 2 },
-                new CopyFileOverwriteOperation(Path.Combine(_dir.Root, "missing.txt"), Path.Combine(_dir.Root, "never.txt")) { ExecutionOrder = 3 });
+                new CopyFileOverwriteOperation(source, copied),
+                new DeleteFileOperation(deleted),
+                new CopyFileOverwriteOperation(Path.Combine(_dir.Root, "missing.txt"), Path.Combine(_dir.Root, "never.txt")));
 
             Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
             Assert.False(File.Exists(copied));
@@ -96,9 +95,9 @@ namespace Installer.Tests.Core
         public async Task ReportsTheWorstResultAndTheStrongestReboot()
         {
             var result = await RunAsync(
-                new FixedResultOperation(OperationResult.Success, RebootType.FinalReboot) { ExecutionOrder = 1 },
-                new FixedResultOperation(OperationResult.FailureButContinue, RebootType.BeforeContinuationReboot) { ExecutionOrder = 2 },
-                new FixedResultOperation(OperationResult.FatalFailure, RebootType.NoReboot) { ExecutionOrder = 3 });
+                new FixedResultOperation(OperationResult.Success, RebootType.FinalReboot),
+                new FixedResultOperation(OperationResult.FailureButContinue, RebootType.BeforeContinuationReboot),
+                new FixedResultOperation(OperationResult.FatalFailure, RebootType.NoReboot));
 
             Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
             Assert.Equal(RebootType.BeforeContinuationReboot, result.Reboot);

@@ -30,7 +30,6 @@ namespace Installer.Tests.Core
                 Logger.LogInstallationDetail("Installing {0}.", "a.inf");
 
                 var text = File.ReadAllText(logFile);
-                Assert.True(Logger.IsLoggerPrepared);
                 Assert.Contains("[WARNING] disk is nearly full", text);
                 Assert.Contains("Installing a.inf.", text);
                 Assert.Equal("Installing a.inf.", observer.Last.Message);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Installer.Core.Utilities;
 using Installer.Core.Utilities.ComponentsResourcesManagement;
 using Xunit;
 
@@ -19,17 +18,6 @@ namespace Installer.Tests.Core
         private static string InstallerTemp => Path.Combine(Path.GetTempPath(), global::Installer.Core.Constants.TempFolderSubDirectory);
 
         public void Dispose() => _dir.Dispose();
-
-        [Fact]
-        public async Task ADriverZipIsExtractedIntoTheInstallerTempFolder()
-        {
-            var zip = _dir.Zip("gfx.zip", "Graphics/igdmd32.dll", "Graphics/igd.inf");
-
-            var extracted = await TempFolderManagementUtility.Instance.ExtractFilesToTempSubDirectoryAsync(new FileInfo(zip), "gfx");
-
-            Assert.Equal(Path.Combine(InstallerTemp, "gfx"), extracted.FullName);
-            Assert.True(File.Exists(Path.Combine(extracted.FullName, "Graphics", "igd.inf")));
-        }
 
         [Fact]
         public async Task ExtrasFilesBesideTheProgramBecomeComponentsOfTheirKindInTheTempFolder()

@@ -36,7 +36,11 @@ namespace Installer.Models.StageHelpers
 		public string Name
 		{
 			get => _name;
-			set { _name = value; OnPropertyChanged(nameof(Name)); }
+			set
+			{
+				_name = value;
+				OnPropertyChanged(nameof(Name));
+			}
 		}
 
 		/// <summary>
@@ -45,25 +49,41 @@ namespace Installer.Models.StageHelpers
 		public string GroupName
 		{
 			get => _groupName;
-			set { _groupName = value; OnPropertyChanged(nameof(GroupName)); }
+			set
+			{
+				_groupName = value;
+				OnPropertyChanged(nameof(GroupName));
+			}
 		}
 
 		public string Link
 		{
 			get => _link;
-			set { _link = value; OnPropertyChanged(nameof(Link)); }
+			set
+			{
+				_link = value;
+				OnPropertyChanged(nameof(Link));
+			}
 		}
 
 		public string Version
 		{
 			get => _version;
-			set { _version = value; OnPropertyChanged(nameof(Version)); }
+			set
+			{
+				_version = value;
+				OnPropertyChanged(nameof(Version));
+			}
 		}
 
 		public string ExistingVersion
 		{
 			get => _existingVersion;
-			set { _existingVersion = value; OnPropertyChanged(nameof(ExistingVersion)); }
+			set
+			{
+				_existingVersion = value;
+				OnPropertyChanged(nameof(ExistingVersion));
+			}
 		}
 
 		/// <summary>
@@ -72,13 +92,21 @@ namespace Installer.Models.StageHelpers
 		public int Sequence
 		{
 			get => _sequence;
-			set { _sequence = value; OnPropertyChanged(nameof(Sequence)); }
+			set
+			{
+				_sequence = value;
+				OnPropertyChanged(nameof(Sequence));
+			}
 		}
 
 		public bool IsSelected
 		{
 			get => _isSelected;
-			set { _isSelected = value; OnPropertyChanged(nameof(IsSelected)); }
+			set
+			{
+				_isSelected = value;
+				OnPropertyChanged(nameof(IsSelected));
+			}
 		}
 
 		/// <summary>
@@ -87,7 +115,11 @@ namespace Installer.Models.StageHelpers
 		public bool IsCheckboxBlocked
 		{
 			get => _isCheckboxBlocked;
-			set { _isCheckboxBlocked = value; OnPropertyChanged(nameof(IsCheckboxBlocked)); }
+			set
+			{
+				_isCheckboxBlocked = value;
+				OnPropertyChanged(nameof(IsCheckboxBlocked));
+			}
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Installer.Utilities.ExceptionViewManager.Loaders
     #endregion Imports
 
     /// <summary>
-    /// Shown on an unsupported operating system; shares the device-not-connected exit code with
+    /// Shown on an unsupported operating system; shares the platform-unsupported exit code with
     /// WrongPlatform.
     /// </summary>
     [ExceptionViewLoader(HandledExceptionType.WrongOperatingSystem)]

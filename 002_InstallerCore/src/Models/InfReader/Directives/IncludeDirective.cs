@@ -1,25 +1,19 @@
 using System;
-using System.Collections.Generic;
 
 namespace Installer.Core.Models.InfReader.Directives
 {
     /// <summary>
-    /// Wraps an Include directive: the names of other INF files whose sections this one uses.
+    /// Stands for an Include directive: the names of other INF files whose sections this one uses.
     /// </summary>
     public class IncludeDirective
     {
-        private readonly DirectiveBase _directiveBase;
-
         public IncludeDirective(DirectiveBase directiveBase)
         {
-            this._directiveBase = directiveBase;
         }
 
         /// <summary>
         /// The key is compared ignoring case, as INF keys are, and at least one value is needed.
         /// </summary>
         public static Predicate<DirectiveBase> Condition => (dir) => dir?.Key?.Equals(Constants.IncludeDirectiveKey, StringComparison.OrdinalIgnoreCase) == true && dir.Values?.Count > 0;
-
-        public ICollection<string>? InfFileNames => this._directiveBase?.Values;
     }
 }

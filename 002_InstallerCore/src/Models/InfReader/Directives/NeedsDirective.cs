@@ -1,26 +1,20 @@
 using System;
-using System.Collections.Generic;
 
 namespace Installer.Core.Models.InfReader.Directives
 {
     /// <summary>
-    /// Wraps a Needs directive: the names of sections, in the included INF files, that this
+    /// Stands for a Needs directive: the names of sections, in the included INF files, that this
     /// section runs as well.
     /// </summary>
     public class NeedsDirective
     {
-        private readonly DirectiveBase _directiveBase;
-
         public NeedsDirective(DirectiveBase directiveBase)
         {
-            this._directiveBase = directiveBase;
         }
 
         /// <summary>
         /// The key is compared ignoring case, as INF keys are, and at least one value is needed.
         /// </summary>
         public static Predicate<DirectiveBase> Condition => (dir) => dir?.Key?.Equals(Constants.NeedsDirectiveKey, StringComparison.OrdinalIgnoreCase) == true && dir.Values?.Count > 0;
-
-        public ICollection<string>? SectionNames => this._directiveBase?.Values;
     }
 }

@@ -36,7 +36,7 @@ namespace Installer.Core.Models.InfReader.Sections.Manufacturer
         /// One models section per decoration, named "models-section-name.decoration". Without
         /// decorations, the undecorated section, which has no target OS.
         /// </summary>
-        public virtual ICollection<ModelsSection> ModelsSections => _modelsSections ??= GetModelsSections();
+        public ICollection<ModelsSection> ModelsSections => _modelsSections ??= GetModelsSections();
 
         private ICollection<ModelsSection> GetModelsSections()
         {

@@ -14,6 +14,6 @@ namespace Installer.Core.Models.InfReader.Sections.Manufacturer
             ManufacturerEntries = sectionBase?.Directives?.Select(dir => new ManufacturerEntry(dir, infFileInfo)).ToList() ?? new List<ManufacturerEntry>();
         }
 
-        public virtual ICollection<ManufacturerEntry> ManufacturerEntries { get; }
+        public ICollection<ManufacturerEntry> ManufacturerEntries { get; }
     }
 }
