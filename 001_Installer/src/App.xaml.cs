@@ -51,13 +51,14 @@ namespace Installer
 
         /// <summary>
         /// Marking the exception handled keeps the dispatcher running instead of ending the
-        /// process, so a UI-thread exception is swallowed without being logged here.
+        /// process, so a UI-thread exception is logged, then the app continues.
         /// </summary>
         private static void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             try
             {
                 e.Handled = true;
+                Logger.Exception(e.Exception);
             }
             catch (Exception ux)
             {
