@@ -37,7 +37,7 @@ namespace Installer.MVVM.Common
         /// <summary>
         /// A parameter that is not a T throws InvalidCastException.
         /// </summary>
-        bool ICommand.CanExecute(object parameter) => _canExecute == null || _canExecute((T)parameter);
+        bool ICommand.CanExecute(object parameter) => _canExecute == null || ((parameter != null || default(T) == null) && _canExecute((T)parameter));
         void ICommand.Execute(object parameter) => _execute((T)parameter);
     }
 }
