@@ -76,12 +76,11 @@ namespace Installer.Utilities.AdvertsReader
             Application.GetResourceStream(ResourcesConstants.VerbalAdvertsJson)?.Stream ??
                 throw new InvalidOperationException("The stream of the adverts resource is NULL.");
 
-        private static Task<string> ReadStreamToEndAsync(Stream stream)
+        private static async Task<string> ReadStreamToEndAsync(Stream stream)
         {
             using StreamReader streamReader = new(stream);
-            // The reader is disposed on return before the read task finishes; the read runs
-            // against a disposed reader.
-            return streamReader.ReadToEndAsync();
+            // The reader is disposed only after the read task finishes.
+            return await streamReader.ReadToEndAsync().ConfigureAwait(false);
         }
 
         private static async Task SetupAdvertsFactsResourceFileAsync()
