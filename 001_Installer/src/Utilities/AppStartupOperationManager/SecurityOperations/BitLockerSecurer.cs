@@ -43,8 +43,9 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
 
                     using ManagementObjectSearcher searcher = new(@"root\cimv2\Security\MicrosoftVolumeEncryption", @"SELECT * FROM Win32_EncryptableVolume");
 
-                    // Returns the status of the first volume that yields a recognised value; other
-                    // volumes are not inspected.
+                    // Returns PROTECTION_ON if any volume reports it; otherwise the status of the
+                    // first volume that yields a recognised value.
+                    ProtectionStatus? firstStatus = null;
                     foreach (ManagementObject? encryptableVolume in searcher.Get().OfType<ManagementObject>())
                     {
                         // Per-volume failures are ignored so one unreadable volume does not hide
@@ -64,12 +65,22 @@ namespace Installer.Utilities.AppStartupOperationManager.SecurityOperations
                             // cast.
                             if (int.TryParse(outParams["ProtectionStatus"].ToString(), out int protectionStatus) && Enum.IsDefined(typeof(ProtectionStatus), protectionStatus))
                             {
-                                return (ProtectionStatus)protectionStatus;
+                                if ((ProtectionStatus)protectionStatus == ProtectionStatus.PROTECTION_ON)
+                                {
+                                    return ProtectionStatus.PROTECTION_ON;
+                                }
+
+                                firstStatus ??= (ProtectionStatus)protectionStatus;
                             }
                         }
                         catch (Exception)
                         {
                         }
+                    }
+
+                    if (firstStatus != null)
+                    {
+                        return firstStatus;
                     }
                 }
                 catch (Exception e)
