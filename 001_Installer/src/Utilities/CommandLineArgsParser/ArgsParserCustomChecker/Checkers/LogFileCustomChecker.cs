@@ -65,6 +65,13 @@ namespace Installer.Utilities.CommandLineArgsParser.ArgsParserCustomChecker.Chec
                 return false;
             }
 
+            logFileDir = IO.Path.GetDirectoryName(IO.Path.GetFullPath(filePath));
+
+            if (logFileDir == null)
+            {
+                return false;
+            }
+
             // Folders in the first list are refused together with everything below them (prefix
             // match); folders in the second list are refused only as the exact directory, so their
             // subfolders stay allowed.
