@@ -78,7 +78,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
         }
 
         /// <summary>
-        /// Returns true for any bundle whose device and both INFs are not all display types. For
+        /// Returns false for any bundle whose device and both INFs are not all display types. For
         /// display bundles it returns true only when the installed driver is 4ID non-DCH and the
         /// matching one is 2ID DCH.
         /// </summary>
@@ -99,7 +99,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
                     }
                 }
             }
-            return true;
+            return false;
         }
 
         private static bool IsDriverInUse4IdNotDch(DisplayDevice displayDevice, Core.Models.InfReader.InfFiles.InfFileTypes.DisplayInfFile displayInfFileUsedByDevice)
