@@ -50,8 +50,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
                 // added to the list. Calling this again adds the same devices a second time.
                 foreach (DeviceDataBundle bundle in _devicesToCheck)
                 {
-                    // Bundles with no installed INF are skipped here, because
-                    // IsSingleDeviceProtectionBroken would report them as broken.
+                    // Bundles with no installed INF are skipped here.
                     if (bundle.InfUsedByDevice != null && await Task
                         .Run(() => IsSingleDeviceProtectionBroken(bundle))
                         .ConfigureAwait(false))
@@ -121,7 +120,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
         private static bool IsSingleDeviceProtectionBroken(DeviceDataBundle deviceData)
         {
             // All three parts must have the display types. If any part is missing or has another
-            // type, the device counts as broken.
+            // type, the device does not count as broken.
             if (deviceData is not null
                 && deviceData.Device is DisplayDevice displayDevice
                 && deviceData.InfUsedByDevice is DisplayInfFile displayInfFileUsedByDevice
@@ -134,7 +133,7 @@ namespace Installer.Utilities.PreInstallViewManager.WarningProtection.Protectors
                 return isDriverInUse4IdNotDch & isMatchingDriver2IdDch;
             }
 
-            return true;
+            return false;
         }
 
         private static bool IsDriverInUse4IdNotDch(DisplayDevice displayDevice, DisplayInfFile displayInfFileUsedByDevice)
