@@ -74,7 +74,9 @@ public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisp
 
         // The anchor point is set only for a middle press, and OnMouseMove does nothing until it
         // is set.
-        if (e.MouseDevice.MiddleButton == MouseButtonState.Pressed) _actualPosPoint = e.MouseDevice.GetPosition(_scrollViewer);
+        if (e.MouseDevice.MiddleButton != MouseButtonState.Pressed) return;
+        _actualPosPoint  = e.MouseDevice.GetPosition(_scrollViewer);
+        _actualPosVector = default;
 
         if (_scrollViewer.ComputedHorizontalScrollBarVisibility == Visibility.Visible)
         {
