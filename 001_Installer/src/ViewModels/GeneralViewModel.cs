@@ -35,6 +35,7 @@ namespace Installer.ViewModels
         private BitmapImage _bigIntelLogo;
         private BitmapImage _smallIntelLogo;
         private bool? _lowPerformancePlatform = null;
+        private bool _mediaPlayerReinitialized = false;
 
         #region Constructors
         public GeneralViewModel()
@@ -351,13 +352,18 @@ namespace Installer.ViewModels
             MediaPlayerOfBackground.Play();
         }
         /// <summary>
-        /// Replaces the failed player with a newly opened one and starts playing it.
+        /// Replaces the failed player once with a newly opened one and starts playing it unless
+        /// the platform is low-performance.
         /// </summary>
         private void MediaPlayer_MediaFailed(object sender, System.EventArgs e)
         {
+            if (_mediaPlayerReinitialized)
+                return;
+            _mediaPlayerReinitialized = true;
             //Reinitilize
             InitializeMediaPlayer();
-            MediaPlayerOfBackground.Play();
+            if (!LowPerformancePlatform)
+                MediaPlayerOfBackground.Play();
         }
         #endregion
 
