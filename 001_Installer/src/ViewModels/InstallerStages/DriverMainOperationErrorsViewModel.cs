@@ -172,7 +172,7 @@ namespace Installer.ViewModels.InstallerStages
                 // 0xE0000217 The Driver has been downgraded
                 -536870377 => Lang.InstallationFailed_WinApi217ErrorDescription,
                 //0XC0000247
-                247 => Lang.InstallationFailed_WinApi247ErrorDescription,
+                -1073741241 => Lang.InstallationFailed_WinApi247ErrorDescription,
                 //ERROR_FILE_NOT_FOUND 1072
                 1072 => Lang.InstallationFailed_WinApi1072ErrorDescription,
                 _ => ((Func<string>)(() =>
