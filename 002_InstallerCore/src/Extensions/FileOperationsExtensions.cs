@@ -158,8 +158,8 @@ namespace Installer.Core.Extensions
                 catch (Exception exception)
                 {
                     Logger.Exception(exception);
-                    // The first failing file stops the copy of the remaining files in this folder.
-                    return copiedTargetFiles;
+                    // A failing file is logged and the remaining files in this folder are still copied.
+                    continue;
                 }
             }
 
