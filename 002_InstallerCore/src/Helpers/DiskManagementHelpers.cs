@@ -133,9 +133,9 @@ namespace Installer.Core.Helpers
                 var topLevelDirectories = Directory
                     .GetDirectories(parentDirectoryPath, AnyDirectoryNamePattern, SearchOption.TopDirectoryOnly)
                     .ToList();
-                // With depth 1 the parent and its direct children are tested. With depth 0 the
-                // parent is tested and then recursion passes -1, which switches to the full search
-                // below each child.
+                // With depth 1 the parent and its direct children are tested. With depth 0 only the
+                // parent is tested.
+                if (maxSearchDepth == 0) return results;
                 if (maxSearchDepth - 1 == 0)
                 {
                     var topLevelDirectoriesThatMatchCondition = topLevelDirectories.Where(d => searchedDirectoriesCondition(d));
