@@ -155,8 +155,8 @@ namespace Installer.Core.Managers.DeviceOperation.Helpers.Registry.Key
             {
                 throw new InvalidOperationException("The SubKey for " + entryName + " is NULL.");
             }
-            // Matches by substring, so "Ver" is found when only "Version" exists.
-            return (Exists && subKey.GetValueNames().Any(entry => entry.Contains(entryName, StringComparison.Ordinal)));
+            // Matches the whole name, ignoring case as the registry does.
+            return (Exists && subKey.GetValueNames().Any(entry => entry.Equals(entryName, StringComparison.OrdinalIgnoreCase)));
         }
 
         public bool EntryExists(RegistryEntry entry)
