@@ -23,7 +23,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
     public class GfxUninstallDefinition : IOperationsDefinition
     {
         private const string IgfxServiceFile = "igfxsrvc.exe";
-        private const string CurrentVersionRunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
+        private const string CurrentVersionRunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
         private readonly ICollection<DriverDataBundle> _driverData;
         /// <summary>
         /// Setup fills this bag from several threads at once through Parallel.Invoke, so it must
@@ -392,7 +392,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 "uninstall");
 
             // Subfolders are deleted before their parent: uninstall\x64 at 11010, uninstall at
-            // 11020, then Update Manager and the driver folder at 11030.
+            // 11020, then Update Manager at 11025 and the driver folder at 11030.
             AddUninstallOperation(
                 new DeleteFolderOperation(directoryPath, true)
                 {
@@ -409,7 +409,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 new DeleteFolderOperation(directoryPath, true)
                 {
                     RelatedGroup = _gfx,
-                    UninstallationExecutionOrder = 11030
+                    UninstallationExecutionOrder = 11025
                 });
 
             // The non-recursive delete of the driver folder itself comes last, so it can only
