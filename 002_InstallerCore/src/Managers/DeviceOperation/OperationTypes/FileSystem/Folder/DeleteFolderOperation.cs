@@ -57,7 +57,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 
 			try
 			{
-				// Only files directly inside the folder are counted; a folder holding just
+				// Files in subfolders are counted too; a folder holding just empty
 				// subfolders counts as empty.
 				if (DestinationFolderIsEmpty() || _deleteFolderIfNotEmpty)
 				{
@@ -153,7 +153,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 
 		private bool DestinationFolderIsEmpty()
 		{
-			return !FolderToDelete.EnumerateFiles().Any();
+			return !FolderToDelete.EnumerateFiles("*", System.IO.SearchOption.AllDirectories).Any();
 		}
 
 		private async Task CreateBackupOfDeletedFileAsync()
