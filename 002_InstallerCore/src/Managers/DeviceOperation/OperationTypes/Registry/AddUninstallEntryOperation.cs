@@ -88,14 +88,14 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
 
         /// <summary>
         /// Takes the number after the last comma of DisplayMui, e.g. "x,1031" gives 1031; with no
-        /// comma or a non-numeric tail it falls back to 1033. DisplayMui must be set, or Contains
-        /// throws.
+        /// comma or a non-numeric tail it falls back to 1033. An unset DisplayMui also gives
+        /// 1033.
         /// </summary>
         private int LanguageId
         {
             get
             {
-                if (DisplayMui.Contains(",", StringComparison.OrdinalIgnoreCase) == false)
+                if (DisplayMui?.Contains(",", StringComparison.OrdinalIgnoreCase) != true)
                 {
                     return 1033; // En-Us.
                 }
@@ -179,8 +179,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
                 new StringRegistryEntry("DisplayName", DisplayName),
                 new DwordRegistryEntry("EstimatedSize", EstimatedSize),
                 new StringRegistryEntry("Publisher", Publisher),
-                new DwordRegistryEntry("NoModify", Modifiable),
-                new DwordRegistryEntry("NoRepair", Repairable),
+                new DwordRegistryEntry("NoModify", !Modifiable),
+                new DwordRegistryEntry("NoRepair", !Repairable),
                 new StringRegistryEntry("InstallLocation", Location),
                 new DwordRegistryEntry("Version", Version),
                 new DwordRegistryEntry("VersionMajor", Version.Major),
