@@ -165,7 +165,7 @@ namespace Installer.Tests.Core
         [InlineData("", "a", RegistryValueKind.String, "a")]
         [InlineData("%REG_EXPAND_SZ%", "%SystemRoot%,x", RegistryValueKind.ExpandString, "%SystemRoot% x")]
         [InlineData("%REG_MULTI_SZ%", "a,b", RegistryValueKind.MultiString, new[] { "a", "b" })]
-        [InlineData("%REG_BINARY%", "01,ff", RegistryValueKind.Binary, new[] { "01", "ff" })]
+        [InlineData("%REG_BINARY%", "01,ff", RegistryValueKind.Binary, new byte[] { 0x01, 0xff })]
         public void AddRegEntryGivesTheRegistryValueAndKindToWrite(string flags, string values, RegistryValueKind expectedKind, object expectedValue)
         {
             var entry = new AddRegistryEntry(Line(null, null, $"HKR,,Value,{flags},{values}"));

@@ -30,9 +30,9 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                 switch (flagRegKind)
                 {
                     case RegistryValueKind.Binary:
-                        // Binary entries are returned as an array of strings, not bytes.
-                        string[] binaryStrings = entryValues.ToArray();
-                        return binaryStrings;
+                        // Binary entries are hex byte strings, returned as an array of bytes.
+                        byte[] binaryBytes = entryValues.Select(value => Convert.ToByte(value.Trim(), 16)).ToArray();
+                        return binaryBytes;
                     case RegistryValueKind.DWord:
                         // A DWORD needs exactly one value. Zero or several values fall through to
                         // break and give null.
