@@ -52,8 +52,7 @@ namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
             new Dictionary<GenericDevicePropertyKey, object>();
 
         /// <summary>
-        /// Guards cache fills only; the unlocked reads in TryGetProperty depend on a Dictionary not
-        /// being written during a read.
+        /// Guards every read and fill of the property cache in TryGetProperty.
         /// </summary>
         private readonly object _syncObject = new object();
         private Guid _classGuid;
@@ -238,22 +237,23 @@ namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
         public T TryGetProperty<T>(GenericDevicePropertyKey property)
         {
             if (property == null) throw new ArgumentNullException(nameof(property));
-            // Double-checked: the outer check skips the lock once a value is cached, and the inner
-            // check stops two threads from both querying.
-            if (!_propertyCache.ContainsKey(property))
-                lock (_syncObject)
+            // The lock covers the check, the fill and the read, so two threads never both query
+            // and no read overlaps a write.
+            object cached;
+            lock (_syncObject)
+            {
+                if (!_propertyCache.ContainsKey(property))
                 {
-                    if (!_propertyCache.ContainsKey(property))
-                    {
-                        var value = GetProperty(property);
-                        if (value is {Value: { }}) _propertyCache[property] = value.Value;
-                    }
+                    var value = GetProperty(property);
+                    if (value is {Value: { }}) _propertyCache[property] = value.Value;
                 }
+
+                if (!_propertyCache.TryGetValue(property, out cached)) return default;
+            }
 
             // The cast throws InvalidCastException if T does not match the stored type, for
             // example asking for int when a uint was stored.
-            if (_propertyCache.ContainsKey(property)) return (T) _propertyCache[property];
-            return default;
+            return (T) cached;
         }
     }
 }
