@@ -213,8 +213,11 @@ namespace Installer.Core.Models.InfReader.Sections.DDInstall.Factory
 
         private bool IsMainDdInstallSection(string sectionName) =>
             IsSectionExist(sectionName) &&
-            !sectionName.Contains('.',
-                StringComparison.OrdinalIgnoreCase);
+            (!sectionName.Contains('.',
+                 StringComparison.OrdinalIgnoreCase) ||
+             !_ddInstallSectionTypes.Any(type =>
+                 sectionName.EndsWith(type.ToString(),
+                     StringComparison.OrdinalIgnoreCase)));
 
         private bool IsSectionExist(string sectionName) =>
             InfFileHelpers.IsSectionExist(_infFileInfo.InfHandle,
