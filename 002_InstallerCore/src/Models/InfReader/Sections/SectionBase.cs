@@ -82,9 +82,9 @@ namespace Installer.Core.Models.InfReader.Sections
         }
 
         /// <summary>
-        /// The tuple hashes the directives collection by reference, not by content.
+        /// The tuple hashes the section name and the number of directives, so equal sections hash alike.
         /// </summary>
         public override int GetHashCode()
-            => Tuple.Create(SectionName, Directives).GetHashCode();
+            => Tuple.Create(SectionName, Directives?.Count).GetHashCode();
     }
 }
