@@ -21,7 +21,7 @@ namespace Installer.Core.Utilities
         /// </summary>
         public TempFolderManagementUtility()
         {
-            // Every new instance first deletes any existing default temp folder, so files left
+            // Every new instance first deletes any existing temp folder, so files left
             // from an earlier run are removed.
             DeleteTempFolder();
         }
@@ -29,11 +29,11 @@ namespace Installer.Core.Utilities
         /// <summary>
         /// Initializes temporary folder manager with a custom name.
         /// </summary>
-        public TempFolderManagementUtility(string customTempFolderName) : this()
+        public TempFolderManagementUtility(string customTempFolderName)
         {
-            // The chained default constructor runs before this name is set, so it deletes the
-            // default folder, not the custom one.
+            // The name is set first, so the deletion below clears the custom folder.
             _customTempFolderName = customTempFolderName;
+            DeleteTempFolder();
         }
 
         /// <summary>
