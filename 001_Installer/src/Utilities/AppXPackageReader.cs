@@ -71,14 +71,14 @@ public static class AppXPackageReader
     public static void PrepareAppXToLaunch(string packageName)
     {
         var applicationId   = GetAppXApplicationId(packageName);
-        var packageFullName = GetPackageFamilyName(packageName);
+        var packageFamilyName = GetPackageFamilyName(packageName);
 
         // The launch target is "shell:appsFolder\<PackageFamilyName>!<ApplicationId>". A failed
         // lookup becomes an empty string in the concatenation.
         PackageLaunchProcessStartInfo = new ProcessStartInfo
         {
             FileName               = "powershell.exe",
-            Arguments              = "explorer.exe shell:appsFolder\\" + packageFullName + "!" + applicationId,
+            Arguments              = "explorer.exe shell:appsFolder\\" + packageFamilyName + "!" + applicationId,
             RedirectStandardOutput = true,
             RedirectStandardError  = true,
             UseShellExecute        = false,

@@ -37,7 +37,7 @@ public static class ComponentFactory
                                                             Sequence   = 4,
                                                             IsSelected = true
                                                         } },
-        { Constants.IgccNextFileName, path =>new Component(path)
+        { Constants.IgccNextFileName, comp =>new Component(comp)
                                       {
                                           Name       = Lang.InventedName_GraphicsCommandCenterNextLabel,
                                           GroupName  = Lang.InventedName_GraphicsCommandCenterNextLabel,

@@ -185,8 +185,8 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
 
     public bool IsNewSettingValid()
     {
-        var setting = EnumAvailableDisplayModes();
+        var modes = EnumAvailableDisplayModes();
         // False when NewSetting is null or matches no enumerated mode.
-        return setting?.Any(model => NewSetting?.Equals(model) ?? false) ?? false;
+        return modes?.Any(mode => NewSetting?.Equals(mode) ?? false) ?? false;
     }
 }

@@ -56,11 +56,11 @@ namespace Installer.Utilities.BehaviourExecutor
 
         public static BehaviourExecutionDirector CreateInstance(ICollection<DeviceDataBundle> operationDevices, DeviceOperationType deviceOperationType)
         {
-            var executor = new BehaviourExecutionDirector(operationDevices, deviceOperationType);
+            var director = new BehaviourExecutionDirector(operationDevices, deviceOperationType);
 
-            executor.Initialize();
+            director.Initialize();
 
-            return executor;
+            return director;
         }
 
         /// <summary>
@@ -69,10 +69,10 @@ namespace Installer.Utilities.BehaviourExecutor
         /// </summary>
         public static IOperationResult GetGeneralProcessResult(ICollection<IOperationResult> results)
         {
-            var resultWithWuError = results.FirstOrDefault(r => r is DriverResult { OperationResult: OperationResult.FatalFailure });
-            if (resultWithWuError != null)
+            var fatalDriverResult = results.FirstOrDefault(r => r is DriverResult { OperationResult: OperationResult.FatalFailure });
+            if (fatalDriverResult != null)
             {
-                return resultWithWuError;
+                return fatalDriverResult;
             }
 
             var operationResult = results.Where(r => r.OperationResult == OperationResult.FatalFailure).Any() ? OperationResult.FatalFailure : OperationResult.Success;

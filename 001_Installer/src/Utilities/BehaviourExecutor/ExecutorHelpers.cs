@@ -109,16 +109,16 @@ namespace Installer.Utilities.BehaviourExecutor
             {
                 try
                 {
-                    foreach (DeviceDataBundle t in devicesData)
+                    foreach (DeviceDataBundle deviceData in devicesData)
                     {
-                        int? problemCode = t.Device.DeviceProblemCode;
+                        int? problemCode = deviceData.Device.DeviceProblemCode;
 
                         // Null, 0, 12 and 14 are all treated as acceptable. Any other problem code
                         // on any device fails the whole check at the first match.
                         if (problemCode != null && problemCode != 0 && problemCode != 14 &&
                             problemCode != 12)
                         {
-                            string deviceName = t.Device.DisplayName ?? "NULL";
+                            string deviceName = deviceData.Device.DisplayName ?? "NULL";
                             // problemCode is non-null at this point, so the "NULL" fallback is
                             // never used here.
                             string problemCodeString = problemCode?.ToString(CultureInfo.InvariantCulture) ?? "NULL";

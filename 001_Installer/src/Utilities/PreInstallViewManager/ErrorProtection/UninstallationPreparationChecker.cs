@@ -103,7 +103,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection
         private static IEnumerable<DeviceDataBundle> GetBundlesWithDistinctDriverToUninstall(IEnumerable<DeviceDataBundle> uninstallableDevices)
         {
             return uninstallableDevices.GroupBy(dev => dev?.InfUsedByDevice?.InfFilePath)
-                                       .Where(dev => dev is not null)
+                                       .Where(group => group is not null)
                                        .Select(g => g.First());
         }
 

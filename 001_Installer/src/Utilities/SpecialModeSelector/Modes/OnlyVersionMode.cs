@@ -70,11 +70,11 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                     return WinExitCodes.DRIVER_FILE_NOT_FOUND;
                 }
 
-                foreach (var infFileInfo in displayAndOtherDevicesSupportedByInstaller)
+                foreach (var deviceDataBundle in displayAndOtherDevicesSupportedByInstaller)
                 {
                     // Each line reads as "<device name> - <inf version>", with "Unknown device" or
                     // "NULL" filling in for a missing part.
-                    ConsoleManager.WriteLine($"{infFileInfo?.Device?.DisplayName ?? "Unknown device"} - {infFileInfo?.MatchingInstallerInf?.Version?.ToString() ?? "NULL"}", ConsoleColor.White, ConsoleColor.Black);
+                    ConsoleManager.WriteLine($"{deviceDataBundle?.Device?.DisplayName ?? "Unknown device"} - {deviceDataBundle?.MatchingInstallerInf?.Version?.ToString() ?? "NULL"}", ConsoleColor.White, ConsoleColor.Black);
                 }
 
                 ConsoleManager.WaitForEnterKey();

@@ -333,19 +333,19 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 {
                     // This returns once a button with this id is found. It also returns, with the
                     // id, after a timeout, so WhenAny may pick a button that never appeared.
-                    WaitUntilElementIsNotVisible(StartBtnId, ControlType.Button, ct);
+                    WaitUntilElementAppears(StartBtnId, ControlType.Button, ct);
                     return StartBtnId;
                 });
 
                 Task<string> startOverBtnWaitTask = Task.Run(() =>
                 {
-                    WaitUntilElementIsNotVisible(StartOverBtnId, ControlType.Button, ct);
+                    WaitUntilElementAppears(StartOverBtnId, ControlType.Button, ct);
                     return StartOverBtnId;
                 });
 
                 Task<string> uninstallBtnWaitTask = Task.Run(() =>
                 {
-                    WaitUntilElementIsNotVisible(UninstallBtnId, ControlType.Button, ct);
+                    WaitUntilElementAppears(UninstallBtnId, ControlType.Button, ct);
                     return UninstallBtnId;
                 });
 
@@ -451,7 +451,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
 
                 // This returns true once the Finish button is found. The click is attempted even
                 // if the wait gave up, and ClickButton then reports false.
-                if (!WaitUntilElementIsNotVisible(FinishBtnId, ControlType.Button, none))
+                if (!WaitUntilElementAppears(FinishBtnId, ControlType.Button, none))
                 {
                     Logging.Logger.Message("Waiting for finish button has been aborted.");
                 }
@@ -474,7 +474,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             try
             {
                 // This returns true once the completion header is found in the window.
-                bool result = WaitUntilElementIsNotVisible("tbOperationCompleteHeader", ControlType.Text, Ct);
+                bool result = WaitUntilElementAppears("tbOperationCompleteHeader", ControlType.Text, Ct);
 
                 if (!result)
                 {
@@ -498,9 +498,8 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         {
             try
             {
-                // This returns true once the preparation text is no longer found. Note the
-                // inverted naming of the two wait helpers.
-                bool result = WaitUntilElementIsVisible("tbPreparingDrivers", ControlType.Text, Ct);
+                // This returns true once the preparation text is no longer found.
+                bool result = WaitUntilElementDisappears("tbPreparingDrivers", ControlType.Text, Ct);
 
                 if (!result)
                 {
@@ -526,7 +525,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 // This waits for the button to appear. The click is still attempted after a
                 // timeout, so the failure surfaces as ClickButton returning false.
-                if (!WaitUntilElementIsNotVisible("btnBeginInstallation", ControlType.Button, Ct))
+                if (!WaitUntilElementAppears("btnBeginInstallation", ControlType.Button, Ct))
                 {
                     Logging.Logger.Message("Waiting for beginning installation has been aborted.");
                 }
@@ -550,7 +549,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
             {
                 // Unlike BeginInstallation, a failed wait returns false here without attempting
                 // the click.
-                if (!WaitUntilElementIsNotVisible("btnNext", ControlType.Button, Ct))
+                if (!WaitUntilElementAppears("btnNext", ControlType.Button, Ct))
                 {
                     Logging.Logger.Message("Waiting for accepting terms and conditions has been aborted.");
                     return false;
@@ -578,7 +577,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         /// <param name="timeout"><see cref="TimeSpan"/> used  to stop waiting if condition is not met in specified time. Default value is <see cref="Constants.DefaultWaitUntilTimeoutInMin"/></param>
         /// <exception cref="InvalidOperationException"/>
         /// <exception cref="ArgumentException"/>
-        private bool WaitUntilElementIsVisible(string automationId, ControlType elementType, CancellationToken token, TimeSpan? timeout = null)
+        private bool WaitUntilElementDisappears(string automationId, ControlType elementType, CancellationToken token, TimeSpan? timeout = null)
         {
             // This succeeds when the element is absent. If it is already absent on the first
             // lookup, it returns true at once.
@@ -618,7 +617,7 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         /// <param name="timeout"><see cref="TimeSpan"/> used  to stop waiting if condition is not met in specified time. Default value is <see cref="Constants.DefaultWaitUntilTimeoutInMin"/></param>
         /// <exception cref="InvalidOperationException"/>
         /// <exception cref="ArgumentException"/>
-        private bool WaitUntilElementIsNotVisible(string automationId, ControlType elementType, CancellationToken token, TimeSpan? timeout = null)
+        private bool WaitUntilElementAppears(string automationId, ControlType elementType, CancellationToken token, TimeSpan? timeout = null)
         {
             // This succeeds on the first lookup that finds the element. Callers use it to wait for
             // a control to appear.

@@ -43,10 +43,10 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.AudioDr
 
             Parallel.ForEach(_devicesData, dev =>
             {
-                var infUsedByDev = dev.MatchingInstallerInf;
-                if (infUsedByDev != null)
+                var matchingInstallerInf = dev.MatchingInstallerInf;
+                if (matchingInstallerInf != null)
                 {
-                    infsToInstall.Add(new DriverDataBundle(dev.Device, infUsedByDev));
+                    infsToInstall.Add(new DriverDataBundle(dev.Device, matchingInstallerInf));
                 }
             });
 

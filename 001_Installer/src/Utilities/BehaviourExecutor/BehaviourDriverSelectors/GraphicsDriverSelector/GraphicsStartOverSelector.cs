@@ -52,10 +52,10 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.Graphic
             // order.
             Parallel.ForEach(_devicesData, dev =>
             {
-                var infUsedByDev = dev.MatchingInstallerInf;
-                if (infUsedByDev != null)
+                var matchingInstallerInf = dev.MatchingInstallerInf;
+                if (matchingInstallerInf != null)
                 {
-                    infsToInstall.Add(new DriverDataBundle(dev.Device, infUsedByDev));
+                    infsToInstall.Add(new DriverDataBundle(dev.Device, matchingInstallerInf));
                 }
             });
 

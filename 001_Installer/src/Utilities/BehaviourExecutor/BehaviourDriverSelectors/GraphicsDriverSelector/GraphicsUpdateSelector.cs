@@ -42,10 +42,10 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.Graphic
             // Runs in parallel, so the result is a ConcurrentBag with no order.
             Parallel.ForEach(_devicesData, dev =>
             {
-                var infUsedByDev = dev.MatchingInstallerInf;
-                if (infUsedByDev != null)
+                var matchingInstallerInf = dev.MatchingInstallerInf;
+                if (matchingInstallerInf != null)
                 {
-                    infsToInstall.Add(new DriverDataBundle(dev.Device, infUsedByDev));
+                    infsToInstall.Add(new DriverDataBundle(dev.Device, matchingInstallerInf));
                 }
             });
 

@@ -122,7 +122,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // Verification is off for uninstall, so the result reflects only what the
                 // operations themselves reported.
-                var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo
+                var result = await new InstallerExecutionManager(new InstallerExecutionInfo
                 {
                     DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
@@ -132,7 +132,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // A failed uninstall is logged but still returned, and the rescan below runs
                 // either way.
-                if (instalationResult.OperationResult == OperationResult.FatalFailure)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -142,7 +142,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 // install step.
                 CfgMgr32Api.ScanForHardwareChanges();
 
-                return instalationResult;
+                return result;
             }
             catch (OperationCanceledException)
             {

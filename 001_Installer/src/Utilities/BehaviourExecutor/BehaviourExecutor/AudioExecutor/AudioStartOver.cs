@@ -129,7 +129,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // Uninstall is not verified afterwards; only the operations' own result is
                 // returned.
-                var instalationResult = await new InstallerExecutionManager(new InstallerExecutionInfo
+                var result = await new InstallerExecutionManager(new InstallerExecutionInfo
                 {
                     DriverOperationType = DriverOperationType.Uninstallation,
                     DriverOperationData = DriversToUninstall,
@@ -139,7 +139,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
 
                 // A failure is logged here but returned unchanged, so the caller decides whether
                 // later steps run.
-                if (instalationResult.OperationResult == OperationResult.FatalFailure)
+                if (result.OperationResult == OperationResult.FatalFailure)
                 {
                     Logger.Error(FailLogMessage);
                     Logger.LogInstallationDetail(FailLogMessage);
@@ -149,7 +149,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor.AudioExecutor
                 // for the following steps.
                 CfgMgr32Api.ScanForHardwareChanges();
 
-                return instalationResult;
+                return result;
             }
             catch (OperationCanceledException)
             {

@@ -48,14 +48,14 @@ namespace Installer.Utilities.CommandLineArgsParser.ArgsParserCustomChecker.Chec
 
         #endregion
 
-        private static bool IsValidLogFileMode(string extractDriversMode)
+        private static bool IsValidLogFileMode(string specialMupMode)
         {
-            return extractDriversMode.Contains("LOGFILE", StringComparison.OrdinalIgnoreCase);
+            return specialMupMode.Contains("LOGFILE", StringComparison.OrdinalIgnoreCase);
         }
 
-        private static bool IsValidExtractDriverMode(string extractDriversMode)
+        private static bool IsValidExtractDriverMode(string specialMupMode)
         {
-            return extractDriversMode.Contains("EXTRACTDRIVERS", StringComparison.OrdinalIgnoreCase);
+            return specialMupMode.Contains("EXTRACTDRIVERS", StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -82,9 +82,9 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
 
                 Logger.Message("Checking files of the installed driver has been successfully completed.");
 
-                // Despite its name, this returns true if any directive failed, which is the
+                // This returns true if any directive failed, which is the
                 // "corrupted" result.
-                return AreAllResultsTrue(results);
+                return AnyResultFalse(results);
             }
             catch (Exception e)
             {
@@ -96,7 +96,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
             return false;
         }
 
-        private static bool AreAllResultsTrue(IEnumerable<bool> results)
+        private static bool AnyResultFalse(IEnumerable<bool> results)
         {
             // True means at least one result is false. An empty list yields false.
             return results.Any(r => !r);

@@ -76,15 +76,15 @@ public class DeviceRegistryKeysValidator : IDeviceValidator
             {
                 // A missing key or a failed read counts as false here, the same as a mismatched
                 // value.
-                var isCorrupted = CheckAndLogIfRegKeyIsCorrect(regKeyToCheck);
-                checksResults.Add(isCorrupted);
+                var isCorrect = CheckAndLogIfRegKeyIsCorrect(regKeyToCheck);
+                checksResults.Add(isCorrect);
             }
 
             Logger.Message("Checking registry keys of the installer driver has been successfully completed.");
 
             // The result is true when at least one key failed its check; an empty cleaned list
             // gives false.
-            return AreAllResultsTrue(checksResults);
+            return AnyResultFalse(checksResults);
         }
         catch (Exception ex)
         {
@@ -104,7 +104,7 @@ public class DeviceRegistryKeysValidator : IDeviceValidator
     /// </summary>
     /// <param name="results">Collection.</param>
     /// <returns>True if any result is false, false otherwise.</returns>
-    private static bool AreAllResultsTrue(IEnumerable<bool> results)
+    private static bool AnyResultFalse(IEnumerable<bool> results)
     {
         // Returns true when any element is false, which is the "corrupted" meaning the caller
         // expects.

@@ -104,9 +104,9 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
 
         private static bool IsDriverInUse4IdNotDch(DisplayDevice displayDevice, Core.Models.InfReader.InfFiles.InfFileTypes.DisplayInfFile displayInfFileUsedByDevice)
         {
-            if (displayDevice.MatchingDeviceId is PciDeviceIdentifier deviceInUse4Id)
+            if (displayDevice.MatchingDeviceId is PciDeviceIdentifier pciDeviceId)
             {
-                return IsPciIdentifier4Id(deviceInUse4Id) && displayInfFileUsedByDevice.GraphicsInfFileType != GraphicsInfFileType.Dch;
+                return IsPciIdentifier4Id(pciDeviceId) && displayInfFileUsedByDevice.GraphicsInfFileType != GraphicsInfFileType.Dch;
             }
             return false;
         }
