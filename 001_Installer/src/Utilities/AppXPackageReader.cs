@@ -123,8 +123,7 @@ public static class AppXPackageReader
             var result = proc.StandardOutput.ReadToEnd();
             // All whitespace, including the trailing newline, is removed so the id can be appended
             // directly after "!".
-            result = Regex.Replace(result, @"\s+", string.Empty);
-            return result;
+            return Regex.Replace(result, @"\s+", string.Empty);
         }
         catch (Exception e)
         {

@@ -106,8 +106,6 @@ public static class ExceptionViewLoadingManager
         // from the raw enum value used for ExitCode.
         var exitCode = ExitCodesManager.GetExitCode(exceptionLoader.ExitCode);
 
-        var final = $"{description}\n{Core.Resources.Languages.Lang.ExceptionView_InstallerExitCodePrefix} {exitCode}.";
-
-        return final;
+        return $"{description}\n{Core.Resources.Languages.Lang.ExceptionView_InstallerExitCodePrefix} {exitCode}.";
     }
 }

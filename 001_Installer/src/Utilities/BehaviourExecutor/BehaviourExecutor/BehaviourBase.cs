@@ -56,8 +56,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourExecutor
                 throw new ArgumentNullException(nameof(installationResult));
             }
 
-            OperationResult operationResult = installationResult.OperationResult;
-            switch (operationResult)
+            switch (installationResult.OperationResult)
             {
                 case OperationResult.Success:
                     Logger.Message(SuccessLogMessage);

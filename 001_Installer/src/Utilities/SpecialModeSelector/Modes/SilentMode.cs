@@ -33,14 +33,8 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         }
 
         #region Properties
-        public bool MustBeExecuted
-        {
-            get {
-                // Null when no switches were parsed; that case counts as not selected.
-                var result = SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches?.SilentMode;
-                return result ?? false;
-            }
-        }
+        // Null when no switches were parsed; that case counts as not selected.
+        public bool MustBeExecuted => SingletonBase<ArgsParserUtility>.Instance.ParsedSwitches?.SilentMode ?? false;
         public bool NeedsUI => false;
         public bool AfterExecutionNeedsClosing => true;
 
@@ -65,7 +59,6 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
         /// </summary>
         public async Task<WinExitCodes> ExecuteModeAsync()
         {
-            WinExitCodes winExitCode;
             try
             {
                 Logger.Message("Silent installation has started...");
@@ -106,10 +99,8 @@ namespace Installer.Utilities.SpecialModeSelector.Modes
                 // Shutdown is requested before the code is returned, so callers may not get to act
                 // on the returned value.
                 AppShutdownManager.CloseApp(true, WinExitCodes.ERROR, false);
-                winExitCode = WinExitCodes.ERROR;
+                return WinExitCodes.ERROR;
             }
-
-            return winExitCode;
         }
 
         #endregion

@@ -42,7 +42,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.Graphic
             {
                 switch (dev.InfUsedByDevice)
                 {
-                    case DisplayInfFile displayInfFile when displayInfFile is var usedInf:
+                    case DisplayInfFile usedInf:
                         // A non-legacy INF already in use is reinstalled as it is. A legacy one is
                         // replaced by the INF from the installer that matches the device, if there
                         // is one.
@@ -76,7 +76,7 @@ namespace Installer.Utilities.BehaviourExecutor.BehaviourDriverSelectors.Graphic
                 var usedInf = dev.InfUsedByDevice;
                 switch (usedInf)
                 {
-                    case DisplayInfFile usedInfCasted when usedInf is var _:
+                    case DisplayInfFile usedInfCasted:
                         {
                             var driverStore = new DriverStoreInfSelectorsManager(dev.Device);
 

@@ -75,8 +75,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
                 {
                     if (copyFilesDirective is not null)
                     {
-                        bool result = IsFileCorrectForCopyFilesDirective(copyFilesDirective);
-                        results.Add(result);
+                        results.Add(IsFileCorrectForCopyFilesDirective(copyFilesDirective));
                     }
                 }
 

@@ -245,9 +245,7 @@ public class DeviceRegistryKeysValidator : IDeviceValidator
         var regKeysWithTheSamePathButDifferentValue = ReadKeysWithTheSamePathButDifferentValue(registryKeys ?? new List<RegistryKeyBundle>());
         // Except also removes repeated equal entries, relying on how the entry type defines
         // equality.
-        var leftKeys = registryKeys?.Except(regKeysWithTheSamePathButDifferentValue) ?? new List<RegistryKeyBundle>();
-
-        return leftKeys;
+        return registryKeys?.Except(regKeysWithTheSamePathButDifferentValue) ?? new List<RegistryKeyBundle>();
     }
 
     /// <summary>

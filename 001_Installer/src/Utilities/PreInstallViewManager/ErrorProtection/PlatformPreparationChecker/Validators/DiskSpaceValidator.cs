@@ -126,8 +126,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
             // Example: 500 MB required and 200 MB free give 300 MB missing, converted by
             // ConvertBytesToMegabytes.
             var missingDiskSpaceInByte = requiredSizeForInstallation - systemFreeSpace;
-            var missingDiskSpaceInMb   = InfInstallationSizeCounter.ConvertBytesToMegabytes(missingDiskSpaceInByte);
-            _missingDiskSpaceInMb = missingDiskSpaceInMb;
+            _missingDiskSpaceInMb = InfInstallationSizeCounter.ConvertBytesToMegabytes(missingDiskSpaceInByte);
         }
     }
 }
