@@ -17,7 +17,7 @@ namespace Installer.Utilities
         /// against installed system fonts. Example: "a.ttf#Name, Arial" tries resource "a.ttf",
         /// then "Arial". Returns null for null input, no match or any error.
         /// </summary>
-        public static System.Windows.Media.FontFamily GetCurrentCultureFontFamliy(string cultureFontCode)
+        public static System.Windows.Media.FontFamily GetCurrentCultureFontFamily(string cultureFontCode)
         {
             try
             {
@@ -41,9 +41,9 @@ namespace Installer.Utilities
             // Names are copied out so they stay usable after the collection is disposed.
             using (var fonts = new InstalledFontCollection())
             {
-                var installedFontCollection = fonts.Families;
+                var families = fonts.Families;
                 var fontNames = new List<string>();
-                foreach (var installedFont in installedFontCollection)
+                foreach (var installedFont in families)
                 {
                     fontNames.Add(installedFont.Name);
                 }

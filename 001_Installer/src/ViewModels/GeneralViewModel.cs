@@ -263,7 +263,7 @@ namespace Installer.ViewModels
             {
                 return _defaultFontFamily ??
                 (_defaultFontFamily
-                = FontFamilyReader.GetCurrentCultureFontFamliy(Lang.Properties_FontFamilyCode)
+                = FontFamilyReader.GetCurrentCultureFontFamily(Lang.Properties_FontFamilyCode)
                 ?? new FontFamily(Constants.DefaultFontFamilyName));
             }
         }

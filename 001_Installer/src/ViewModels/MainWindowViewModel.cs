@@ -199,7 +199,7 @@ namespace Installer.ViewModels
         /// <summary>
         /// The exit code depends on which stage is showing when close is requested.
         /// </summary>
-        public async Task CloseAppAsync(object objt)
+        public async Task CloseAppAsync(object parameter)
         {
             try
             {
@@ -248,11 +248,11 @@ namespace Installer.ViewModels
                 //Before Tasks
                 if (installationStage is IStageWithTasksBeforeDisplaying stageWithPreDisplayingTasks)
                 {
-                    foreach (var methodString in stageWithPreDisplayingTasks.BeforeDisplayingTasksAsync)
+                    foreach (var displayTask in stageWithPreDisplayingTasks.BeforeDisplayingTasksAsync)
                     {
                         // Tasks are awaited one at a time on the captured context, so the stage
                         // assignment below runs on the UI thread after all of them finish.
-                        await methodString();
+                        await displayTask();
                     }
                 }
 
@@ -267,9 +267,9 @@ namespace Installer.ViewModels
                 //After Tasks
                 if (CurrentInstallationStage is IStageWithTasksAfterDisplaying StageWithPostDisplayingTasks)
                 {
-                    foreach (var methodString in StageWithPostDisplayingTasks.AfterDisplayingTasksAsync)
+                    foreach (var displayTask in StageWithPostDisplayingTasks.AfterDisplayingTasksAsync)
                     {
-                        await methodString();
+                        await displayTask();
                     }
                 }
             }
@@ -289,9 +289,9 @@ namespace Installer.ViewModels
                 //Before Tasks
                 if (PreviousInstallationStage is IStageWithTasksBeforeDisplaying stageWithPreDisplayingTasks)
                 {
-                    foreach (var methodString in stageWithPreDisplayingTasks.BeforeDisplayingTasksAsync)
+                    foreach (var displayTask in stageWithPreDisplayingTasks.BeforeDisplayingTasksAsync)
                     {
-                        await methodString();
+                        await displayTask();
                     }
                 }
 
@@ -301,11 +301,11 @@ namespace Installer.ViewModels
                 //After Tasks
                 if (CurrentInstallationStage is IStageWithTasksAfterDisplaying StageWithPostDisplayingTasks)
                 {
-                    foreach (var methodString in StageWithPostDisplayingTasks.AfterDisplayingTasksAsync)
+                    foreach (var displayTask in StageWithPostDisplayingTasks.AfterDisplayingTasksAsync)
                     {
                         // ConfigureAwait(false) lets the remaining tasks continue off the UI
                         // thread.
-                        await methodString().ConfigureAwait(false);
+                        await displayTask().ConfigureAwait(false);
                     }
                 }
             }

@@ -17,8 +17,8 @@ namespace Installer.ViewModels.Behaviors;
 public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisposable
 {
     private ScrollViewer?     _scrollViewer;
-    private Point?            _actualPosPoint;
-    private Vector            _actualPosVector;
+    private Point?            _anchorPoint;
+    private Vector            _offsetFromAnchor;
     private Timer? _horizontalTimer;
     private Timer? _verticalTimer;
     private bool   _disposedValue;
@@ -75,8 +75,8 @@ public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisp
         // The anchor point is set only for a middle press, and OnMouseMove does nothing until it
         // is set.
         if (e.MouseDevice.MiddleButton != MouseButtonState.Pressed) return;
-        _actualPosPoint  = e.MouseDevice.GetPosition(_scrollViewer);
-        _actualPosVector = default;
+        _anchorPoint      = e.MouseDevice.GetPosition(_scrollViewer);
+        _offsetFromAnchor = default;
 
         if (_scrollViewer.ComputedHorizontalScrollBarVisibility == Visibility.Visible)
         {
@@ -106,7 +106,7 @@ public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisp
             {
                 // Clearing the anchor stops OnMouseMove from updating the scroll vector and
                 // cursor.
-                _actualPosPoint    = null;
+                _anchorPoint       = null;
                 _scrollViewer.Cursor = null;
             }
         }
@@ -115,24 +115,24 @@ public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisp
     protected void OnMouseMove(object                sender,
                                MouseEventArgs e)
     {
-        if (e == null || _scrollViewer == null || _actualPosPoint is not { } point) return;
+        if (e == null || _scrollViewer == null || _anchorPoint is not { } point) return;
 
         // The vector is anchor minus pointer. For example, anchor (100,100) and pointer (100,130)
         // give Y = -30, so each tick adds 30 to the vertical offset and the cursor shows ScrollS.
-        _actualPosVector = point - e.MouseDevice.GetPosition(_scrollViewer);
+        _offsetFromAnchor = point - e.MouseDevice.GetPosition(_scrollViewer);
 
         if (_horizontalTimer != null)
         {
-            if (_actualPosVector.X > 0) _scrollViewer.Cursor = Cursors.ScrollW;
-            else if (_actualPosVector.X < 0) _scrollViewer.Cursor = Cursors.ScrollE;
+            if (_offsetFromAnchor.X > 0) _scrollViewer.Cursor = Cursors.ScrollW;
+            else if (_offsetFromAnchor.X < 0) _scrollViewer.Cursor = Cursors.ScrollE;
         }
 
         if (_verticalTimer != null)
         {
             // The vertical cursor is set after the horizontal one, so it wins when the pointer
             // moved on both axes.
-            if (_actualPosVector.Y > 0) _scrollViewer.Cursor = Cursors.ScrollN;
-            if (_actualPosVector.Y < 0) _scrollViewer.Cursor = Cursors.ScrollS;
+            if (_offsetFromAnchor.Y > 0) _scrollViewer.Cursor = Cursors.ScrollN;
+            if (_offsetFromAnchor.Y < 0) _scrollViewer.Cursor = Cursors.ScrollS;
         }
     }
 
@@ -157,13 +157,13 @@ public class MiddleClickScrollViewerBehavior : Behavior<FrameworkElement>, IDisp
     {
         // Elapsed is raised on a thread-pool thread, so the scroll call is marshalled to the UI
         // dispatcher.
-        Application.Current?.Dispatcher.InvokeIfRequired(() => _scrollViewer?.ScrollToHorizontalOffset(_scrollViewer.HorizontalOffset - _actualPosVector.X));
+        Application.Current?.Dispatcher.InvokeIfRequired(() => _scrollViewer?.ScrollToHorizontalOffset(_scrollViewer.HorizontalOffset - _offsetFromAnchor.X));
     }
 
     private void ScrollTickY(object?              sender,
                              ElapsedEventArgs e)
     {
-        Application.Current?.Dispatcher.InvokeIfRequired(() => _scrollViewer?.ScrollToVerticalOffset(_scrollViewer.VerticalOffset - _actualPosVector.Y));
+        Application.Current?.Dispatcher.InvokeIfRequired(() => _scrollViewer?.ScrollToVerticalOffset(_scrollViewer.VerticalOffset - _offsetFromAnchor.Y));
     }
 
     #region IDisposable Members

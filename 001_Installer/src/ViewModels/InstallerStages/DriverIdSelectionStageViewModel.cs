@@ -24,7 +24,7 @@ namespace Installer.ViewModels.InstallerStages
         public DriverIdSelectionStageViewModel()
         {
             _driverIdSelectingModel = new DriverIDSelectingModel();
-            CollapseDriversListCmd = new RelayCommand(CollapseDriversList);
+            CollapseDriversListCmd = new RelayCommand(ShowDriverDetails);
             GoToUpdateStageAsyncCmd = new AsyncCommand(GoToUpdateStageAsync);
         }
 
@@ -34,12 +34,10 @@ namespace Installer.ViewModels.InstallerStages
 
 
         /// <summary>
-        /// The method switches evironment driver selection list' state from expanded to collapsed.
+        /// Shows the driver details; the command only ever shows them and never hides them again.
         /// </summary>
-        private void CollapseDriversList()
+        private void ShowDriverDetails()
         {
-            // Despite the method name, this sets the details flag to true; the command only ever
-            // shows the details and never hides them again.
             IsDriverDetailsVisible = true;
         }
 

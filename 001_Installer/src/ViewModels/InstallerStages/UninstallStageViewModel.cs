@@ -119,7 +119,7 @@ namespace Installer.ViewModels.InstallerStages
             // the selection is final.
             var selectedDevicesToUninstall =
                 new AsyncLazy<ICollection<DeviceDataBundle>>(async () => {
-                    var selectedAudioDevices =
+                    var selectedDevices =
                         (from dev in AvailableDevicesToUninstall
                          where dev.IsSelected
                          select dev.DeviceData).ToList();
@@ -130,7 +130,7 @@ namespace Installer.ViewModels.InstallerStages
                     // Selected devices come first, followed by every supported audio device whose
                     // driver is in use, whether or not it was ticked; a device in both sets
                     // appears twice.
-                    devicesToUninstall.AddRange(selectedAudioDevices);
+                    devicesToUninstall.AddRange(selectedDevices);
                     devicesToUninstall.AddRange(audioDevices);
 
                     return devicesToUninstall;

@@ -290,7 +290,7 @@ namespace Installer.ViewModels.InstallerStages
             return strBuilder;
         }
 
-        private static StringBuilder AppendIgccNextLabelIfThereIsNotLegacyDriver(StringBuilder strBuilder)
+        private static StringBuilder AppendIgccNextLabelIfNeeded(StringBuilder strBuilder)
         {
             var isIgccNewNeeded = AvailableSetupComponents.Any(component =>
                 component.Name.Equals(Lang.InventedName_GraphicsCommandCenterNextLabel));
@@ -347,7 +347,7 @@ namespace Installer.ViewModels.InstallerStages
             strBuilder.AppendLine("- " + Lang.InventedName_IntelGraphicsDriverLabel);
 
             AppendIgccClassicLabelIfThereIsNotLegacyDriver(strBuilder, displayInfFiles);
-            AppendIgccNextLabelIfThereIsNotLegacyDriver(strBuilder);
+            AppendIgccNextLabelIfNeeded(strBuilder);
             AppendIdsaLabelIfNeeded(strBuilder);
             AppendIdcaLabelIfNeeded(strBuilder);
 
