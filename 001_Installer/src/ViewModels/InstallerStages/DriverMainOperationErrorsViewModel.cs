@@ -173,7 +173,7 @@ namespace Installer.ViewModels.InstallerStages
                 -536870377 => Lang.InstallationFailed_WinApi217ErrorDescription,
                 //0XC0000247
                 -1073741241 => Lang.InstallationFailed_WinApi247ErrorDescription,
-                //ERROR_FILE_NOT_FOUND 1072
+                //ERROR_SERVICE_MARKED_FOR_DELETE 1072
                 1072 => Lang.InstallationFailed_WinApi1072ErrorDescription,
                 _ => ((Func<string>)(() =>
                 {
@@ -193,13 +193,13 @@ namespace Installer.ViewModels.InstallerStages
         /// <returns>True or false depending on the passed WinApiErrorCode</returns>
         private static bool IsRebootWithAutoInstallButtonNeeded(int winApiErrorCode)
         {
-            // Only the downgrade and file-not-found codes offer the reboot-and-reinstall button;
+            // Only the downgrade and service-marked-for-delete codes offer the reboot-and-reinstall button;
             // every other code, including 103 and 247, hides it.
             return winApiErrorCode switch
             {
                 // 0xE0000217 The Driver has been downgraded
                 -536870377 => true,
-                //ERROR_FILE_NOT_FOUND 1072
+                //ERROR_SERVICE_MARKED_FOR_DELETE 1072
                 1072 => true,
                 _ => false,
             };
