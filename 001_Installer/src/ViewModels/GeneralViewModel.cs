@@ -5,9 +5,7 @@ using Installer.Resources;
 using Installer.Utilities;
 using Installer.Utilities.AppStartupOperationManager.OtherOperations;
 using Installer.Utilities.CommandLineArgsParser;
-using System;
 using System.ComponentModel;
-using System.Globalization;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -58,10 +56,7 @@ namespace Installer.ViewModels
                 if (!string.IsNullOrEmpty(Lang.Properties_IsRightToLeft) &&
                     (Lang.Properties_IsRightToLeft == "0" || Lang.Properties_IsRightToLeft == "1"))
                 {
-                    // The argument is already a bool, so "1" gives true and "0" gives false.
-                    return Convert.ToBoolean(
-                        Lang.Properties_IsRightToLeft != "0",
-                        CultureInfo.InvariantCulture);
+                    return Lang.Properties_IsRightToLeft != "0";
                 }
                 else return Constants.DefaultIsRightToLeft;
             }

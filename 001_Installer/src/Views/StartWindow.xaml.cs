@@ -10,8 +10,7 @@ namespace Installer.Views
             InitializeComponent();
             // A new view model is created per window instance, so each StartWindow has its own
             // state.
-            var viewModel = new StartWindowViewModel();
-            DataContext = viewModel;
+            DataContext = new StartWindowViewModel();
         }
     }
 }

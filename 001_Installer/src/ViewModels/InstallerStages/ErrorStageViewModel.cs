@@ -91,12 +91,10 @@ namespace Installer.ViewModels.InstallerStages
             {
                 // The model is built on a worker thread, and ConfigureAwait(false) means the
                 // property setters below may also run off the UI thread.
-                ErrorStageModel loadedErrorModel = await Task.Run(() => ExceptionViewLoadingManager.GetLoadedExceptionModel(HandledExceptionType, _exceptionArgs))
-                                                              .ConfigureAwait(false);
-
                 // The loaded model replaces the one made in the constructor, so the setters below
                 // only re-raise change notifications for values already stored.
-                _errorStageModel = loadedErrorModel;
+                _errorStageModel = await Task.Run(() => ExceptionViewLoadingManager.GetLoadedExceptionModel(HandledExceptionType, _exceptionArgs))
+                                              .ConfigureAwait(false);
 
                 ErrorStageHeaderText = _errorStageModel.Header;
                 ErrorStageDescription = _errorStageModel.Description;

@@ -133,8 +133,7 @@ namespace Installer.ViewModels.InstallerStages
         // OTHER METHODS
         private static Task DisplayUpdateStageViewAsync()
         {
-            UpdateInstallationStageViewModel updateViewModelToDisplay = new UpdateInstallationStageViewModel();
-            return MainWindowViewModel.Instance.DisplayStageAsync(updateViewModelToDisplay);
+            return MainWindowViewModel.Instance.DisplayStageAsync(new UpdateInstallationStageViewModel());
         }
         private static PreProtectionBrokenModel GetPreProtectionBrokenModelOrStopIfNull(IWarningPreInstallProtector protector)
         {

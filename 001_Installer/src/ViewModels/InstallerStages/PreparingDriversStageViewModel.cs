@@ -145,8 +145,7 @@ namespace Installer.ViewModels.InstallerStages
                         // stage from showing.
                         _canDisplayUpdateStage = false;
 
-                        BaseViewModel viewModelToDisplay = viewModelOnFailureOrNull;
-                        await DisplayStageAsync(viewModelToDisplay).ConfigureAwait(true);
+                        await DisplayStageAsync(viewModelOnFailureOrNull).ConfigureAwait(true);
 
                         break;
                     }                       

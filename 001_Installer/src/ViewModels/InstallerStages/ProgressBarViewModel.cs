@@ -244,8 +244,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 	{
 		return Task.Run(async () =>
 		{
-			AdvertisementsModel model = await AdvertisementsModel.CreateAsync().ConfigureAwait(false);
-			_advertsDuringInstallModel = model;
+			_advertsDuringInstallModel = await AdvertisementsModel.CreateAsync().ConfigureAwait(false);
 		});
 	}
 
@@ -363,7 +362,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 		{
 			// The Windows API return code is passed on only for a driver result; other result
 			// types get the errors screen without it.
-			return result is DriverResult && result is DriverResult driverResult ?
+			return result is DriverResult driverResult ?
 				new DriverMainOperationErrorsViewModel(_operationType, driverResult.WinApiReturnCode) :
 				new DriverMainOperationErrorsViewModel(_operationType);
 		}
@@ -465,8 +464,7 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 
 	private Task DisplayDriverMainOperationErrorsViewAsync()
 	{
-		var errorsView = new DriverMainOperationErrorsViewModel(_operationType);
-		return Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(errorsView);
+		return Utilities.SingletonBase<MainWindowViewModel>.Instance.DisplayStageAsync(new DriverMainOperationErrorsViewModel(_operationType));
 	}
 
 	private async Task DisplaySummaryResultViewAsync(IOperationResult generalOperationResult)

@@ -370,8 +370,7 @@ namespace Installer.ViewModels.InstallerStages
             try
             {
                 // Resumes on the UI context because Description raises PropertyChanged.
-                var setupInfoDescription = await GetSetupInfoDescriptionAsync().ConfigureAwait(true);
-                Description = setupInfoDescription;
+                Description = await GetSetupInfoDescriptionAsync().ConfigureAwait(true);
             }
             catch (Exception e)
             {
