@@ -20,7 +20,7 @@ namespace Installer.Core.Utilities
         /// True if at least one of the system drivers name contains one of the passed driver names.
         /// Otherwise - false.
         /// </returns>
-        public static bool IsDriverInstaller(params string[] allowedDriverNames)
+        public static bool IsDriverInstalled(params string[] allowedDriverNames)
         {
             if (allowedDriverNames is null)
                 throw new ArgumentNullException(nameof(allowedDriverNames));

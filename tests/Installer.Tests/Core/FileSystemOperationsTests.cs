@@ -43,8 +43,8 @@ namespace Installer.Tests.Core
             var graphics = Path.GetDirectoryName(_dir.File("Graphics/igd.inf"));
             var audio = Path.GetDirectoryName(Path.GetDirectoryName(_dir.File("Audio/x64/audio.sys")));
 
-            await new DeleteFolderOperation(graphics, deleteFolderIsNotEmpty: false).RunAsync();
-            await new DeleteFolderOperation(audio, deleteFolderIsNotEmpty: false).RunAsync();
+            await new DeleteFolderOperation(graphics, deleteFolderIfNotEmpty: false).RunAsync();
+            await new DeleteFolderOperation(audio, deleteFolderIfNotEmpty: false).RunAsync();
             Assert.True(Directory.Exists(graphics));
             Assert.True(Directory.Exists(audio));
             await new DeleteFolderOperation(graphics).RunAsync();

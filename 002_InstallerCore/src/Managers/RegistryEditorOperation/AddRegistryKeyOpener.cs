@@ -159,10 +159,10 @@ namespace Installer.Core.Managers.RegistryEditorOperation
             {
                 // HKR in a hardware section maps to the device instance path under the Enum tree,
                 // not to the driver key.
-                string deviceDrvKey = Device.DeviceInstancePath ?? string.Empty;
-                string pathToHkrControl = string.Format(CultureInfo.InvariantCulture, Constants.HkrEnumSubPathTemplate, deviceDrvKey);
+                string deviceInstancePath = Device.DeviceInstancePath ?? string.Empty;
+                string pathToHkrEnum = string.Format(CultureInfo.InvariantCulture, Constants.HkrEnumSubPathTemplate, deviceInstancePath);
 
-                return _regKeyTemp = Registry.LocalMachine.OpenSubKey(pathToHkrControl, !readOnly);
+                return _regKeyTemp = Registry.LocalMachine.OpenSubKey(pathToHkrEnum, !readOnly);
             }
             catch (Exception ex)
             {

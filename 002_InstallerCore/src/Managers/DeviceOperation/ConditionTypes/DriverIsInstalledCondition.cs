@@ -38,17 +38,17 @@ namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
         {
             var isInstalled = _driverType switch
             {
-                DriverType.Gfx => IsDriverInstaller("igfx"),
-                DriverType.Hdmi => IsDriverInstaller("HDMI"),
-                DriverType.HdAudio => IsDriverInstaller("High Definition Audio", "HDAUDIO"),
+                DriverType.Gfx => IsDriverInstalled("igfx"),
+                DriverType.Hdmi => IsDriverInstalled("HDMI"),
+                DriverType.HdAudio => IsDriverInstalled("High Definition Audio", "HDAUDIO"),
                 _ => false,
             };
             return isInstalled;
         }
 
-        private static bool IsDriverInstaller(params string[] allowedDriverPhrases)
+        private static bool IsDriverInstalled(params string[] allowedDriverPhrases)
         {
-            return SystemDriversBrowser.IsDriverInstaller(allowedDriverPhrases);
+            return SystemDriversBrowser.IsDriverInstalled(allowedDriverPhrases);
         }
     }
 }

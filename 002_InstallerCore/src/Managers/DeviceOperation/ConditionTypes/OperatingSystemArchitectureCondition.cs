@@ -40,8 +40,8 @@ namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
         private static SystemArchitecture GetCurrentSystemArchitecture()
         {
             // This reports a 64-bit OS even when the installer runs as a 32-bit process.
-            var is64It = Environment.Is64BitOperatingSystem;
-            return is64It ? SystemArchitecture.System64Bit : SystemArchitecture.System32Bit;
+            var is64Bit = Environment.Is64BitOperatingSystem;
+            return is64Bit ? SystemArchitecture.System64Bit : SystemArchitecture.System32Bit;
         }
     }
 }

@@ -52,8 +52,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions
                     Logger.Warning("Could not find the directory with CUI_DCH driver in the drivers store.");
                 // Sorted ascending by last write time, so the last entry is the most recently
                 // written package folder.
-                var editorialRecentCuiDchDriverDirectory = cuiDchDriverDirectories.LastOrDefault();
-                return editorialRecentCuiDchDriverDirectory?.FullName;
+                var mostRecentCuiDchDriverDirectory = cuiDchDriverDirectories.LastOrDefault();
+                return mostRecentCuiDchDriverDirectory?.FullName;
             }
         }
 
@@ -68,8 +68,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions
                 // Same rule as the CUI_DCH lookup: a warning, then a null result.
                 if (!cuiDcDriverDirectories.Any())
                     Logger.Warning("Could not find the directory with CUI_DC driver in the drivers store.");
-                var editorialRecentCuiDcDriverDirectory = cuiDcDriverDirectories.LastOrDefault();
-                return editorialRecentCuiDcDriverDirectory?.FullName;
+                var mostRecentCuiDcDriverDirectory = cuiDcDriverDirectories.LastOrDefault();
+                return mostRecentCuiDcDriverDirectory?.FullName;
             }
         }
 

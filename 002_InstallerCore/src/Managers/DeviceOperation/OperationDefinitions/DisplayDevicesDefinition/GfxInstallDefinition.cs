@@ -144,7 +144,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 );
             }
 
-            var createMupRegKey = new HKeyLocalMachineKey(@"SOFTWARE\Torritix\ManageableUpdatePackage\Intel", RegistryKey.RegistryView.Registry64Bit);
+            var mupRegistryKey = new HKeyLocalMachineKey(@"SOFTWARE\Torritix\ManageableUpdatePackage\Intel", RegistryKey.RegistryView.Registry64Bit);
             var registryEntries = new StringRegistryEntry[]
             {
                 new StringRegistryEntry(
@@ -162,7 +162,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
                 // ExecutionOrder -100 makes these entries the first steps of the installation,
                 // ahead of every other step defined here.
                 AddInstallationOperation(
-                    new CreateRegistryEntryOperation(createMupRegKey, registryEntry)
+                    new CreateRegistryEntryOperation(mupRegistryKey, registryEntry)
                     {
                         ExecutionOrder = -100,
                         RelatedGroup = _groupCreateMupRegKey,

@@ -522,12 +522,12 @@ namespace Installer.Core.Managers.DeviceOperation.OperationDefinitions.DisplayDe
             //  Persistence
             if (CuiDriverDirectoryPath != null)
             {
-                var version = Path.Combine(CuiDriverDirectoryPath, IgfxServiceFile);
+                var igfxServicePath = Path.Combine(CuiDriverDirectoryPath, IgfxServiceFile);
 
                 // This passes a full path where the other stop steps pass only an executable name;
                 // it runs at order 2, the same order as deleting that file.
                 AddUninstallOperation(
-                    new StopProcessOperation(version)
+                    new StopProcessOperation(igfxServicePath)
                     {
                         UninstallationExecutionOrder = 2,
                         RelatedGroup = _gfx

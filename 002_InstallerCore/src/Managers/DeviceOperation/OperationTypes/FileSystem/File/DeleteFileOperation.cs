@@ -90,7 +90,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			return new List<DriverOperation>
 			{
 				new CopyFileIfNewerOperation(_backupFile.FullName, DeletedFile.FullName),
-				new DeleteFolderOperation(DeletedFile.DirectoryName, deleteFolderIsNotEmpty: false)
+				new DeleteFolderOperation(DeletedFile.DirectoryName, deleteFolderIfNotEmpty: false)
 			};
 		}
 

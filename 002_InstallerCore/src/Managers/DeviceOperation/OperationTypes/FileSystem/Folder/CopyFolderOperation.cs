@@ -62,7 +62,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 		{
 			return new List<DriverOperation>
 			{
-				new DeleteFolderOperation(DestinationPath, deleteFolderIsNotEmpty: true)
+				new DeleteFolderOperation(DestinationPath, deleteFolderIfNotEmpty: true)
 			};
 		}
 

@@ -26,10 +26,10 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 		/// With false, a folder that still holds files is left in place and the step still reports
 		/// success.
 		/// </summary>
-		public DeleteFolderOperation(string destinationPath, bool deleteFolderIsNotEmpty = true)
+		public DeleteFolderOperation(string destinationPath, bool deleteFolderIfNotEmpty = true)
 			: base(destinationPath)
 		{
-			_deleteFolderIfNotEmpty = deleteFolderIsNotEmpty;
+			_deleteFolderIfNotEmpty = deleteFolderIfNotEmpty;
 		}
 
 		public bool DisallowToRunAsReverse { get; }
@@ -133,7 +133,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 			{
 				// The backup is taken first; if it fails, the exception is rethrown and the folder
 				// is not deleted.
-				await CreateBackupOfDeletedFileAsync().ConfigureAwait(false);
+				await CreateBackupOfDeletedFolderAsync().ConfigureAwait(false);
 				await Task
 					.Run(() => Microsoft.VisualBasic.FileIO.FileSystem.DeleteDirectory(DestinationPath,
 						DeleteDirectoryOption.DeleteAllContents))
@@ -156,7 +156,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 			return !FolderToDelete.EnumerateFiles("*", System.IO.SearchOption.AllDirectories).Any();
 		}
 
-		private async Task CreateBackupOfDeletedFileAsync()
+		private async Task CreateBackupOfDeletedFolderAsync()
 		{
 			try
 			{

@@ -51,15 +51,15 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
         {
             // Device IDs are tried longest first, so the most specific ID that equals an INF entry
             // is chosen. For example, an ID with a subsystem part beats the bare vendor/device ID.
-            foreach (var severityLevel in devicePciIdentifiers
+            foreach (var deviceHardwareId in devicePciIdentifiers
                 .OrderByDescending(d => d.ToString().Length)
                 .Select(d => d.ToString()))
             {
                 foreach (var infSupportedIdentifier in infSupportedIdentifiers.OrderByDescending(i => i.HardwareId?.ToString().Length ?? 0))
                 {
-                    if (severityLevel != null
+                    if (deviceHardwareId != null
                         && infSupportedIdentifier.HardwareId != null
-                        && severityLevel.Equals(infSupportedIdentifier.HardwareId.ToString(), StringComparison.OrdinalIgnoreCase))
+                        && deviceHardwareId.Equals(infSupportedIdentifier.HardwareId.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return infSupportedIdentifier;
                     }

@@ -73,8 +73,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
             try
             {
                 string? targetOsString = null;
-                if (int.TryParse(targetOsVersion.OSMajorVersion, out int mVersion) && int.TryParse(targetOsVersion.OSMinorVersion, out int minVersion))
-                    targetOsString = $"{mVersion}.{minVersion}";
+                if (int.TryParse(targetOsVersion.OSMajorVersion, out int majorVersion) && int.TryParse(targetOsVersion.OSMinorVersion, out int minVersion))
+                    targetOsString = $"{majorVersion}.{minVersion}";
 
                 if (int.TryParse(targetOsVersion.BuildNumber, out int build))
                     targetOsString += $".{build}";

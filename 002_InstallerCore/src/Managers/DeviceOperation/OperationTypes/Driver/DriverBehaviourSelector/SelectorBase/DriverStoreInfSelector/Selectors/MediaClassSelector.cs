@@ -27,7 +27,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
             // Both searches are deferred and run at most once; repeated awaits share the first
             // result.
             DriverInUse = new AsyncLazy<IInfFile>(SearchDriverInUseAsync);
-            UnusedIntelDriversForDevice = new AsyncLazy<ICollection<IInfFile>>(SearchIntelDisplayInfFilesSupportingDeviceAsync);
+            UnusedIntelDriversForDevice = new AsyncLazy<ICollection<IInfFile>>(SearchIntelAudioInfFilesSupportingDeviceAsync);
         }
 
         public IDevice Device { get; }
@@ -40,7 +40,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
         /// current OS, newest version first. Any failure is logged and yields an empty list, never
         /// null.
         /// </summary>
-        private async Task<ICollection<IInfFile>> SearchIntelDisplayInfFilesSupportingDeviceAsync()
+        private async Task<ICollection<IInfFile>> SearchIntelAudioInfFilesSupportingDeviceAsync()
         {
             try
             {

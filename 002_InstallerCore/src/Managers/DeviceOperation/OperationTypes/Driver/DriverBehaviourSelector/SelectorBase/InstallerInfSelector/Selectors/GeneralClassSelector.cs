@@ -18,7 +18,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
   {
     private static readonly object SyncObject = new object();
     private readonly CompatibilityValidationManager _compatibilityValidationManager;
-    private int _indexOfLatInfTaken;
+    private int _indexOfLastInfTaken;
 
     public GeneralClassSelector(IDevice device)
     {
@@ -26,7 +26,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
 
       _compatibilityValidationManager = new CompatibilityValidationManager(Device);
       MatchingInfToDevice = new AsyncLazy<IInfFile>(GetMostSuitableInfAsync);
-      SortedInfFilesForDevice = new AsyncLazy<ICollection<IInfFile>>(CollectDisplayInfFilesForDeviceAsync);
+      SortedInfFilesForDevice = new AsyncLazy<ICollection<IInfFile>>(CollectInfFilesForDeviceAsync);
     }
 
     public IDevice Device { get; }
@@ -37,7 +37,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
       {
         lock (SyncObject)
         {
-          return _indexOfLatInfTaken;
+          return _indexOfLastInfTaken;
         }
       }
 
@@ -45,7 +45,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
       {
         lock (SyncObject)
         {
-          _indexOfLatInfTaken = value;
+          _indexOfLastInfTaken = value;
         }
       }
     }
@@ -87,7 +87,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
       return null;
     }
 
-    private async Task<ICollection<IInfFile>> CollectDisplayInfFilesForDeviceAsync()
+    private async Task<ICollection<IInfFile>> CollectInfFilesForDeviceAsync()
     {
       try
       {
@@ -96,7 +96,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
         var infFiles = (await DriversCollectionUtility.InstallerInfFiles).Where(i => !(i is ExtensionInfFile) && !(i is SystemInfFile) && !(i is SoftwareComponentInfFile));
         // Newest version first, then file name descending as a tie break; null entries are dropped
         // after sorting.
-        return SearchCompatibleDisplayInfFiles(infFiles).OrderByDescending(inf => inf.Version).ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath))
+        return SearchCompatibleInfFiles(infFiles).OrderByDescending(inf => inf.Version).ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath))
                                                         .Where(inf => inf != null).ToList().ToList();
       }
       catch (Exception exception)
@@ -108,7 +108,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
       return new List<IInfFile>();
     }
 
-    private ICollection<IInfFile> SearchCompatibleDisplayInfFiles(IEnumerable<IInfFile> searchableList)
+    private ICollection<IInfFile> SearchCompatibleInfFiles(IEnumerable<IInfFile> searchableList)
     {
       var filteredList = new ConcurrentBag<IInfFile>();
       // The check runs in parallel and adds to a thread-safe bag; result order is random until

@@ -125,11 +125,11 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
 
             try
             {
-                var availableDisplayInf = (await DriversCollectionUtility.InstallerInfFiles).Where(inf => inf is MediaInfFile);
+                var availableMediaInfFiles = (await DriversCollectionUtility.InstallerInfFiles).Where(inf => inf is MediaInfFile);
 
                 // Newest version first. Equal versions are ordered by file name descending, so for
                 // example "b.inf" comes before "a.inf".
-                result = (await SearchCompatibleDisplayInfFilesAsync(availableDisplayInf).ConfigureAwait(false))
+                result = (await SearchCompatibleMediaInfFilesAsync(availableMediaInfFiles).ConfigureAwait(false))
                     .OrderByDescending(inf => inf.Version)
                     .ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath))
                     .Where(inf => inf != default)
@@ -143,7 +143,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
             return result ?? new List<MediaInfFile>();
         }
 
-        private Task<List<MediaInfFile>> SearchCompatibleDisplayInfFilesAsync(
+        private Task<List<MediaInfFile>> SearchCompatibleMediaInfFilesAsync(
             IEnumerable<IInfFile> searchableList)
         {
             // Checks compatibility in parallel, so the bag's order is arbitrary. The caller must
