@@ -31,8 +31,7 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                 {
                     case RegistryValueKind.Binary:
                         // Binary entries are hex byte strings, returned as an array of bytes.
-                        byte[] binaryBytes = entryValues.Select(value => Convert.ToByte(value.Trim(), 16)).ToArray();
-                        return binaryBytes;
+                        return entryValues.Select(value => Convert.ToByte(value.Trim(), 16)).ToArray();
                     case RegistryValueKind.DWord:
                         // A DWORD needs exactly one value. Zero or several values fall through to
                         // break and give null.
@@ -47,14 +46,11 @@ namespace Installer.Core.Managers.RegistryEditorOperation
                         break;
                     case RegistryValueKind.ExpandString:
                         // Several values are joined with single spaces into one string.
-                        string expandStringJoined = string.Join(" ", entryValues);
-                        return expandStringJoined;
+                        return string.Join(" ", entryValues);
                     case RegistryValueKind.MultiString:
-                        string[] multiStrings = entryValues.ToArray();
-                        return multiStrings;
+                        return entryValues.ToArray();
                     case RegistryValueKind.String:
-                        string stringJoined = string.Join(" ", entryValues);
-                        return stringJoined;
+                        return string.Join(" ", entryValues);
                     default:
                         // Kinds with no case here, such as None, produce the boolean false as the
                         // value.

@@ -36,14 +36,13 @@ namespace Installer.Core.Managers.DeviceOperation.ConditionTypes
 
         protected override bool IsPositiveConditionSatisfied()
         {
-            var isInstalled = _driverType switch
+            return _driverType switch
             {
                 DriverType.Gfx => IsDriverInstalled("igfx"),
                 DriverType.Hdmi => IsDriverInstalled("HDMI"),
                 DriverType.HdAudio => IsDriverInstalled("High Definition Audio", "HDAUDIO"),
                 _ => false,
             };
-            return isInstalled;
         }
 
         private static bool IsDriverInstalled(params string[] allowedDriverPhrases)

@@ -237,9 +237,7 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
             // The highest RebootType value among all results wins. With no results, the default
             // value is used.
             var rebootType = ExecutedOperationsResults.OrderByDescending(o => o.Reboot).FirstOrDefault()?.Reboot ?? default(RebootType);
-            var driverResult = ResultHelpers.GetGeneralResult(operationResult, rebootType);
-
-            return driverResult;
+            return ResultHelpers.GetGeneralResult(operationResult, rebootType);
         }
     }
 }

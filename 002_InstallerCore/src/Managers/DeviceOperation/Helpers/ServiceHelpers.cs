@@ -77,13 +77,12 @@ namespace Installer.Core.Managers.DeviceOperation.Helpers
                 throw new ServiceOperationException("Problem with stopping the service. The process is NULL.");
             }
             var procOutput = await process.StandardOutput.ReadToEndAsync().ConfigureAwait(false);
-            string processOutput = procOutput;
             // Accepts SUCCESS, or a state line of "1  STOPPED", as already stopped.
-            if (new string[] { Success, ": 1  STOPPED" }.Any(phrase => processOutput?.Contains(phrase, StringComparison.OrdinalIgnoreCase) ?? false))
+            if (new string[] { Success, ": 1  STOPPED" }.Any(phrase => procOutput?.Contains(phrase, StringComparison.OrdinalIgnoreCase) ?? false))
             {
                 return;
             }
-            if (processOutput?.Contains("STOP_PENDING", StringComparison.OrdinalIgnoreCase) ?? false)
+            if (procOutput?.Contains("STOP_PENDING", StringComparison.OrdinalIgnoreCase) ?? false)
             {
                 // Polls every 200 ms for up to 10 s; if the service has not stopped by then, the
                 // method throws.
@@ -92,7 +91,7 @@ namespace Installer.Core.Managers.DeviceOperation.Helpers
                     return;
                 }
             }
-            throw new ServiceOperationException($"Problem with stopping the service. Output: {processOutput}.");
+            throw new ServiceOperationException($"Problem with stopping the service. Output: {procOutput}.");
         }
 
         public static async Task DeleteServiceAsync(string serviceName)

@@ -42,8 +42,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes
             {
                 // Evaluated once and cached. Conditions added later, or changes to RelatedGroup,
                 // are not reflected after the first read.
-                bool result = _allOperationConditionsAreSatisfied ?? (bool)(_allOperationConditionsAreSatisfied = AllConditionsToSatisfy.All(condition => condition.IsSatisfied));
-                return result;
+                return _allOperationConditionsAreSatisfied ?? (bool)(_allOperationConditionsAreSatisfied = AllConditionsToSatisfy.All(condition => condition.IsSatisfied));
             }
         }
 
@@ -79,8 +78,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes
 
                 // With no group, only the step's own conditions apply. With none at all, the step
                 // counts as satisfied.
-                var emptyList = new List<Condition>();
-                return emptyList;
+                return new List<Condition>();
             }
         }
 

@@ -116,12 +116,11 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver
 
             // Success only when nothing was recorded; a missing reboot type becomes the enum
             // default.
-            var finalDriverResult = ResultHelpers.GetDriverResult(
+            return ResultHelpers.GetDriverResult(
                 operationStatus.SummaryOperationResult ?? OperationResult.Success,
                 operationStatus.SummaryRebootType.GetValueOrDefault(),
                 operationStatus.LastErrorCodeOnFatalFailure,
                 CreateSummaryLogMsg(operationStatus));
-            return finalDriverResult;
         }
 
         private static void NotifyAboutInfFilesInstallationProgress(IInfFile installedInfFile)

@@ -86,13 +86,11 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver
 
             // No entries means Success; the reboot need is the highest one seen or the enum
             // default.
-            var finalDriverResult = ResultHelpers.GetDriverResult(
+            return ResultHelpers.GetDriverResult(
                 summaryInfo.SummaryOperationResult ?? OperationResult.Success,
                 summaryInfo.SummaryRebootType.GetValueOrDefault(),
                 summaryInfo.LastErrorCodeOnFatalFailure,
                 CreateSummaryLogMsg(summaryInfo));
-
-            return finalDriverResult;
         }
 
         private static void NotifyAboutDeviceProgress(IDevice device)

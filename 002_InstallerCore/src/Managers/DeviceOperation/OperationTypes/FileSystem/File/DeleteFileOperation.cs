@@ -115,10 +115,9 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 		{
 			try
 			{
-				var backup = TempFolderManagementUtility.Instance.CopyFileToTempSubDirectory(
+				_backupFile = TempFolderManagementUtility.Instance.CopyFileToTempSubDirectory(
 					DeletedFile,
 					@"SmartInstallerTestData\InstallationRevertBackup");
-				_backupFile = backup;
 			}
 			catch (Exception exception)
 			{

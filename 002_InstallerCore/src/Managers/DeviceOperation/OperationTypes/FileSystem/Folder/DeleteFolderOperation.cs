@@ -160,11 +160,10 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.Fold
 		{
 			try
 			{
-				var backup = await TempFolderManagementUtility.Instance.CopyDirectoryToTempSubDirectoryAsync(
+				_directoryBackup = await TempFolderManagementUtility.Instance.CopyDirectoryToTempSubDirectoryAsync(
 						FolderToDelete,
 						@"SmartInstallerTestData\InstallationRevertBackup")
 					.ConfigureAwait(false);
-				_directoryBackup = backup;
 			}
 			catch (Exception exception)
 			{

@@ -61,10 +61,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
                 }
 
                 // Matches on the full INF path, ignoring case, as reported by the device.
-                var driverStoreInf = (await DriversCollectionUtility.DriverStoreIntelDisplayInfFiles)
+                return (await DriversCollectionUtility.DriverStoreIntelDisplayInfFiles)
                     .FirstOrDefault(inf => inf.InfFilePath.Equals(driverStoreLocationPath, StringComparison.OrdinalIgnoreCase));
-
-                return driverStoreInf;
             }
             catch (Exception ex)
             {

@@ -51,7 +51,6 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
                             .AsOrdered()
                             .Where(i => i.IsIntelManufacturer && _compatibilityValidationManager.IsSupportedByInf(i))
                             .OrderByDescending(inf => inf?.Version)
-                            .ToList()
                         .Cast<IInfFile>().ToList();
             }
             catch (Exception e)

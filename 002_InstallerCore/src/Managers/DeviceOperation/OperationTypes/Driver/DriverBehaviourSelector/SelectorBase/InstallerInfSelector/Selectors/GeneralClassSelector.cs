@@ -97,7 +97,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
         // Newest version first, then file name descending as a tie break; null entries are dropped
         // after sorting.
         return SearchCompatibleInfFiles(infFiles).OrderByDescending(inf => inf.Version).ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath))
-                                                        .Where(inf => inf != null).ToList().ToList();
+                                                        .Where(inf => inf != null).ToList();
       }
       catch (Exception exception)
       {
