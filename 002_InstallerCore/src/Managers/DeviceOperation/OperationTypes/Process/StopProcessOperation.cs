@@ -102,7 +102,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Process
 			// The wait is cancelled after 10 seconds; the returned task then ends cancelled
 			// instead of hanging the installer.
 			using var cancellationTokenSource = new CancellationTokenSource();
-			cancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(10));
+			cancellationTokenSource.CancelAfter(ProcessTimeout);
 			// Kill comes before the wait, so the timeout covers only the exit after the kill was
 			// sent.
 			process.Kill();

@@ -97,7 +97,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
             {
                 if (DisplayMui?.Contains(",", StringComparison.OrdinalIgnoreCase) != true)
                 {
-                    return 1033; // En-Us.
+                    return Constants.EnglishLanguageId;
                 }
 
                 string[] splitted = DisplayMui.Split(",");
@@ -107,7 +107,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
                     return languageId;
                 }
 
-                return 1033;
+                return Constants.EnglishLanguageId;
             }
         }
 
