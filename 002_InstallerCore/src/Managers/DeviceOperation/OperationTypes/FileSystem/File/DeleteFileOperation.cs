@@ -90,7 +90,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			return new List<DriverOperation>
 			{
 				new CopyFileIfNewerOperation(_backupFile.FullName, DeletedFile.FullName),
-				new DeleteFolderOperation(DeletedFile.DirectoryName, deleteFolderIsNotEmpty: false)
+				new DeleteFolderOperation(DeletedFile.DirectoryName, deleteFolderIfNotEmpty: false)
 			};
 		}
 
@@ -115,10 +115,9 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 		{
 			try
 			{
-				var backup = TempFolderManagementUtility.Instance.CopyFileToTempSubDirectory(
+				_backupFile = TempFolderManagementUtility.Instance.CopyFileToTempSubDirectory(
 					DeletedFile,
 					@"SmartInstallerTestData\InstallationRevertBackup");
-				_backupFile = backup;
 			}
 			catch (Exception exception)
 			{
