@@ -34,7 +34,7 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
     {
         try
         {
-            var vDevMode = new User32.DEVMODE1();
+            var vDevMode = new User32.DEVMODE();
             //search for mode
             var          iModeNum = 0;
             var modes = new List<DisplaySetting>();
@@ -131,7 +131,7 @@ public class DisplaySettingsUtility: SingletonBase<DisplaySettingsUtility>
         try
         {
             Logger.Message("Setting display current settings.");
-            var vDevMode = new User32.DEVMODE1();
+            var vDevMode = new User32.DEVMODE();
             // Index -1 is passed rather than a list position. If the call fails, the fields keep
             // their default values and are still returned; only the log records the failure.
             var result = User32.SafeEnumDisplaySettings(null, -1, ref vDevMode);

@@ -9,14 +9,14 @@ namespace Installer.Core.Extensions
     internal class ArrayTraverse
     {
         public int[] Position;
-        private readonly int[] _maxLengths;
+        private readonly int[] _maxIndexes;
 
         public ArrayTraverse(Array array)
         {
-            _maxLengths = new int[array.Rank];
+            _maxIndexes = new int[array.Rank];
             for (var i = 0; i < array.Rank; ++i)
             {
-                _maxLengths[i] = array.GetLength(i) - 1;
+                _maxIndexes[i] = array.GetLength(i) - 1;
             }
 
             Position = new int[array.Rank];
@@ -26,7 +26,7 @@ namespace Installer.Core.Extensions
         {
             for (var i = 0; i < Position.Length; ++i)
             {
-                if (Position[i] < _maxLengths[i])
+                if (Position[i] < _maxIndexes[i])
                 {
                     Position[i]++;
                     // Lower dimensions are reset after a carry so the next combination starts from

@@ -84,10 +84,8 @@ namespace Installer.Core.Extensions
 
                     return true;
                 case CopyOption.CopyOnlyIfNewer:
-                    // The helper's parameters are named the other way round, so this call copies
-                    // when the source is strictly newer than the destination.
                     if (!destinationFile.Exists ||
-                        DestinationFileIsNewerThanSourceFile(destinationFile, sourceFile))
+                        IsOlderThan(destinationFile, sourceFile))
                     {
                         CreateDestinationFolderIfDoesntExist(destinationFile);
                         sourceFile.CopyTo(destinationFile.FullName, true);
@@ -171,10 +169,9 @@ namespace Installer.Core.Extensions
             if (!Directory.Exists(targetDirectoryInfo.FullName)) Directory.CreateDirectory(targetDirectoryInfo.FullName); // In case directory for copied file doesn't exist.
         }
 
-        private static bool DestinationFileIsNewerThanSourceFile(FileSystemInfo sourceFile,
-            FileSystemInfo destinationFile)
+        private static bool IsOlderThan(FileSystemInfo file, FileSystemInfo otherFile)
         {
-            return sourceFile.LastWriteTime < destinationFile.LastWriteTime;
+            return file.LastWriteTime < otherFile.LastWriteTime;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Installer.Core.Extensions
         public static Process Parent(this Process process)
         {
             // A null process yields null instead of throwing, unlike EndedUpSuccessfully.
-            return process == null ? null : FindPidFromIndexedProcessName(FindIndexedProcessName(process.Id));
+            return process == null ? null : GetParentProcessByIndexedName(FindIndexedProcessName(process.Id));
         }
 
         private static string FindIndexedProcessName(int pid)
@@ -43,9 +43,9 @@ namespace Installer.Core.Extensions
                 // Counter instances for same-named processes are name, name#1, name#2, so the
                 // third setup process is setup#2.
                 processIndexdName = index == 0 ? processName : processName + "#" + index;
-                using var processId = new PerformanceCounter("Process", "ID Process", processIndexdName);
+                using var processIdCounter = new PerformanceCounter("Process", "ID Process", processIndexdName);
                 // NextValue returns a float; the cast gives the process ID to compare.
-                if ((int)processId.NextValue() == pid)
+                if ((int)processIdCounter.NextValue() == pid)
                 {
                     return processIndexdName;
                 }
@@ -55,11 +55,11 @@ namespace Installer.Core.Extensions
             return processIndexdName;
         }
 
-        private static Process FindPidFromIndexedProcessName(string indexedProcessName)
+        private static Process GetParentProcessByIndexedName(string indexedProcessName)
         {
-            using var parentId = new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
+            using var parentIdCounter = new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
             // GetProcessById throws when no process with the parent ID is running.
-            return Process.GetProcessById((int)parentId.NextValue());
+            return Process.GetProcessById((int)parentIdCounter.NextValue());
         }
     }
 }

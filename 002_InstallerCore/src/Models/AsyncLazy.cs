@@ -16,26 +16,26 @@ namespace Installer.Core.Models {
         /// <summary>
         /// Not readonly, because Restart swaps in a fresh Lazy so the factory can run again.
         /// </summary>
-        private Lazy<Task<T>> _obj;
+        private Lazy<Task<T>> _lazyTask;
 
         /// <summary>
         /// Forces the factory to begin running on the thread pool without awaiting the result.
         /// </summary>
         public void Start()
-            => _ = _obj.Value;
+            => _ = _lazyTask.Value;
 
         /// <summary>
         /// Drops the cached task. The next Start or await runs the factory again, while earlier
         /// awaiters keep the old task.
         /// </summary>
         public void Restart()
-            => _obj = new Lazy<Task<T>>(() => Task.Run(_valueFactory));
+            => _lazyTask = new Lazy<Task<T>>(() => Task.Run(_valueFactory));
 
         public TaskAwaiter<T> GetAwaiter()
-            => _obj.Value.GetAwaiter();
+            => _lazyTask.Value.GetAwaiter();
 
         public ConfiguredTaskAwaitable<T> ConfigureAwait(bool continueOnCapturedContext)
-            => _obj.Value.ConfigureAwait(continueOnCapturedContext);
+            => _lazyTask.Value.ConfigureAwait(continueOnCapturedContext);
 
 
         public AsyncLazy(Func<Task<T>>? valueFactory)
@@ -43,7 +43,7 @@ namespace Installer.Core.Models {
             _valueFactory = valueFactory;
             // Task.Run keeps the factory's synchronous part off the caller's thread. The Lazy
             // makes sure it runs once per instance.
-            _obj = new Lazy<Task<T>>(() => Task.Run(_valueFactory));
+            _lazyTask = new Lazy<Task<T>>(() => Task.Run(_valueFactory));
         }
     }
 }

@@ -10,10 +10,10 @@ namespace Installer.Core.Models
         /// Only the device is checked for null. The inf used by the device is stored as given, and
         /// the matching installer inf may be null when the installer offers no match.
         /// </summary>
-        public DeviceDataBundle(IInfFile driverInInf, IDevice device, IInfFile? installerMatchingDriver) {
-            InfUsedByDevice = driverInInf;
+        public DeviceDataBundle(IInfFile infUsedByDevice, IDevice device, IInfFile? matchingInstallerInf) {
+            InfUsedByDevice = infUsedByDevice;
             Device = device ?? throw new ArgumentNullException(nameof(device));
-            MatchingInstallerInf = installerMatchingDriver;
+            MatchingInstallerInf = matchingInstallerInf;
         }
     
         public IInfFile InfUsedByDevice { get; }

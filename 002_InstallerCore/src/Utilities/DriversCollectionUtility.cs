@@ -91,12 +91,12 @@ namespace Installer.Core.Utilities
                     // This reuses the shared DriverStore result, so the DriverStore folder is
                     // scanned and parsed at most once for the display, audio and full lists
                     // together.
-                    var filesPaths = await DriverStoreIntelInfFiles;
+                    var intelInfFiles = await DriverStoreIntelInfFiles;
                     var foundFiles = new List<DisplayInfFile>();
 
                     // Filtering is done by runtime type, so an INF file the factory does not build
                     // as DisplayInfFile never appears here, whatever it contains.
-                    foreach (var file in filesPaths)
+                    foreach (var file in intelInfFiles)
                         if (file is DisplayInfFile displayFile)
                             foundFiles.Add(displayFile);
 
@@ -120,11 +120,11 @@ namespace Installer.Core.Utilities
                 {
                     // This shares the same cached DriverStore scan as the display list and only
                     // filters it by type.
-                    var filesPaths = await DriverStoreIntelInfFiles;
+                    var intelInfFiles = await DriverStoreIntelInfFiles;
                     var foundFiles = new List<MediaInfFile>();
 
                     // Only MediaInfFile instances are kept; every other INF type is skipped.
-                    foreach (var file in filesPaths)
+                    foreach (var file in intelInfFiles)
                         if (file is MediaInfFile mediaFile)
                             foundFiles.Add(mediaFile);
 
@@ -148,14 +148,14 @@ namespace Installer.Core.Utilities
                 {
                     // INF files next to the installer take priority; the temp extraction folders
                     // are scanned only when none are found there.
-                    var installerFolderInfPaths = await GetInstallerDirectoryInfFilesAsync().ConfigureAwait(false);
+                    var installerFolderInfFiles = await GetInstallerDirectoryInfFilesAsync().ConfigureAwait(false);
 
                     // An empty installer result, including one caused by a logged failure, also
                     // falls through to the temp folder search.
-                    if (installerFolderInfPaths.Count is 0)
+                    if (installerFolderInfFiles.Count is 0)
                         return await GetAvailableInfFilesInTempFolderAsync().ConfigureAwait(false);
 
-                    return installerFolderInfPaths;
+                    return installerFolderInfFiles;
                 }
                 catch (Exception exception)
                 {

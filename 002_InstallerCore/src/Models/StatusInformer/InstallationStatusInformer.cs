@@ -34,7 +34,7 @@ namespace Installer.Core.Models.StatusInformer {
         /// Statuses without a message are logged as errors and reach no observer.
         /// </summary>
         public void NotifyObservers(InstallationStatus status, params string[] messageParameters) {
-            string? output = ReactOnStatusChange(status, messageParameters);
+            string? output = GetStatusMessage(status, messageParameters);
             if (output == null) {
                 return;
             }
@@ -50,7 +50,7 @@ namespace Installer.Core.Models.StatusInformer {
         /// Maps a status to its localized message template and fills the placeholders. It returns
         /// null for any status not listed.
         /// </summary>
-        private static string? ReactOnStatusChange(
+        private static string? GetStatusMessage(
             InstallationStatus status,
             params string[] messageParameters) {
 

@@ -29,7 +29,7 @@ namespace Installer.Core.WindowsApi.User32Api
         /// which holds every real value, and dmBitsPerPelHighWord the rest.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        public struct DEVMODE1
+        public struct DEVMODE
         {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
             public string dmDeviceName;
@@ -95,9 +95,9 @@ namespace Installer.Core.WindowsApi.User32Api
         /// Reads the display mode with the given index (-1: the current one) of the display
         /// (null: the one the thread runs on); false past the last mode.
         /// </summary>
-        public static bool SafeEnumDisplaySettings(string deviceName, int modeNumber, ref DEVMODE1 devMode)
+        public static bool SafeEnumDisplaySettings(string deviceName, int modeNumber, ref DEVMODE devMode)
         {
-            devMode.dmSize = (short) Marshal.SizeOf<DEVMODE1>();
+            devMode.dmSize = (short) Marshal.SizeOf<DEVMODE>();
             return EnumDisplaySettings(deviceName, modeNumber, ref devMode);
         }
 
@@ -108,7 +108,7 @@ namespace Installer.Core.WindowsApi.User32Api
         /// </summary>
         public static IOperationResult SafeChangeDisplaySettings(int width, int height, short bitsPerPixel, int frequency)
         {
-            var devMode = new DEVMODE1();
+            var devMode = new DEVMODE();
             if (!SafeEnumDisplaySettings(null, EnumCurrentSettings, ref devMode))
                 throw new User32Exception("Cannot read the current display settings.");
             devMode.dmPelsWidth = width;
@@ -136,9 +136,9 @@ namespace Installer.Core.WindowsApi.User32Api
         private static extern bool ShowWindow(IntPtr windowHandle, int showCommand);
 
         [DllImport(User32Dll, EntryPoint = "EnumDisplaySettingsW", CharSet = CharSet.Unicode)]
-        private static extern bool EnumDisplaySettings(string deviceName, int modeNumber, ref DEVMODE1 devMode);
+        private static extern bool EnumDisplaySettings(string deviceName, int modeNumber, ref DEVMODE devMode);
 
         [DllImport(User32Dll, EntryPoint = "ChangeDisplaySettingsW", CharSet = CharSet.Unicode)]
-        private static extern int ChangeDisplaySettings(ref DEVMODE1 devMode, int flags);
+        private static extern int ChangeDisplaySettings(ref DEVMODE devMode, int flags);
     }
 }

@@ -71,14 +71,14 @@ namespace Installer.Core.Models.InfReader.Directives
         {
             try
             {
-                string? componentSectionLinesCount = this._directiveBase?.Values?.ElementAt(2);
+                string? componentInstallSectionName = this._directiveBase?.Values?.ElementAt(2);
 
-                if (string.IsNullOrEmpty(componentSectionLinesCount))
+                if (string.IsNullOrEmpty(componentInstallSectionName))
                 {
                     return null;
                 }
 
-                var sectionBase = InfFileHelpers.GetInfSectionData(this._infFileInfo!, componentSectionLinesCount);
+                var sectionBase = InfFileHelpers.GetInfSectionData(this._infFileInfo!, componentInstallSectionName);
 
                 return new ComponentInstallSection(sectionBase ?? new SectionBase());
             }

@@ -95,9 +95,9 @@ namespace Installer.Core.Models.InfReader.InfFiles
                     throw new ArgumentNullException(nameof(sectionName));
                 }
 
-                var sectionCount = SetupApi.GetLineCount(infHandle, sectionName);
+                var lineCount = SetupApi.GetLineCount(infHandle, sectionName);
 
-                if (sectionCount == 0)
+                if (lineCount == 0)
                 {
                     return true;
                 }
@@ -125,10 +125,10 @@ namespace Installer.Core.Models.InfReader.InfFiles
                     throw new ArgumentNullException(nameof(sectionName));
                 }
 
-                var sectionCount = SetupApi.GetLineCount(infHandle, sectionName);
+                var lineCount = SetupApi.GetLineCount(infHandle, sectionName);
 
                 // If section do not exist GetLinesCount return -1.
-                if (sectionCount == -1)
+                if (lineCount == -1)
                 {
                     return false;
                 }

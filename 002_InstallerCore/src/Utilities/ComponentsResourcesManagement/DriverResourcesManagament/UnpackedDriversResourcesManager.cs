@@ -32,8 +32,8 @@ namespace Installer.Core.Utilities.ComponentsResourcesManagement.DriverResources
                 // search and this step.
                 var existingFolders = driversInAppFolder.Where(folder => Directory.Exists(folder));
                 var existingDirectories = existingFolders.Select(folder => new DirectoryInfo(folder));
-                foreach (var fileInExecutableDir in existingDirectories)
-                    PreparedResources.Add(fileInExecutableDir);
+                foreach (var directory in existingDirectories)
+                    PreparedResources.Add(directory);
             }
             catch (Exception exception)
             {

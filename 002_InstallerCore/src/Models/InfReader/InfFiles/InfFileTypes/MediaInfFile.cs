@@ -8,25 +8,25 @@ namespace Installer.Core.Models.InfReader.InfFiles.InfFileTypes
     /// </summary>
     public class MediaInfFile : InfFileBase
     {
-        private bool? _isAudioDriver;
+        private bool? _isIntelAudioDriver;
 
         public MediaInfFile(InfFileInfoSet infInfoSet) : base(infInfoSet)
         {
         }
 
         /// <summary>
-        /// The first result is cached in _isAudioDriver, which then holds the combined
+        /// The first result is cached in _isIntelAudioDriver, which then holds the combined
         /// audio-and-manufacturer result, not only the audio check.
         /// </summary>
         public bool IsIntelAudioDriver
         {
             get
             {
-                bool result = this._isAudioDriver ?? this.IsAudioDriver && this.IsIntelManufacturer;
+                bool result = this._isIntelAudioDriver ?? this.IsAudioDriver && this.IsIntelManufacturer;
 
-                if (!this._isAudioDriver.HasValue)
+                if (!this._isIntelAudioDriver.HasValue)
                 {
-                    this._isAudioDriver = result;
+                    this._isIntelAudioDriver = result;
                 }
 
                 return result;
