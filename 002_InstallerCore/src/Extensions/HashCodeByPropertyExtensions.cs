@@ -7,9 +7,7 @@ namespace Installer.Core.Extensions
     {
         public static int GetHashCodeOnProperties<T>(this T inspect)
         {
-            var obj = inspect.GetType().GetProperties().Select(o => o.GetValue(inspect));
-
-            return GetListHashCode(obj);
+            return GetListHashCode(inspect.GetType().GetProperties().Select(o => o.GetValue(inspect)));
         }
 
         public static int GetListHashCode<T>(this IEnumerable<T> sequence)

@@ -127,8 +127,7 @@ namespace Installer.Core.Helpers
         {
             if (!File.Exists(filePath)) return;
 
-            var fileInfo = new FileInfo(filePath);
-            fileInfo.Delete();
+            new FileInfo(filePath).Delete();
         }
     }
 }

@@ -45,8 +45,7 @@ namespace Installer.Core.Utilities
             if (registryKeyPath.Contains("HKEY_LOCAL_MACHINE", StringComparison.OrdinalIgnoreCase))
             {
                 var splitedRegKeyPath = registryKeyPath.Split('\\', StringSplitOptions.RemoveEmptyEntries);
-                var cleanRegKey = string.Join('\\', splitedRegKeyPath.Skip(1));
-                return cleanRegKey;
+                return string.Join('\\', splitedRegKeyPath.Skip(1));
             }
             return registryKeyPath;
         }

@@ -52,8 +52,7 @@ namespace Installer.Core.Models.Components
 
         private static string GetFileNameWithExtension(string componentFilePath)
         {
-            var fileName = new FileInfo(componentFilePath);
-            return fileName.Name;
+            return new FileInfo(componentFilePath).Name;
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
         public IEnumerable<DeviceInterfaceData> GetDeviceInterfaceData(DeviceInfo deviceInfo)
         {
             if (deviceInfo == null) throw new ArgumentNullException(nameof(deviceInfo));
-            var localDeviceInfo = deviceInfo.DeviceInfoData;
-            return GetDeviceInterfaceDataInternal(localDeviceInfo, ClassGuid);
+            return GetDeviceInterfaceDataInternal(deviceInfo.DeviceInfoData, ClassGuid);
         }
 
         /// <summary>

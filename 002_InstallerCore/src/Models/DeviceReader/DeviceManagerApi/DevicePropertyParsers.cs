@@ -15,8 +15,7 @@ namespace Installer.Core.Models.DeviceReader.DeviceManagerApi
         /// </summary>
         public static Guid ParseGuid(IntPtr pBuffer, uint bufferLength)
         {
-            var val = Marshal.PtrToStructure(pBuffer, typeof(Guid)) as Guid? ?? Guid.Empty;
-            return val;
+            return Marshal.PtrToStructure(pBuffer, typeof(Guid)) as Guid? ?? Guid.Empty;
         }
 
         public static string ParseString(IntPtr pBuffer, uint bufferLength)

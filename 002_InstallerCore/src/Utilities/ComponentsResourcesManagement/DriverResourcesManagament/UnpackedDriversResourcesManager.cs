@@ -58,8 +58,7 @@ namespace Installer.Core.Utilities.ComponentsResourcesManagement.DriverResources
         {
             if (string.IsNullOrEmpty(directoryPath) || !Directory.Exists(directoryPath))
                 return false;
-            var directoryInfo = new DirectoryInfo(directoryPath);
-            return directoryInfo.GetFiles("igdmd32.dll").Any();
+            return new DirectoryInfo(directoryPath).GetFiles("igdmd32.dll").Any();
         }
 
     }
