@@ -32,8 +32,8 @@ namespace Installer.Core.Utilities.ComponentsResourcesManagement.DriverResources
                 // search and this step.
                 var existingFolders = driversInAppFolder.Where(folder => Directory.Exists(folder));
                 var existingDirectories = existingFolders.Select(folder => new DirectoryInfo(folder));
-                foreach (var fileInExecutableDir in existingDirectories)
-                    PreparedResources.Add(fileInExecutableDir);
+                foreach (var directory in existingDirectories)
+                    PreparedResources.Add(directory);
             }
             catch (Exception exception)
             {
@@ -58,8 +58,7 @@ namespace Installer.Core.Utilities.ComponentsResourcesManagement.DriverResources
         {
             if (string.IsNullOrEmpty(directoryPath) || !Directory.Exists(directoryPath))
                 return false;
-            var directoryInfo = new DirectoryInfo(directoryPath);
-            return directoryInfo.GetFiles("igdmd32.dll").Any();
+            return new DirectoryInfo(directoryPath).GetFiles("igdmd32.dll").Any();
         }
 
     }
