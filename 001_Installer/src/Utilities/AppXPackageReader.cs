@@ -70,7 +70,7 @@ public static class AppXPackageReader
 
     public static void PrepareAppXToLaunch(string packageName)
     {
-        var applicationId   = GetAppXApplicationId(packageName);
+        var applicationId     = GetAppXApplicationId(packageName);
         var packageFamilyName = GetPackageFamilyName(packageName);
 
         // The launch target is "shell:appsFolder\<PackageFamilyName>!<ApplicationId>". A failed

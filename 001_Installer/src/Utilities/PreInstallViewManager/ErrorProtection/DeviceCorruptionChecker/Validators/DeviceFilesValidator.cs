@@ -81,8 +81,7 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.DeviceCorrup
 
                 Logger.Message("Checking files of the installed driver has been successfully completed.");
 
-                // This returns true if any directive failed, which is the
-                // "corrupted" result.
+                // This returns true if any directive failed, which is the "corrupted" result.
                 return AnyResultFalse(results);
             }
             catch (Exception e)
