@@ -130,12 +130,12 @@ namespace Installer.Core.Helpers
                     results.Add(parentDirectoryPath);
                 }
 
-                var topLevelDirectories = Directory
-                    .GetDirectories(parentDirectoryPath, AnyDirectoryNamePattern, SearchOption.TopDirectoryOnly)
-                    .ToList();
                 // With depth 1 the parent and its direct children are tested. With depth 0 only the
                 // parent is tested.
                 if (maxSearchDepth == 0) return results;
+                var topLevelDirectories = Directory
+                    .GetDirectories(parentDirectoryPath, AnyDirectoryNamePattern, SearchOption.TopDirectoryOnly)
+                    .ToList();
                 if (maxSearchDepth - 1 == 0)
                 {
                     var topLevelDirectoriesThatMatchCondition = topLevelDirectories.Where(d => searchedDirectoriesCondition(d));

@@ -193,8 +193,8 @@ namespace Installer.ViewModels.InstallerStages
         /// <returns>True or false depending on the passed WinApiErrorCode</returns>
         private static bool IsRebootWithAutoInstallButtonNeeded(int winApiErrorCode)
         {
-            // Only the downgrade and service-marked-for-delete codes offer the reboot-and-reinstall button;
-            // every other code, including 103 and 247, hides it.
+            // Only the downgrade and service-marked-for-delete codes offer the reboot-and-reinstall
+            // button; every other code, including 103 and 247, hides it.
             return winApiErrorCode switch
             {
                 // 0xE0000217 The Driver has been downgraded
