@@ -46,9 +46,30 @@ namespace Installer.Tests.Core
             public override Task<IOperationResult> RunAsync() => Task.FromResult(_result);
         }
 
+        /// <summary>
+        /// A folder delete after which the folder comes back empty, as if a running program made
+        /// it again, so the delete's verification fails.
+        /// </summary>
+        private sealed class DeleteFolderThatComesBack : DeleteFolderOperation
+        {
+            public DeleteFolderThatComesBack(string destinationPath) : base(destinationPath)
+            {
+            }
+
+            public override async Task<IOperationResult> RunAsync()
+            {
+                var result = await base.RunAsync();
+                Directory.CreateDirectory(DestinationPath);
+                return result;
+            }
+        }
+
         private static Task<IOperationResult> RunAsync(params DriverOperation[] operations) =>
+            RunAsync(false, operations);
+
+        private static Task<IOperationResult> RunAsync(bool verify, params DriverOperation[] operations) =>
             new InstallerExecutionManager(
-                new InstallerExecutionInfo { OperationsDefinition = new Definition(operations) },
+                new InstallerExecutionInfo { OperationsDefinition = new Definition(operations), VerifyOperationsAfterExecution = verify },
                 CancellationToken.None).ExecuteOperationsAsync();
 
         public void Dispose() => _dir.Dispose();
@@ -80,14 +101,28 @@ namespace Installer.Tests.Core
             var source = _dir.File("source.txt", "new");
             var deleted = _dir.File("deleted.txt", "original");
             var copied = Path.Combine(_dir.Root, "copied.txt");
+            var replaced = _dir.File("output/Graphics/igd.inf", "original");
 
             var result = await RunAsync(
                 new CopyFileOverwriteOperation(source, copied),
                 new DeleteFileOperation(deleted),
+                new DecompressFileOperation(_dir.Zip("drivers.zip", "Graphics/igd.inf"), Path.Combine(_dir.Root, "output")),
                 new CopyFileOverwriteOperation(Path.Combine(_dir.Root, "missing.txt"), Path.Combine(_dir.Root, "never.txt")));
 
             Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
             Assert.False(File.Exists(copied));
+            Assert.Equal("original", File.ReadAllText(deleted));
+            Assert.Equal("original", File.ReadAllText(replaced));
+        }
+
+        [Fact]
+        public async Task AnOperationThatFailsItsVerificationIsReversedToo()
+        {
+            var deleted = _dir.File("Graphics/igd.inf", "original");
+
+            var result = await RunAsync(true, new DeleteFolderThatComesBack(Path.GetDirectoryName(deleted)));
+
+            Assert.Equal(OperationResult.FatalFailure, result.OperationResult);
             Assert.Equal("original", File.ReadAllText(deleted));
         }
 

@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using Installer.Core.Managers.DeviceOperation.Helpers;
 using Installer.Core.Managers.DeviceOperation.OperationTypes.Results;
 using Installer.Core.Models.Enums;
+using Installer.Core.Utilities;
 using ZipFile = System.IO.Compression.ZipFile;
 
 namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 {
 	/// <summary>
-	/// Extracts a zip archive into the destination folder; undo deletes each extracted file.
+	/// Extracts a zip archive into the destination folder; undo deletes each extracted file and
+	/// puts back the files that the extraction replaced.
 	/// </summary>
 	public class DecompressFileOperation : FileOperation, IReversibleOperationOnFailure,
 		IReversibleOperationOnUninstall, IVerifiableOperation
@@ -24,6 +26,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 
 		private readonly string _sourcePath;
 		private bool _decompressionStarted;
+		private readonly Dictionary<string, FileInfo> _replacedFilesBackups = new Dictionary<string, FileInfo>();
 		public bool DisallowToRunAsReverse { get; }
 
 		public DecompressFileOperation(string sourcePath, string destinationPath)
@@ -100,7 +103,9 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 					// Each entry path is joined to the destination; directory entries give paths
 					// to folders, not files.
 					string filePath = Path.Combine(destinationDirectory.FullName, archivedFile.FullName);
-					operations.Add(new DeleteFileOperation(filePath));
+					operations.Add(_replacedFilesBackups.TryGetValue(filePath, out FileInfo backup)
+						? new CopyFileOverwriteOperation(backup.FullName, filePath)
+						: new DeleteFileOperation(filePath));
 				}
 
 				return operations;
@@ -126,6 +131,21 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.FileSystem.File
 			var destinationDirectory = new DirectoryInfo(DestinationPath);
 			try
 			{
+				// Files that the extraction replaces are backed up first, each entry's folder
+				// apart, so undo can put them back.
+				using (ZipArchive archive = ZipFile.OpenRead(SourceArchive.FullName))
+				{
+					foreach (ZipArchiveEntry archivedFile in archive.Entries)
+					{
+						string filePath = Path.Combine(destinationDirectory.FullName, archivedFile.FullName);
+						if (System.IO.File.Exists(filePath))
+						{
+							_replacedFilesBackups[filePath] = TempFolderManagementUtility.Instance.CopyFileToTempSubDirectory(new FileInfo(filePath),
+								Path.Combine(@"SmartInstallerTestData\DecompressionBackup", Path.GetDirectoryName(archivedFile.FullName) ?? string.Empty));
+						}
+					}
+				}
+
 				// Set before extraction starts, so a partial extraction is still undone.
 				_decompressionStarted = true;
 				await Task.Run(() => ZipFile.ExtractToDirectory(SourceArchive.FullName, destinationDirectory.FullName,
