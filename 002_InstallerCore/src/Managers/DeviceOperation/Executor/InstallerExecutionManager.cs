@@ -115,6 +115,10 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
 
                 var result = await operation.RunAsync().ConfigureAwait(false);
 
+                // The operation is pushed even when its result is a failure or its verification
+                // throws, so a failed but completed step still gets reversed.
+                _executedOperationStack.Push(operation);
+
                 LogOperationResult(result);
 
                 if (verifyOperation)
@@ -122,9 +126,6 @@ namespace Installer.Core.Managers.DeviceOperation.Executor
                     VerifyOperationResult(operation);
                 }
 
-                // The operation is pushed even when its result is a failure, so a failed but
-                // completed step still gets reversed.
-                _executedOperationStack.Push(operation);
                 return result;
             }
             catch (OperationCanceledException)
