@@ -38,13 +38,14 @@ namespace Installer.Core.Extensions
                 var copiedFiles = CopyFiles(sourceDirectoryInfo, targetDirectoryInfo, copyOptions);
                 _copiedResources.AddRange(copiedFiles);
 
-                // Errors stop the copy but are only logged, so the returned list holds what was
-                // copied before the failure.
+                // Errors stop the copy; they are logged and passed on, so the caller sees the
+                // failure.
                 foreach (var subDir in sourceDirectoryInfo.GetDirectories()) subDir.CopyDirectory(targetDirectoryInfo, copyOptions);
             }
             catch (Exception exception)
             {
                 Logger.Exception(exception);
+                throw;
             }
 
             return _copiedResources;
@@ -129,6 +130,7 @@ namespace Installer.Core.Extensions
             catch (Exception exception)
             {
                 Logger.Exception(exception);
+                throw;
             }
         }
 
@@ -156,8 +158,9 @@ namespace Installer.Core.Extensions
                 catch (Exception exception)
                 {
                     Logger.Exception(exception);
-                    // A failing file is logged and the remaining files in this folder are still copied.
-                    continue;
+                    // A failing file stops the copy and is passed on, so the copy isn't taken for
+                    // a whole one.
+                    throw;
                 }
             }
 

@@ -38,6 +38,16 @@ namespace Installer.Tests.Core
         }
 
         [Fact]
+        public async Task CopyFolderFailsWhenOneOfItsFilesCannotBeCopied()
+        {
+            var source = Path.GetDirectoryName(_dir.File("Graphics/igd.inf"));
+            var output = Path.Combine(_dir.Root, "output");
+            Directory.CreateDirectory(Path.Combine(output, "Graphics", "igd.inf"));
+
+            Assert.Equal(OperationResult.FatalFailure, (await new CopyFolderOverwriteOperation(source, output).RunAsync()).OperationResult);
+        }
+
+        [Fact]
         public async Task DeleteFolderKeepsAFolderHoldingFilesUnlessThatIsAllowed()
         {
             var graphics = Path.GetDirectoryName(_dir.File("Graphics/igd.inf"));
