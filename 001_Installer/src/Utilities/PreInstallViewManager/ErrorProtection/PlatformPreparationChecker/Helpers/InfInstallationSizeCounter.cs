@@ -107,8 +107,13 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
 
                         string filePath = Path.Combine(destinationDirectory ?? string.Empty, copyFilesListEntry.DestinationFileName);
 
-                        // Only files that already exist at their destination are counted. Files
-                        // that the install would newly create add nothing to the total.
+                        // A file not yet at its destination is counted by its copy beside the INF,
+                        // which the install copies there.
+                        if (!File.Exists(filePath))
+                        {
+                            filePath = Path.Combine(Path.GetDirectoryName(_infFile.InfFilePath) ?? string.Empty, copyFilesListEntry.DestinationFileName);
+                        }
+
                         if (File.Exists(filePath))
                         {
                             requiredSizeForSpecifiedSection += DiskManagementHelpers.GetSizeOfFile(filePath);
@@ -145,6 +150,12 @@ namespace Installer.Utilities.PreInstallViewManager.ErrorProtection.PlatformPrep
                 }
 
                 string filePath = Path.Combine(destinationDirsSection.DefaultDestDir.Directory.FullName, fileName);
+
+                // As for the CopyFiles sections, a file not yet there is counted beside the INF.
+                if (!File.Exists(filePath))
+                {
+                    filePath = Path.Combine(Path.GetDirectoryName(_infFile.InfFilePath) ?? string.Empty, fileName);
+                }
 
                 if (File.Exists(filePath))
                 {
