@@ -114,9 +114,8 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
         {
             try
             {
-                // Uses the same source list as the display selector, but without the Intel
-                // manufacturer filter.
-                return (await DriversCollectionUtility.DriverStoreIntelDisplayInfFiles)
+                // Searches every INF that the driver store scan keeps, not only the display ones.
+                return (await DriversCollectionUtility.DriverStoreIntelInfFiles)
                     .AsParallel()
                     .AsOrdered()
                     .Where(inf => _compatibilityValidationManager.IsSupportedByInf(inf))
