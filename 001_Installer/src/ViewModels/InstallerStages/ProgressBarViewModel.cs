@@ -203,14 +203,14 @@ public class ProgressBarViewModel : BaseViewModel, IStageWithTasksAfterDisplayin
 	}
 
 	/// <summary>
-	/// Logger callbacks can arrive on any thread; the line is stored at once and the bound
-	/// collection is swapped on the UI thread.
+	/// Logger callbacks can arrive on any thread; the line is stored and the bound collection
+	/// swapped on the UI thread, which alone reads and writes the stored lines.
 	/// </summary>
 	public void ReactOnNewLogMessage(LoggerMessage message)
 	{
-		_installProgressBarModel.InstallationDetails.Add(message);
 		Application.Current?.Dispatcher?.InvokeIfRequired(() =>
 		{
+			_installProgressBarModel.InstallationDetails.Add(message);
 			InstallationDetailsLines = new ObservableCollection<LoggerMessage?>(_installProgressBarModel.InstallationDetails);
 		});
 	}
