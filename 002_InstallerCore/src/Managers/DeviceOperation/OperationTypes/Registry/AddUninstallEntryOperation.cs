@@ -67,7 +67,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
 
         public bool Repairable { get; set; }
 
-        public Version Version { get; private set; }
+        public Version Version { get; set; }
 
         public bool DisallowToRunAsReverse { get; set; }
 
@@ -169,8 +169,7 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Registry
         #region Helpers
 
         /// <summary>
-        /// Version is never assigned in the shown code, so Version.Major and Version.Minor need it
-        /// set first.
+        /// Version.Major and Version.Minor need Version set first.
         /// </summary>
         private IList<RegistryEntry> GetRegistryEntriesToBeSet()
         {
