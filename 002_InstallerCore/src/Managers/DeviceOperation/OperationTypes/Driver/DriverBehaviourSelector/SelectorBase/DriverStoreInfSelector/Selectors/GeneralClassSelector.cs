@@ -120,7 +120,6 @@ namespace Installer.Core.Managers.DeviceOperation.OperationTypes.Driver.DriverBe
                     .AsOrdered()
                     .Where(inf => _compatibilityValidationManager.IsSupportedByInf(inf))
                     .OrderByDescending(inf => inf?.Version)
-                    .Select(i => i as IInfFile)
                     .ToList();
             }
             catch (Exception ex)
